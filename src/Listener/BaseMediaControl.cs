@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace DorreZo.Listener
+{
+	public abstract class BaseMediaControl : UserControl
+	{
+        protected BaseMediaControl()
+		{
+		}
+	}
+}

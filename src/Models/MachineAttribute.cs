@@ -1,0 +1,17 @@
+namespace DorreZo.Models
+{
+    /// <summary>
+    /// Endpoint for getting attributes and details of player, its pertinent to notion that data represented in key pairs
+    /// </summary>
+    class MachineAttribute
+    {
+
+        /// <summary>
+        /// The numbers are attribute keys used for key-value player attributes, not sequential
+        /// values.
+        /// </summary>
+        public enum MachineAttributeID { SCREEN_SAVER = 10014, SCREEN_SAVER_TIMEOUT = 10039, SLEEP_STATUS = 10013, VOLUME = 1125, AUDIO_DEVICE = 1130 }
+
+    }
+
+}

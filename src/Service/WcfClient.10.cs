@@ -1,0 +1,6 @@
+namespace DorreZo.Service
+{
+    public partial class WcfClient
+    {
+    }
+}
