@@ -2,8 +2,6 @@ using System;
 using System.Globalization;
 using System.Threading;
 using System.Windows;
-using DorreZo.Data;
-using DorreZo.Model;
 using DorreZo.Utils;
 using System.IO;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using System.Windows.Data;
+using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows;
 using System.Diagnostics;

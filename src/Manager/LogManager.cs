@@ -30,6 +30,17 @@ namespace DorreZo.Manager
             }
         }     
 
+        /// <summary>
+        /// Callers pass these as the stack-frame skip level of Log(string, int), so each is 1:
+        /// the caller's own module and method are logged.
+        /// </summary>
+        public enum PlayerLogPriority { INFO = 1 }
+        public enum LOGLEVEL { LOGLEVEL_OFF = 1 }
+        public static class LogModule
+        {
+            public const int ApplicationRunning = 1;
+        }
+
         private List<PlayerLog> playerLogs = new List<PlayerLog>(); 
         /// <summary>
         /// This is the upload batch size. A backlog larger than this is sent in slices of 100, and
@@ -268,6 +279,14 @@ namespace DorreZo.Manager
         public void Log(string logMessage, string className)
         {
             SaveLog(logMessage, null, null, className);
+        }
+
+        /// <summary>
+        /// Logs with the caller's module and method; the priority is not kept.
+        /// </summary>
+        public void Log(string message, Android.Util.LogPriority priority)
+        {
+            Log(message, 2);
         }
 
         /// <summary>

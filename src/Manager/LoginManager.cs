@@ -42,7 +42,7 @@ namespace DorreZo.Manager
                         .WithAuthority(PlayerApp.B2BAuthority, true)
                         .WithLogging((level, message, containsPii) => {
                             Trace.WriteLine($"MSAL: {level} {message} ");
-                        }, LogLevel.Warning, enablePiiLogging: false, enableDefaultPlatformLogging: true)
+                        }, Microsoft.Identity.Client.LogLevel.Warning, enablePiiLogging: false, enableDefaultPlatformLogging: true)
                         .Build();
                 }
                 return _b2bOffice365App;
@@ -59,7 +59,7 @@ namespace DorreZo.Manager
                         .WithB2CAuthority(PlayerApp.B2CAuthority)
                         .WithRedirectUri("https://playerb2c.b2clogin.example/oauth2/nativeclient")
                         .WithLogging((level, message, containsPii) => {
-                        }, LogLevel.Warning, enablePiiLogging: false, enableDefaultPlatformLogging: true)
+                        }, Microsoft.Identity.Client.LogLevel.Warning, enablePiiLogging: false, enableDefaultPlatformLogging: true)
                         .Build();
                 }
                 return _b2cClientApp;

@@ -1,5 +1,5 @@
 using DorreZo.Models;
-using DorreZo.Models.NetworkStatus;
+using static DorreZo.Models.NetworkStatus;
 using DorreZo.Utils;
 using System;
 

@@ -12,6 +12,12 @@ namespace DorreZo.Models
         /// </summary>
         public enum MachineAttributeID { SCREEN_SAVER = 10014, SCREEN_SAVER_TIMEOUT = 10039, SLEEP_STATUS = 10013, VOLUME = 1125, AUDIO_DEVICE = 1130 }
 
+        /// <summary>
+        /// Reported as "1" when the player shows its out-of-service-hours screen: the sleep status,
+        /// which LocationServiceHoursService reports back as "0" once within service hours.
+        /// </summary>
+        public const MachineAttributeID MachineOfflineContentStatus = MachineAttributeID.SLEEP_STATUS;
+
     }
 
 }

@@ -1,4 +1,3 @@
-using MyToolkit.Model;
 using DorreZo.Listener;
 using DorreZo.Manager;
 using DorreZo.Models;

@@ -1,6 +1,5 @@
 using Microsoft.CSharp.RuntimeBinder;
 using Microsoft.Win32;
-using DorreZo.Enums;
 using DorreZo.Manager;
 using DorreZo.Models.RequestData;
 using DorreZo.Models.ResponseData;

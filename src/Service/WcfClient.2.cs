@@ -1,10 +1,7 @@
-using CefSharp;
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using MyToolkit.Utilities;
 using RestSharp;
-using DorreZo.Base;
 using DorreZo.Manager;
 
 using Newtonsoft.Json;

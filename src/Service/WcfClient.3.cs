@@ -2,7 +2,6 @@ using RestSharp;
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using DorreZo.Util;
 using System.Threading.Tasks;
 using System.Diagnostics;
 using DorreZo.Manager;

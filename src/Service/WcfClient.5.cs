@@ -9,13 +9,12 @@ using Newtonsoft.Json;
 using DorreZo.Manager;
 using System.Security.Cryptography.X509Certificates;
 using Newtonsoft.Json.Linq;
-using CefSharp;
 
 namespace DorreZo.Service
 {
     public partial class WcfClient
     {
-        private async Task<List<dynamic>> GetPlayerConfigsByMachine(string machineName, string machineIp)
+        public async Task<List<dynamic>> GetPlayerConfigsByMachine(string machineName, string machineIp)
         {
             Trace.WriteLine("GetPlayerConfigsByMachine invoked");
             LogManager.Instance.Log("GetPlayerConfigsByMachine invoked", 1);
@@ -47,7 +46,7 @@ namespace DorreZo.Service
             return playerConfigs;
         }
 
-        private async Task<List<dynamic>> GetScreenDesignByChannel(double authToken, int channelID)
+        public async Task<List<dynamic>> GetScreenDesignByChannel(double authToken, int channelID)
         {
             Trace.WriteLine("GetScreenDesignByChannel invoked");
             LogManager.Instance.Log("GetScreenDesignByChannel invoked", 1);

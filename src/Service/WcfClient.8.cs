@@ -1,15 +1,10 @@
 using Microsoft.AspNet.SignalR.Client;
 using Microsoft.CSharp.RuntimeBinder;
 using Newtonsoft.Json;
-using DorreZo.Helper;
 using DorreZo.Manager;
 using DorreZo.Models.RequestData;
-using DorreZo.Models.RequestData.dbaccess;
-using DorreZo.Models.RequestData.WcfRequestData;
 using DorreZo.Models.ResponseData;
-using DorreZo.Models.ResponseData.schedules;
 using RestSharp;
-using RestSharp.Serializers.Json;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

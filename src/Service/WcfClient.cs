@@ -20,7 +20,7 @@ namespace DorreZo.Service
     /// Every backend operation goes through the same base URL and is distinguished only by its
     /// template header.
     /// </summary>
-    public class WcfClient
+    public partial class WcfClient
     {
         private static WcfClient _instance;
         public static WcfClient Instance
@@ -178,29 +178,6 @@ namespace DorreZo.Service
         #region get api calls
 
 
-        public async Task<double> AuthorizeDefault(string base64AppKey)
-        {
-            var response = await MakePostRequest("AuthenticatePlayer", new { key = base64AppKey });
-            double authToken = 0;
-            // After a failed request the response has no AuthToken key, so this index fails before
-            // the JWT is read.
-            var token = response["AuthToken"];
-            var handler = new JwtSecurityTokenHandler();
-            var tokenData = handler.ReadJwtToken(token.ToString());
-
-            foreach (var claim in tokenData.Claims)
-            {
-                if (claim.Type == "unique_name")
-                {
-                    // If several unique_name claims are present, the last one wins.
-                    authToken = Convert.ToDouble(claim.Value);
-                }
-            }
-            return authToken;
-        }
-
-
-
         public async Task<bool> SendOMHeartBeatScreen(string machineName, string screenData)
         {
             var response = await MakePostRequest("UpdatePlayerStatus",
@@ -227,83 +204,11 @@ namespace DorreZo.Service
 
 
 
-        public async Task<List<object>> GetPlayerConfigsByMachine(string machineName, string machineIp)
-        {
-            var response = await MakePostRequest("GetPlayerConfigsByMachine", new { MachineName = machineName, MachineIp = machineIp });
-
-            // Collection casts succeed only if JsonObject produces a List<object> for JSON arrays.
-            // An absent key gives null.
-            var playerConfigs = (List<object>)response["playerConfigs"];
-
-            return playerConfigs;
-        }
-
-
-        public async Task<List<object>> MediaPlanByChannelIdMachineGet(int channelId, int machineApplicationId)
-        {
-            var response = await MakePostRequest("MediaPlanByChannelIdMachineGet", new { ChannelId = channelId, MachineApplicationId = machineApplicationId });
-
-            var mediaPlans = (List<object>)response["MediaPlans"];
-
-            return mediaPlans;
-        }
-
         public async Task<object> GetWeatherData(string country, string zip)
         {
             var response = await MakePostRequest("GetWeatherData", new { Country = country, Zip = zip });
 
             return response["WeatherData"];
-        }
-
-        public async Task ReportPlayItemPlayed(int machineApplicationId, DateTime startTime, DateTime endTime, int mediaId, int mediaBlockId, int playBlockId, int channelId)
-        {
-            var response = await MakePostRequest("ReportPlayItemPlayed",
-                new
-                {
-                    MachineApplicationId = machineApplicationId,
-                    StartTime = startTime,
-                    EndTime = endTime,
-                    MediaId = mediaId,
-                    MediaBlockId = mediaBlockId,
-                    PlayBlockId = playBlockId,
-                    ChannelId = channelId
-                });
-
-            // The Success flag is read only so that its cast is checked; the value is then
-            // discarded.
-            var mediaPlans = (bool)response["Success"];
-        }
-
-
-        public async Task<bool> ReportMediaPlanFilesStatus(int machineApplicationId, bool active, int totalFiles, int missingFiles)
-        {
-            var response = await MakePostRequest("UpdateMediaPlanStatus",
-                new
-                {
-                    MachineApplicationId = machineApplicationId,
-                    Active = active,
-                    TotalFiles = totalFiles,
-                    MissingFiles = missingFiles
-                });
-
-            return (bool)response["Success"];
-        }
-
-
-        public async Task<List<object>> GetScreenDesigns(double authToken, int playblockId)
-        {
-            var response = await MakePostRequest("ScreenDesign_PlayBlock_Get",
-                new
-                {
-                    authToken = authToken,
-                    playblockID = playblockId
-                });
-
-            // This operation returns its designs under "playBlock", not under a key named after
-            // designs.
-            var screenDesigns = (List<object>)response["playBlock"];
-
-            return screenDesigns;
         }
 
         public string GetPlayerNameBYSNandMAC(string snMACQueryString)
@@ -316,201 +221,6 @@ namespace DorreZo.Service
 
 
 
-        public async Task<bool> AuthenticateChannel(int channelID, string password)
-        {
-            // The call is started first and awaited on the next line. Status-only mode means the
-            // reply body is never read.
-            var response = MakePostRequest("ChannelAccess_Login",
-                new
-                {
-                    ChannelID = channelID,
-                    Password = password
-                }, true);
-
-            var channel = await response;
-            // The upper-case SUCCESS key matches the status-only mode selected above.
-            bool success = (Boolean)channel["SUCCESS"];
-
-            return success;
-        }
-
-
-
-
-
-        public async Task<object> GetMachineLocation(string machineName, string machineIP)
-        {
-            var response = await MakePostRequest("GetMachineLocation",
-                new
-                {
-                    MachineName = machineName,
-                    MachineIp = machineIP
-                });
-
-            return response["Location"];
-        }
-
-        public async Task<List<object>> GetCustomerChannels(double authToken, int customerID)
-        {
-            var response = await MakePostRequest("GetCustomerChannels",
-                new
-                {
-                    authToken = authToken,
-                    customerID = customerID
-                });
-
-            var customerChannels = (List<object>)response["customerChannels"];
-
-            return customerChannels;
-        }
-
-        public async Task<List<object>> GetContentGroups(double authToken, int customerID)
-        {
-            var response = await MakePostRequest("GetContentGroups",
-                new
-                {
-                    authToken = authToken,
-                    customerID = customerID
-                });
-
-            var customerChannels = (List<object>)response["contentGroups"];
-
-            return customerChannels;
-        }
-
-
-
-
-
-        public async Task<bool> SaveChannel(double authToken, int machineapplicationID, int channelID)
-        {
-            var response = await MakePostRequest("SaveChannel",
-                new
-                {
-                    authToken = authToken,
-                    machineapplicationID = machineapplicationID,
-                    channelID = channelID,
-                });
-
-            // The key is lower-case "success" here, whereas several other operations use
-            // "Success". The casing follows each operation's reply.
-            return (bool)response["success"];
-        }
-
-        public async Task<List<object>> GetScreenDesignByChannel(double authToken, int channelID)
-        {
-
-            var response = await MakePostRequest("ScreenDesign_ChannelID_Get",
-                new
-                {
-                    authToken = authToken,
-                    channelID = channelID
-                });
-
-            var screenDesigns = (List<object>)response["playBlock"];
-
-            return screenDesigns;
-        }
-
-
-        public async Task<Object> GetLocationServiceHour(double authToken, int locationID)
-        {
-            var response = await MakePostRequest("LocationServiceHour_LocationID_Get",
-                new
-                {
-                    authToken = authToken,
-                    locationID = locationID
-                });
-
-            var location = response["location"];
-
-            return location;
-        }
-
-        public async Task<bool> SaveMachineAttribute(double authToken, string machineName, int attributeTypeID, string attributeValue)
-        {
-            var response = await MakePostRequest("SaveMachineAttribute",
-                new
-                {
-                    authToken = authToken,
-                    machineName = machineName,
-                    AttributeTypeID = attributeTypeID,
-                    AttributeValue = attributeValue,
-                });
-
-            return (bool)response["success"];
-        }
-
-
-
-        public async Task<bool> ReportMediaDownloadFileStatus(double authToken, MediaFileStatus mediaFileStatusDTO)
-        {
-            var response = await MakePostRequest("ReportMediaDownloadFileStatus",
-                new
-                {
-                    authToken = authToken,
-                    MachineName = mediaFileStatusDTO.machineName,
-                    MediaID = mediaFileStatusDTO.mediaID,
-                    FileName = mediaFileStatusDTO.fileName,
-                    DownloadedDate = mediaFileStatusDTO.downloadedDate,
-                    SyncStatusTypeID = mediaFileStatusDTO.syncStatusTypeID
-                });
-
-            return (bool)response["success"];
-        }
-
-
-        public async Task<object> GetMachineLicenseBySSO(MachineSSORequest machineSSO)
-        {
-            // The whole response object is returned, including {'IsError': true} on failure, so
-            // the caller must inspect its keys.
-            var response = await MakePostRequest("GetMachineLicenseBySSO", machineSSO);
-
-            return response;
-        }
-
-
-
-        public async Task<bool> ReportMediaFilePlayedStatusList(double authToken, List<MediaFileStatus> mediaFileStatusDTOs)
-        {
-            var response = await MakePostRequest("ReportMediaFilesPlayedStatus",
-                new
-                {
-                    authToken = authToken,
-                    mediaFileStatusDTOs = mediaFileStatusDTOs
-                });
-
-            return (bool)response["success"];
-        }
-
-
-
-
-        public async Task<List<string>> GetMachineCommands(string machineName)
-        {
-            var response = await MakePostRequest("GetMachineCommands", new { MachineName = machineName });
-
-            var commands = response["Commands"];
-
-            // Commands must already be deserialized as List<string>, or this cast throws.
-            return (List<string>)commands;
-        }
-
-
-        public async Task<object> GetDBDrmInfoByMachine(double authToken, long mediaID)
-        {
-            var response = await MakePostRequest("GetDBDrmInfoByMachine",
-                new
-                {
-                    authToken = authToken,
-                    MediaID = mediaID
-                });
-
-            var drmInfo = response["DBDrmInfoDTO"];
-
-            return drmInfo;
-        }
-
         public async Task<bool> UpdateMachineCommand(string machineName, string commandType, bool status)
         {
             // Only the HTTP status decides the result, because the call runs in status-only mode.
@@ -522,20 +232,6 @@ namespace DorreZo.Service
         #endregion
 
         #region post api calls
-
-        public async Task<bool> SaveLogsToServer(double authToken, int machineID, List<PlayerLog> logs)
-        {
-
-            var response = await MakePostRequest("SaveLogsToServer",
-                new
-                {
-                    authToken = authToken,
-                    machineID = machineID,
-                    logs = logs
-                });
-
-            return (bool)response["success"];
-        }
 
         #endregion
 

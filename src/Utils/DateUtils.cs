@@ -2,7 +2,7 @@ namespace DorreZo.Utils
 {
     using Models;
     using System;
-    using static DorreZo.Models.ResponseData;
+    using DorreZo.Models.ResponseData;
 
     public class DateUtils
     {
@@ -365,7 +365,7 @@ namespace DorreZo.Utils
                             // The seconds value is parsed as float, then stored as int, so
                             // fractional seconds are truncated. Example: 5.5S counts as 500
                             // centiseconds.
-                            comps.SetValue((float.Parse(periodString.Substring(0, i))), j);
+                            comps.SetValue((int)float.Parse(periodString.Substring(0, i)), j);
                         }
                         else
                         {

@@ -1,5 +1,3 @@
-using DorreZo.Core.RestClient;
-using DorreZo.Core.RestClient.DTO;
 using System.Runtime.Serialization;
 
 namespace DorreZo.Models.ResponseData

@@ -1,4 +1,3 @@
-using DorreZo.SSO.ResponseData;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
 

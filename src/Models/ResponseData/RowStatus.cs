@@ -1,11 +1,8 @@
 using System.Net.NetworkInformation;
-using DorreZo.Entities.Database.MLP;
 using DorreZo.Manager;
 using DorreZo.Models;
-using DorreZo.Models.Database.MLP;
 using DorreZo.Models.RequestData;
 using DorreZo.Models.ResponseData;
-using DorreZo.SSO.ResponseData;
 
 namespace DorreZo.Models.ResponseData
 {

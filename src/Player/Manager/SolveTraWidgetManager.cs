@@ -241,7 +241,7 @@ namespace DorreZo.Player.Manager
                             // the UI thread, so it is marshalled through the dispatcher.
                             Application.Current.Dispatcher.Invoke(delegate
                             {
-                                PlayerActivity.Instance.RefreshWidgets(refreshAll: true, isInitializeSolvetraAfterRefresh: true);
+                                PlayerActivity.Instance.RefreshWidgets(true, true);
                             });
                         }
                     }

@@ -118,19 +118,15 @@ namespace DorreZo.UI.Login
                 // paths leave the button disabled.
                 StartLoader();
 
+                // The sign-in for the bearer token fills _authResult as a side effect.
+                System.Net.Http.HttpClient graphHttpClient = new System.Net.Http.HttpClient();
+                graphHttpClient.DefaultRequestHeaders.Authorization =
+                    new AuthenticationHeaderValue("bearer", await SignInUserAndGetTokenUsingMSAL(new string[] { "user.read" }));
                 GraphServiceClient
-                    graphClient = new GraphServiceClient(PlayerApp.MSGraphURL,
-                        new DelegateAuthenticationProvider(
-                            async (requestMessage) =>
-                            {
-                                requestMessage.Headers.Authorization =
-                                    new AuthenticationHeaderValue("bearer", await SignInUserAndGetTokenUsingMSAL(new string[] { "user.read" }));
-                            }));
+                    graphClient = new GraphServiceClient(graphHttpClient, null, PlayerApp.MSGraphURL);
 
                 graphClient = await Task.FromResult(graphClient);
-                // This request calls the provider delegate, which fills _authResult as a side
-                // effect.
-                Microsoft.Graph.User graphUser = await graphClient.Me.Request().GetAsync();
+                Microsoft.Graph.Models.User graphUser = await graphClient.Me.GetAsync();
 
                 string accessToken = string.Empty;
                 if (_authResult != null) 

@@ -18,7 +18,7 @@ namespace DorreZo.UI.Login
         /// <summary>
         /// The DataContext is set to loginError, so the view binds directly to that error object.
         /// </summary>
-        public Error(ILogin iLogin, PropertyChangeListener.LoginError loginError)
+        public Error(ILogin iLogin, Listener.PropertyChangeListener.LoginError loginError)
         {
             InitializeComponent();
             this._iLogin = iLogin;

@@ -17,7 +17,7 @@ namespace DorreZo.UI.Login
     {
         #region Private Members
             private ILogin _iLogin;
-            private PropertyChangeListener.LoginFrom _loginForm = new PropertyChangeListener.LoginFrom();
+            private Listener.PropertyChangeListener.LoginFrom _loginForm = new Listener.PropertyChangeListener.LoginFrom();
         #endregion
 
         #region Ctor

@@ -13,7 +13,7 @@ using DorreZo.Service;
 using DorreZo.UI.CommonUI;
 using DorreZo.UI.Player;
 using DorreZo.Utils;
-using static DorreZo.Listener.PropertyChangeListener;
+using DorreZo.Listener.PropertyChangeListener;
 using DorreZo.Models.ResponseData;
 using DorreZo.Manager;
 
@@ -248,7 +248,7 @@ namespace DorreZo.UI.Login
                                 MachineUtils.MachineName = licenseKey;
                                 // The file write is not awaited. The server check and the loader
                                 // stop go ahead without waiting for it.
-                                _ = FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, pc.ElementAt(0), false);
+                                FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, pc.ElementAt(0), false);
                                 AppRootContainer.Instance.CheckServerConnection(pc.ElementAt(0), true);
                                 StopLoader();
                             }
