@@ -282,11 +282,13 @@ namespace DorreZo.Manager
         }
 
         /// <summary>
-        /// Logs with the caller's module and method; the priority is not kept.
+        /// Logs with the caller's module and method, as Log(message, 1) does; the priority is not
+        /// kept. The caller's frame is one further away here, and an async caller's (MoveNext)
+        /// method is the frame that Log(string, int) reaches with 4.
         /// </summary>
         public void Log(string message, Android.Util.LogPriority priority)
         {
-            Log(message, 2);
+            Log(message, new StackFrame(1).GetMethod().Name == "MoveNext" ? 4 : 2);
         }
 
         /// <summary>

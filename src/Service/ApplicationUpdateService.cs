@@ -14,8 +14,8 @@ namespace DorreZo.Service
 {
     class ApplicationUpdateService : IOPPackageUpdaterExeDownloader
     {
-        private const string OP_UPDATER_VERSION_URL = "https://updates.example/opwin/op_updater_version.txt?v=";
-        private const string OP_PACKAGE_VERSION_URL = "https://updates.example/opwin/op_package_version.txt?v=";
+        private static readonly string OP_UPDATER_VERSION_URL = System.Configuration.ConfigurationManager.AppSettings["OP_UPDATER_VERSION_URL"] ?? "https://updates.example/opwin/op_updater_version.txt?v=";
+        private static readonly string OP_PACKAGE_VERSION_URL = System.Configuration.ConfigurationManager.AppSettings["OP_PACKAGE_VERSION_URL"] ?? "https://updates.example/opwin/op_package_version.txt?v=";
         private const string OP_UPDATER_VERSION_LOCAL_URL = "http://192.168.0.105/op_updater_version.txt?v=";
         private const string OP_PACKAGE_VERSION_LOCAL_URL = "http://192.168.0.105/op_package_version.txt?v=";
 
