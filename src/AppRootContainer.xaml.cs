@@ -114,6 +114,8 @@ namespace DorreZo
                 AppEnteredInFullScreenMode = true;
                 InitializeComponent();
                 _instance = this;
+                TitleBarOverlay.Children.Add(TitleBar.Instance);
+                NetworkStatus.Children.Add(new NetworkStatusUI());
                 NavigateFrame(new AppInitializingWindow());
                 PlayerApp.Instance.Init();
                 PlayerApp.Instance.IsSleepStatusReported = true;

@@ -239,6 +239,7 @@ namespace DorreZo.Service
                 // The flag is set before StartDownload, so a re-entrant call made during the start
                 // sees a download in progress and backs off.
                 Instance.IsMediaDownloadInProgress = true;
+                PlayerApp.Instance.CurrentDownloadingMediaFileName = mediaInfoToBeDownloaded.FileName;
                 DownloadClient.Downloader.Instance.StartDownload(mediaInfoToBeDownloaded);
             }
             catch (Exception ex)

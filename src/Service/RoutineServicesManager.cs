@@ -43,6 +43,7 @@ namespace DorreZo.Service
             SignalRService.Instance.HubConnection = null;
             SignalRService.Instance.StartService();
             ApplicationUpdateService.Instance.StartService();
+            OperationService.Instance.StartService();
         }
 
         public void StopRoutineServices()
@@ -61,6 +62,7 @@ namespace DorreZo.Service
             SignalRService.Instance.HubConnection = null;
             SignalRService.Instance.StopService();
             ApplicationUpdateService.Instance.StopService();
+            OperationService.Instance.StopService();
         }
     }
 }

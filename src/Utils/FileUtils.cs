@@ -333,7 +333,7 @@ namespace DorreZo.Utils
                 }
 
                 List<MediaInfo> mediaPlanList;
-                if (pc.ContentType != null && StringComparer.OrdinalIgnoreCase.Equals(pc.ContentType))
+                if (pc.ContentType != null && StringComparer.OrdinalIgnoreCase.Equals(pc.ContentType, "A"))
                 {
                     Trace.WriteLine($@"Channel is audio type");
                     mediaPlanList = Instance.GetMediaPlan();

@@ -23,9 +23,11 @@ namespace DorreZo.Tests
         protected JobTestBase()
         {
             ResetSingletons();
+            // The program joins its paths with "\\", so off Windows its files sit beside the
+            // folders with the folder's name and a backslash in front of their own.
             foreach (DirectoryInfo directory in new[] { FileUtils.Instance.MediaDirectory, FileUtils.Instance.ArchiveDirectory })
             {
-                foreach (FileInfo file in directory.GetFiles())
+                foreach (FileInfo file in directory.GetFiles().Concat(directory.Parent.GetFiles().Where(f => f.Name.StartsWith(directory.Name + "\\"))))
                     file.Delete();
             }
             DataFolder = Path.Combine(Path.GetTempPath(), "backend-" + Guid.NewGuid().ToString("N"));

@@ -76,7 +76,7 @@ namespace DorreZo.UI.Feature
                         if (displayNo == monitorCount || displayNo == 7)
                         {
                             stackPanel.Tag = 10;
-                            bitmap = Utility.GetImageFromName("ic_a.png.png");
+                            bitmap = Utility.GetImageFromName("ic_a.png");
                             stackPanel.Children.Add(new Image { Margin = new Thickness(0, 0, 20, 0), Height = 90, HorizontalAlignment = System.Windows.HorizontalAlignment.Left, VerticalAlignment = System.Windows.VerticalAlignment.Center, Source = bitmap });
                             stackPanel.Children.Add(new TextBlock { Text = "ALL", HorizontalAlignment = System.Windows.HorizontalAlignment.Left, VerticalAlignment = System.Windows.VerticalAlignment.Center, Style = (Style)this.FindResource("BaseText48") });
                         }

@@ -224,7 +224,7 @@ namespace DorreZo.UI.Login
                 {
                     if (_iLogin != null) 
                     {
-                        _iLogin.OnDisplayError("USER_NOT_EXIST_IN_TORTADOR", _ssoClaim);
+                        _iLogin.OnDisplayError("USER_NOT_EXIST_IN_OMNI", _ssoClaim);
                     }
                 }
                 else

@@ -14,6 +14,8 @@ namespace DorreZo.UI.MessageScreens
         public InfoScreen()
         {
             InitializeComponent();
+            HeaderWrapper.Children.Add(new UI.CommonUI.Header());
+            FooterWrapper.Children.Add(new UI.CommonUI.Footer());
 
             var headerModel = new UI.CommonUI.UIHeader
             {
