@@ -1,0 +1,34 @@
+using System.Reflection;
+using DorreZo.Manager;
+using DorreZo.Models.ResponseData;
+using DorreZo.Service;
+using DorreZo.Utils;
+using Xunit;
+
+namespace DorreZo.Tests
+{
+    public class ScreenDesignsTests : JobTestBase
+    {
+        private const string DesignsTemplate = "media_getscreendesignsbychannel";
+
+        /// <summary>
+        /// Under Mono the fetch's continuation (skipping globalchannel/nrktv, filling
+        /// PlayerApp.ScreenDesigns) cannot run, as it names Application and PlayerActivity; what the
+        /// job produces before it is the request for the saved config's channel.
+        /// </summary>
+        [Fact]
+        public void DesignsAreRequestedForTheConfigsChannel()
+        {
+            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { MachineApplicationId = 31, ChannelId = 7 });
+            MachineLocalPreferenceManager.Instance.AuthToken = 4711;
+            Reply(DesignsTemplate, "{\"Media_GetScreenDesignsByChannelResult\": [{\"ID\": \"w_1\", \"WidgetTypeID\": \"clock\"}, {\"ID\": \"w_2\", \"WidgetTypeID\": \"nrktv\"}]}");
+
+            // The private method that the service loop calls.
+            MethodInfo fetch = typeof(ScreenDesignsService).GetMethod("GetScreenDesigns", BindingFlags.Instance | BindingFlags.NonPublic);
+            CatchingSyncContext.Run(() => fetch.Invoke(ScreenDesignsService.Instance, null));
+
+            WaitUntil(() => Sent(DesignsTemplate).Count > 0);
+            Assert.Contains("\"AuthToken\":4711.0,\"ChannelID\":7", Sent(DesignsTemplate)[0].Body);
+        }
+    }
+}
