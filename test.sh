@@ -8,8 +8,12 @@ dotnet build "$root/DorreZo.sln" -nologo -v q -clp:ErrorsOnly || exit 1
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 work=$(mktemp -d)
 cd "$work"
-mono "$runner" "$root/tests/DorreZo.Tests/bin/Debug/net48/DorreZo.Tests.dll" -noshadow -parallel none "$@" | tee "$work/out.txt"
-rc=${PIPESTATUS[0]}
+# Mono now and then hangs when the runner shuts down; such a run is given one more try.
+for attempt in 1 2; do
+  timeout 300 mono "$runner" "$root/tests/DorreZo.Tests/bin/Debug/net48/DorreZo.Tests.dll" -noshadow -parallel none "$@" | tee "$work/out.txt"
+  rc=${PIPESTATUS[0]}
+  [ "$rc" -eq 124 ] || break
+done
 summary=$(grep -E "Total: [0-9]+" "$work/out.txt" | tail -1)
 num() { echo "$summary" | sed -nE "s/.*$1: ([0-9]+).*/\1/p"; }
 total=$(num Total); failed=$(num Failed); errors=$(num Errors); skipped=$(num Skipped)

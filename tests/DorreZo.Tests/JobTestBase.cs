@@ -37,15 +37,42 @@ namespace DorreZo.Tests
             Backend.Start();
         }
 
-        private static void ResetSingletons()
+        private static IEnumerable<Type> ProgramTypes(params string[] namespaces)
         {
             Type[] types;
             try { types = typeof(PlayerApp).Assembly.GetTypes(); }
             catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
-            foreach (Type type in types.Where(t => t.Namespace == "DorreZo.Service" || t.Namespace == "DorreZo.Manager" || t.Namespace == "DorreZo.Utils"))
+            return types.Where(t => namespaces.Contains(t.Namespace));
+        }
+
+        private static void ResetSingletons()
+        {
+            foreach (Type type in ProgramTypes("DorreZo.Service", "DorreZo.Manager", "DorreZo.Utils"))
             {
                 try { type.GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, null); }
                 catch (Exception) { } // a WPF type cannot be loaded under Mono
+            }
+        }
+
+        /// <summary>
+        /// Ends the threads of the services that a test started. An interrupt that lands in a log
+        /// call's file read is swallowed there, so it is repeated; a thread left running blocks the
+        /// runner's shutdown under Mono.
+        /// </summary>
+        private static void EndServiceThreads()
+        {
+            foreach (Type type in ProgramTypes("DorreZo.Service"))
+            {
+                object service = type.GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic)?.GetValue(null);
+                Thread thread = service == null ? null : type.GetField("serviceThread", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(service) as Thread;
+                if (thread == null)
+                    continue;
+                type.GetMethod("StopService").Invoke(service, null);
+                for (int i = 0; i < 50 && thread.IsAlive; i++)
+                {
+                    thread.Interrupt();
+                    thread.Join(100);
+                }
             }
         }
 
@@ -70,8 +97,35 @@ namespace DorreZo.Tests
 
         public virtual void Dispose()
         {
+            EndServiceThreads();
             Backend.Dispose();
             try { Directory.Delete(DataFolder, true); } catch (IOException) { }
+        }
+    }
+
+    /// <summary>
+    /// Under Mono a continuation that names a WPF type fails as a whole, and an async void method
+    /// rethrows that on the thread pool, which ends the test process. Code started inside Run keeps
+    /// this context through its awaits, so such a failure is dropped here instead.
+    /// </summary>
+    internal sealed class CatchingSyncContext : SynchronizationContext
+    {
+        public static void Run(Action action)
+        {
+            SynchronizationContext previous = Current;
+            SetSynchronizationContext(new CatchingSyncContext());
+            try { action(); }
+            finally { SetSynchronizationContext(previous); }
+        }
+
+        public override void Post(SendOrPostCallback callback, object state)
+        {
+            ThreadPool.QueueUserWorkItem(_ =>
+            {
+                SetSynchronizationContext(this);
+                try { callback(state); }
+                catch (Exception) { }
+            });
         }
     }
 }

@@ -73,30 +73,4 @@ namespace DorreZo.Tests
             WaitUntil(() => FileUtils.Instance.GetPlayerConfig() == null);
         }
     }
-
-    /// <summary>
-    /// Under Mono a continuation that names a WPF type fails as a whole, and an async void method
-    /// rethrows that on the thread pool, which ends the test process. Code started inside Run keeps
-    /// this context through its awaits, so such a failure is dropped here instead.
-    /// </summary>
-    internal sealed class CatchingSyncContext : SynchronizationContext
-    {
-        public static void Run(Action action)
-        {
-            SynchronizationContext previous = Current;
-            SetSynchronizationContext(new CatchingSyncContext());
-            try { action(); }
-            finally { SetSynchronizationContext(previous); }
-        }
-
-        public override void Post(SendOrPostCallback callback, object state)
-        {
-            ThreadPool.QueueUserWorkItem(_ =>
-            {
-                SetSynchronizationContext(this);
-                try { callback(state); }
-                catch (Exception) { }
-            });
-        }
-    }
 }
