@@ -23,7 +23,7 @@ namespace DorreZo.Tests
         protected JobTestBase()
         {
             ResetSingletons();
-            // The program joins its paths with "\\", so off Windows its files sit beside the
+            // The program joins its paths with "\", so off Windows its files sit beside the
             // folders with the folder's name and a backslash in front of their own.
             foreach (DirectoryInfo directory in new[] { FileUtils.Instance.MediaDirectory, FileUtils.Instance.ArchiveDirectory })
             {
