@@ -112,7 +112,10 @@ namespace DorreZo.Utils
         }
 
         public bool IsPreviouslyNetworkRecoveryPerformed { get; set; }
-        public bool IsFirstNetworkRecoveryCheck { get; set; }
+        /// <summary>
+        /// True until NetworkRecoveryManager has made the first check of this run.
+        /// </summary>
+        public bool IsFirstNetworkRecoveryCheck { get; set; } = true;
         public int NWStatusCheckMinutesElapsed { get; set; }
 
         /// <summary>
