@@ -47,6 +47,11 @@ namespace Vlc.DotNet.Core
         bool FullScreen { get; set; }
     }
 
+    public interface IAudioManagement
+    {
+        bool IsMute { get; set; }
+    }
+
     public sealed class VlcMedia : IDisposable
     {
         internal VlcMedia(Uri uri)
@@ -89,6 +94,11 @@ namespace Vlc.DotNet.Core
         public MediaStates State { get; private set; } = MediaStates.NothingSpecial;
 
         public IVideoManagement Video { get; } = new VideoManagement();
+
+        /// <summary>
+        /// There is no audio here, so the mute state is only kept.
+        /// </summary>
+        public IAudioManagement Audio { get; } = new AudioManagement();
 
         public VlcMedia SetMedia(Uri uri, params string[] options)
         {
@@ -171,6 +181,11 @@ namespace Vlc.DotNet.Core
         private class VideoManagement : IVideoManagement
         {
             public bool FullScreen { get; set; }
+        }
+
+        private class AudioManagement : IAudioManagement
+        {
+            public bool IsMute { get; set; }
         }
     }
 }
