@@ -791,11 +791,10 @@ namespace DorreZo.UI.Player
 
                 PlayerApp.Instance.CurrentMediaInfo = _mediaInfo;
 
-                // Passes the stored window location as a size. A zero in either part makes the
-                // callee use the screen or window size. Widgets are not rebuilt here, because
+                // Passes the stored window size. A zero in either part makes the callee use the
+                // screen or window size. Widgets are not rebuilt here, because
                 // OnContentRenderComplete rebuilds them once the new view has rendered.
-                SetPlayerMediaViewSizeByChannelTargetRes(new System.Drawing.Size(
-                    (int)PlayerApp.Instance.AppWindowLocationX, (int)PlayerApp.Instance.AppWindowLocationY), false);
+                SetPlayerMediaViewSizeByChannelTargetRes(PlayerApp.Instance.AppWindowSize, false);
 
                 // Each media type gets a new viewer control. It is put on screen only when that
                 // control calls OnContentRenderComplete, so the last view stays visible until
@@ -987,6 +986,9 @@ namespace DorreZo.UI.Player
             {
                 Trace.WriteLine("Refreshing media queue with isForceReset...");
                 LogManager.Instance.Log("Refreshing media queue with isForceReset...", 1);
+                // Unsubscribed first, so a completion the viewer reports while being disposed
+                // does not advance playback a second time.
+                _iMediaPlayer.UnSubscribeIMediaPlayState();
                 _iMediaPlayer.Dispose();
 
                 // To stop playing media and refresh the queue
