@@ -167,10 +167,11 @@ namespace DorreZo.UI.Player
                     if (args.IsLoading == false)
                     {
                         // LoadingStateChanged is raised off the UI thread, so the Visibility
-                        // change has to be marshalled to the dispatcher.
+                        // change has to be marshalled to the dispatcher. The sender is used, as
+                        // the field may be cleared or replaced by then.
                         Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                         {
-                            _widgetWebview.Visibility = Visibility.Visible;
+                            ((ChromiumWebBrowser)sender).Visibility = Visibility.Visible;
                         }));
                     }
                 };
@@ -199,7 +200,7 @@ namespace DorreZo.UI.Player
                                         {
                                             // Strips script blocks from the widget data before it
                                             // is stored.
-                                            PlayerApp.Instance.LocalWidgetData = System.Text.RegularExpressions.Regex.Replace(localWidgetData, @"(<script)(.|\\r|\\n)+?(\\/script>)", "");
+                                            PlayerApp.Instance.LocalWidgetData = System.Text.RegularExpressions.Regex.Replace(localWidgetData, @"(<script)(.|\r|\n)+?(\/script>)", "");
                                         }
                                     }
                                 }
@@ -229,8 +230,10 @@ namespace DorreZo.UI.Player
                 if (args.Frame.IsMain)
                 {
                     args.Browser.MainFrame.ExecuteJavaScriptAsync("document.body.style.overflow = 'hidden'");
+                    // FrameLoadEnd comes on a browser thread, so the timer is bound to the UI
+                    // dispatcher, which pumps its ticks.
                     if (_localWidgetDataDispatcherTimer is null)
-                        _localWidgetDataDispatcherTimer = new System.Windows.Threading.DispatcherTimer();
+                        _localWidgetDataDispatcherTimer = new System.Windows.Threading.DispatcherTimer(System.Windows.Threading.DispatcherPriority.Background, Application.Current.Dispatcher);
                     // This runs on every main-frame load, including the forced reload below. Each
                     // run subscribes the same handler again, so one tick can poll more than once.
                     // Dispose unsubscribes the handler once.
