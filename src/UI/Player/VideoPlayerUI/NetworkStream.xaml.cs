@@ -89,14 +89,7 @@ namespace DorreZo.UI.Player.VideoPlayerUI
         {
             if (_vlcMediaPlayer is not null)
             {
-                if (isMute)
-                {
-                    _vlcMediaPlayer.OnMediaPlayerMuted();
-                }
-                else
-                {
-                    _vlcMediaPlayer.OnMediaPlayerUnmuted();
-                }
+                _vlcMediaPlayer.Audio.IsMute = isMute;
             }
         }
 
@@ -109,18 +102,15 @@ namespace DorreZo.UI.Player.VideoPlayerUI
         {
             try
             {
+                // Completion is reported in every state, also when setup failed and there is no
+                // player.
+                OnComplete();
                 if (_vlcMediaPlayer is not null)
                 {
-                    // Teardown and the OnComplete report happen only in these states. A player
-                    // that is stopped or still idle is left in place and no completion is
-                    // reported.
-                    if (_vlcMediaPlayer.State == MediaStates.Opening ||
-                    _vlcMediaPlayer.State == MediaStates.Playing ||
-                    _vlcMediaPlayer.State == MediaStates.Buffering ||
-                    _vlcMediaPlayer.State == MediaStates.Ended ||
-                    _vlcMediaPlayer.State == MediaStates.Error)
+                    // Teardown runs in every state but Stopped, which only the teardown below
+                    // sets, so a teardown already under way is not run twice.
+                    if (_vlcMediaPlayer.State != MediaStates.Stopped)
                     {
-                        OnComplete();
                         // Stopping and disposing libvlc is done off the UI thread to avoid
                         // blocking it. Only clearing the container is marshalled back to the UI
                         // thread.
@@ -135,7 +125,7 @@ namespace DorreZo.UI.Player.VideoPlayerUI
                                 _vlcMediaPlayer.Opening -= OnMediaOpening;
                                 _vlcMediaPlayer.Log -= OnLog;
                                 _vlcMediaPlayer.Stop();
-                                _vlcMediaPlayer.GetMedia().Dispose();
+                                _vlcMediaPlayer.GetMedia()?.Dispose();
                                 _vlcMediaPlayer.Dispose();
                                 _vlcMediaPlayer = null;
                                 if (_mediaVLCPlayerElement is not null)
@@ -206,9 +196,6 @@ namespace DorreZo.UI.Player.VideoPlayerUI
             }
         }
 
-        /// <summary>
-        /// Sets the timer field to null after stopping it, and no code here creates a new timer.
-        /// </summary>
         private void ClosePlayNextMediaToPlayDispatcherIfAny()
         {
             if (_playNextMediaEventHandler is not null)
@@ -216,7 +203,6 @@ namespace DorreZo.UI.Player.VideoPlayerUI
                 _playNextMediaDispatcherTimer.Tick -= _playNextMediaEventHandler;
                 _playNextMediaDispatcherTimer.Stop();
                 _playNextMediaEventHandler = null;
-                _playNextMediaDispatcherTimer = null;
             }
         }
 

@@ -86,14 +86,7 @@ namespace DorreZo.UI.Player.VideoPlayerUI
         {
             if (_vlcMediaPlayer != null)
             {
-                if (isMute)
-                {
-                    _vlcMediaPlayer.OnMediaPlayerMuted();
-                }
-                else
-                {
-                    _vlcMediaPlayer.OnMediaPlayerUnmuted();
-                }
+                _vlcMediaPlayer.Audio.IsMute = isMute;
             }
         }
 
@@ -107,18 +100,15 @@ namespace DorreZo.UI.Player.VideoPlayerUI
         {
             try
             {
-                // Only these states trigger release and the completion callback; other states
-                // leave the player untouched and report nothing.
+                // Completion is posted to the dispatcher through the thread pool so the
+                // scheduler hears of it without waiting on native release. It is reported also
+                // when setup failed and there is no player.
+                OnComplete();
+                // The player is released in every state but Stopped, which only the release
+                // below sets, so a release already under way is not run twice.
                 if (_vlcMediaPlayer != null
-                && (_vlcMediaPlayer.State == Vlc.DotNet.Core.Interops.Signatures.MediaStates.Buffering ||
-                _vlcMediaPlayer.State == Vlc.DotNet.Core.Interops.Signatures.MediaStates.Opening ||
-                _vlcMediaPlayer.State == Vlc.DotNet.Core.Interops.Signatures.MediaStates.Playing ||
-                _vlcMediaPlayer.State == Vlc.DotNet.Core.Interops.Signatures.MediaStates.Ended ||
-                _vlcMediaPlayer.State == Vlc.DotNet.Core.Interops.Signatures.MediaStates.Error))
+                && _vlcMediaPlayer.State != Vlc.DotNet.Core.Interops.Signatures.MediaStates.Stopped)
                 {
-                    // Completion is posted to the dispatcher through the thread pool so the
-                    // scheduler hears of it without waiting on native release.
-                    OnComplete();
                     // Release runs on a worker thread; as async void, callers return at once and
                     // any error inside is only logged.
                     await System.Threading.Tasks.Task.Run(() =>
@@ -132,7 +122,7 @@ namespace DorreZo.UI.Player.VideoPlayerUI
                             _vlcMediaPlayer.Opening -= OnMediaOpening;
                             _vlcMediaPlayer.Log -= OnLog;
                             _vlcMediaPlayer.Stop();
-                            _vlcMediaPlayer.GetMedia().Dispose();
+                            _vlcMediaPlayer.GetMedia()?.Dispose();
                             _vlcMediaPlayer.Dispose();
                             // Cleared so a repeated Dispose does nothing.
                             _vlcMediaPlayer = null;
@@ -207,9 +197,6 @@ namespace DorreZo.UI.Player.VideoPlayerUI
                 _playNextMediaDispatcherTimer.Tick -= _playNextMediaEventHandler;
                 _playNextMediaDispatcherTimer.Stop();
                 _playNextMediaEventHandler = null;
-                // After this the timer is gone for good, so later plays of this instance have no
-                // backup end.
-                _playNextMediaDispatcherTimer = null;
             }
         }
 
