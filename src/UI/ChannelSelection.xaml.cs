@@ -266,7 +266,8 @@ namespace DorreZo.UI
             _lastSelectedListItem = ChannelListUI.ItemContainerGenerator.ContainerFromItem(ChannelListUI.SelectedItem) as ListBoxItem;
             ChannelListUI.ScrollIntoView((ChannelListInfo)ChannelListUI.SelectedItem);
             _lastSelectedItem = _selectedChannelInfo;
-            _selectedChannelInfo.EnterIconVisibility = Visibility.Visible;
+            if (_selectedChannelInfo != null)
+                _selectedChannelInfo.EnterIconVisibility = Visibility.Visible;
             _selectedChannelListItemIndex = ChannelListUI.SelectedIndex;
         }
 
@@ -323,8 +324,9 @@ namespace DorreZo.UI
                 }
                 Loader.Visibility = Visibility.Visible;
                 // The save is deferred two seconds through the shared timer, giving the loader
-                // overlay time to show. Each call adds a new handler, so repeated calls before the
-                // tick queue repeated saves.
+                // overlay time to show. A save still waiting for the tick is unhooked first, so
+                // repeated calls before the tick run one save.
+                _dispatcherTimer.Tick -= _eventHandler;
                 _eventHandler = new EventHandler(SaveChannelHandler);
                 _dispatcherTimer.Tick += _eventHandler;
                 _dispatcherTimer.Interval = TimeSpan.FromSeconds(2);
@@ -364,6 +366,12 @@ namespace DorreZo.UI
                                                                         NetworkUtils.MachineIP)
                                 .ContinueWith(playerConfigTask =>
                                 {
+                                    // A failed request closes the popup like a server error.
+                                    if (playerConfigTask.IsFaulted)
+                                    {
+                                        BasePopUp.Instance.Dismiss(true);
+                                        return;
+                                    }
                                     List<object> playerConfigRes = playerConfigTask.Result;
                                     // An empty or missing config list means the server no longer
                                     // recognizes this machine. The cached machine name is cleared
