@@ -35,9 +35,9 @@ namespace DorreZo.UI.CommonUI
         {
             SS.Text = string.Format("{0:ss}", DateTime.Now);
 
-            // The hour and minute are rewritten only on a tick that lands on second 00; if that
-            // tick is skipped, the minute shown stays behind until the next 00.
-            if(Int32.Parse(string.Format("{0:ss}", DateTime.Now)) == 0)
+            // The hour and minute are rewritten on any tick where they differ from the clock, so
+            // a late or skipped tick at second 00 does not leave a stale minute.
+            if(HHMM.Text != string.Format("{0:HH.mm}", DateTime.Now))
             {
                 HHMM.Text = string.Format("{0:HH.mm}", DateTime.Now);
             }

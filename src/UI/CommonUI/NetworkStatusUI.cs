@@ -110,6 +110,8 @@ namespace DorreZo.UI.CommonUI
                     }
                     else
                     {
+                        // A banner that stays up cancels an earlier banner's dismiss timer.
+                        CloseCurrentDispatcherIfAny();
                         if (rebootCountDown > 0)
                         {
                             RunNetworkRecoveryRebootCountDown(rebootCountDown, networkStatuaText);
