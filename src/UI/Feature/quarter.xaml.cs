@@ -79,7 +79,7 @@ namespace DorreZo.UI.Feature
         {
             // Choosing the quarter already in use only closes the screen and leaves the window as
             // it is.
-            if (_selectedMonitor != null && _selectedMonitor.QuarterPosition == selectedQuarterScreen)
+            if (_selectedMonitor != null && _selectedQuarterScreen == selectedQuarterScreen)
             {
                 AppRootContainer.Instance.KeyboradKeyReceived(Key.Escape);
                 return;

@@ -145,7 +145,7 @@ namespace DorreZo.UI.Feature
                             }
                             else if (_iScreenSaver != null)
                             {
-                                _iScreenSaver.ExecuteScreenSaverProcess(SCREENSAVER_SETTING_CHANGED, _pc);
+                                _iScreenSaver.ExecuteScreenSaverProcess(SCREENSAVER_SETTING_OFF, _pc);
                             }
                         }
                         catch (Exception ex)
