@@ -17,8 +17,7 @@ namespace DorreZo.UI.MessageScreens
             
             MachineName.Text = MachineUtils.MachineName;
             MachineModel.Text = MachineUtils.MachineModel;
-            // Shows the serial number repeated four times in a row.
-            MachineSerial.Text = MachineUtils.SerialNO + MachineUtils.SerialNO + MachineUtils.SerialNO + MachineUtils.SerialNO;
+            MachineSerial.Text = MachineUtils.SerialNO;
 
             var header = new UIHeader
             {
