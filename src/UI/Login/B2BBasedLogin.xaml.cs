@@ -114,8 +114,8 @@ namespace DorreZo.UI.Login
 
             try
             {
-                // The loader is stopped only in the outer catch. The success and error-message
-                // paths leave the button disabled.
+                // The outer catch stops the loader here; on the other paths the login container
+                // stops it when it shows the error or has handled the player config.
                 StartLoader();
 
                 // The sign-in for the bearer token fills _authResult as a side effect.

@@ -95,8 +95,9 @@ namespace DorreZo.UI.Login
         }
 
         /// <summary>
-        /// Every failure path below shows an error and signs out. Only the general catch stops the
-        /// loader, so the other paths leave the button disabled.
+        /// Every failure path below shows an error and signs out. The general catch stops the
+        /// loader here; on the other paths the login container stops it when it shows the error or
+        /// has handled the player config.
         /// </summary>
         private async void OnAzureB2CLogin(object sender, MouseButtonEventArgs mouseEventArgs)
         {

@@ -216,7 +216,7 @@ namespace DorreZo.UI.Login
         /// <summary>
         /// ContinueWith runs on a pool thread, so all UI and preference work is marshalled back
         /// through the dispatcher. Reading task.Result rethrows a failed call, and the catch below
-        /// logs it.
+        /// logs it and shows the error view.
         /// </summary>
         private async void GetPlayerConfig(string licenseKey, string loginType)
         {
@@ -269,6 +269,7 @@ namespace DorreZo.UI.Login
                     {
                         Trace.WriteLine("Error in GetPlayerConfigsByMachine: " + ex.Message);
                         LogManager.Instance.Log("Error in GetPlayerConfigsByMachine: " + ex.Message, Utils.LogLevel.ERROR);
+                        OnDisplayError("UNBLE_TO_GET_RESPONSE_FROM_OMNISERVER", licenseKey);
                     }
                 });
             }
