@@ -58,7 +58,8 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
             _iMediaPlayState?.OnStarted(_mediaPlayStartTime, Convert.ToDouble(_mediaInfo.Duration), _mediaInfo);
             SchedulePlayNextMediaToPlay();
             // The image joins the tree only when Play runs, so Prepare can load it ahead of time
-            // without showing it.
+            // without showing it; the previous item's image leaves the tree first.
+            ImageViewContainer.Children.Clear();
             ImageViewContainer.Children.Add(_imageView);
             _iMediaPlayState?.OnContentRenderComplete();
         }
@@ -96,10 +97,6 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
                 _playNextMediaDispatcherTimer.Tick -= _playNextMediaEventHandler;
                 _playNextMediaDispatcherTimer.Stop();
                 _playNextMediaEventHandler = null;
-                // After the first close the timer is null, so the null check in
-                // SchedulePlayNextMediaToPlay skips scheduling and later items on this instance
-                // get no timed completion.
-                _playNextMediaDispatcherTimer = null;
             }
         }
 

@@ -21,8 +21,8 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
         private IBaseMedia _iBaseMedia;
 
         /// <summary>
-        /// Fallback timer that ends the item if no end or failure event arrives first. It is set to
-        /// null once closed, so a later schedule on this instance skips the timer block.
+        /// Fallback timer that ends the item if no end or failure event arrives first. It is kept
+        /// when closed, so every item on this instance reuses it.
         /// </summary>
         private DispatcherTimer _playNextMediaDispatcherTimer = new DispatcherTimer();
         private EventHandler _playNextMediaEventHandler;
@@ -153,7 +153,6 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
                 _playNextMediaDispatcherTimer.Tick -= _playNextMediaEventHandler;
                 _playNextMediaDispatcherTimer.Stop();
                 _playNextMediaEventHandler = null;
-                _playNextMediaDispatcherTimer = null;
             }
         }
         #endregion End
@@ -168,7 +167,7 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
         private void PreparePlayer()
         {
             // The file is resolved under the local media folder by its file name; a new element is
-            // created and added for each Prepare.
+            // created for each Prepare and replaces the previous item's element.
             _mediaPlayerElement = new MediaElement
             {
                 Source = new Uri(DorreZo.Utils.PlayerApp.MEDIA_GARVEVIO_FOLDER_PATH + "\\" + _mediaInfo.FileName, UriKind.Absolute)
@@ -180,6 +179,7 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
             _mediaPlayerElement.LoadedBehavior = System.Windows.Controls.MediaState.Manual;
             _mediaPlayerElement.UnloadedBehavior = System.Windows.Controls.MediaState.Manual;
             _mediaPlayerElement.Stretch = System.Windows.Media.Stretch.UniformToFill;
+            VideoContainer.Children.Clear();
             VideoContainer.Children.Add(_mediaPlayerElement);
         }
 

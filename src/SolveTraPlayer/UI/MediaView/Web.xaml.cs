@@ -22,8 +22,7 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
         private IBaseMedia _iBaseMedia;
 
         /// <summary>
-        /// Fallback timer. It is set to null once closed, so later schedules on this instance skip
-        /// the timer block.
+        /// Fallback timer. It is kept once closed, so later schedules on this instance reuse it.
         /// </summary>
         private DispatcherTimer _playNextMediaDispatcherTimer = new DispatcherTimer();
         private EventHandler _playNextMediaEventHandler;
@@ -73,8 +72,10 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
             {
                 _iMediaPlayState.OnStarted(_mediaPlayStartTime, Convert.ToDouble(_mediaInfo.Duration), _mediaInfo);
             }
-            // The browser is added only when Play is called, and Prepare must have run first. A
-            // null browser from a failed InitView would be added as-is.
+            // The browser is added only when Play is called, and Prepare must have run first; the
+            // previous item's browser leaves the tree first. A null browser from a failed InitView
+            // would be added as-is.
+            WebviewContainer.Children.Clear();
             WebviewContainer.Children.Add(_webPage);
             if (_iMediaPlayState != null)
             {
@@ -125,7 +126,6 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
                 _playNextMediaDispatcherTimer.Tick -= _playNextMediaEventHandler;
                 _playNextMediaDispatcherTimer.Stop();
                 _playNextMediaEventHandler = null;
-                _playNextMediaDispatcherTimer = null;
             }
         }
 

@@ -192,7 +192,8 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
                 // ratios differ.
                 _mediaPlayerElement.Stretch = System.Windows.Media.Stretch.UniformToFill;
 
-                //// Add control
+                //// Add control, in place of the previous item's
+                YTContainer.Children.Clear();
                 YTContainer.Children.Add(_mediaPlayerElement);
             }
             catch (Exception ex)
