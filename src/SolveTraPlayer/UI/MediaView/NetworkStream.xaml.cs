@@ -72,14 +72,7 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
         {
             if (_vlcMediaPlayer != null)
             {
-                if (isMute)
-                {
-                    _vlcMediaPlayer.OnMediaPlayerMuted();
-                }
-                else
-                {
-                    _vlcMediaPlayer.OnMediaPlayerUnmuted();
-                }
+                _vlcMediaPlayer.Audio.IsMute = isMute;
             }
 
         }
@@ -95,16 +88,16 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
         {
             try
             {
-                // Disposal only happens in these player states; otherwise nothing is released and
-                // completion is not reported.
-                if (_vlcMediaPlayer != null
-                    && (_vlcMediaPlayer.State == MediaStates.Playing ||
-                        _vlcMediaPlayer.State == MediaStates.Ended ||
-                        _vlcMediaPlayer.State == MediaStates.Error ||
-                        _vlcMediaPlayer.State == MediaStates.Buffering ||
-                        _vlcMediaPlayer.State == MediaStates.Opening))
+                // The player is released in whatever state it is in; the fields are cleared at
+                // once, so a second call does nothing and the release leaves alone a player that
+                // the next item prepares on this view meanwhile.
+                if (_vlcMediaPlayer != null)
                 {
                     OnComplete(isNextMediaToBePlayed);
+                    VlcMediaPlayer vlcMediaPlayer = _vlcMediaPlayer;
+                    VlcControl mediaVLCPlayerElement = _mediaVLCPlayerElement;
+                    _vlcMediaPlayer = null;
+                    _mediaVLCPlayerElement = null;
                     // Release runs off the UI thread so a blocking Stop on a network stream does
                     // not freeze the display.
                     await System.Threading.Tasks.Task.Run(() =>
@@ -113,26 +106,24 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
                         {
                             // Handlers are removed before Stop so the stop cannot feed back into
                             // PlayCompleted.
-                            _vlcMediaPlayer.EndReached -= OnMediaEnded;
-                            _vlcMediaPlayer.EncounteredError -= OnMediaFailed;
-                            _vlcMediaPlayer.Opening -= OnMediaOpening;
-                            _vlcMediaPlayer.Log -= OnLog;
-                            _vlcMediaPlayer.Stop();
-                            _vlcMediaPlayer.GetMedia().Dispose();
-                            _vlcMediaPlayer.Dispose();
-                            _vlcMediaPlayer = null;
-                            if (_mediaVLCPlayerElement != null)
+                            vlcMediaPlayer.EndReached -= OnMediaEnded;
+                            vlcMediaPlayer.EncounteredError -= OnMediaFailed;
+                            vlcMediaPlayer.Opening -= OnMediaOpening;
+                            vlcMediaPlayer.Log -= OnLog;
+                            vlcMediaPlayer.Stop();
+                            vlcMediaPlayer.GetMedia()?.Dispose();
+                            vlcMediaPlayer.Dispose();
+                            if (mediaVLCPlayerElement != null)
                             {
-                                _mediaVLCPlayerElement.SourceProvider.Dispose();
-                                _mediaVLCPlayerElement.Dispose();
-                                _mediaVLCPlayerElement = null;
+                                mediaVLCPlayerElement.SourceProvider.Dispose();
+                                mediaVLCPlayerElement.Dispose();
                             }
                             Application.Current.Dispatcher.Invoke(() =>
                             {
                                 if (VideoContainer != null &&
                                     VideoContainer.Children != null &&
                                     VideoContainer.Children.Count > 0)
-                                    VideoContainer.Children.Clear();
+                                    VideoContainer.Children.Remove(mediaVLCPlayerElement);
                             });
 
                         }
@@ -235,7 +226,12 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
             {
                 Trace.WriteLine(e.Message);
                 LogManager.Instance.Log(e.Message, 1);
-                // A failure while building the player ends the item right away.
+                // A failure while building the player ends the item right away; without a player
+                // Dispose has nothing to release, so completion is reported here.
+                if (_vlcMediaPlayer == null)
+                {
+                    OnComplete(true);
+                }
                 PlayCompleted();
             }
         }

@@ -81,14 +81,7 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
         {
             if (_vlcMediaPlayer != null)
             {
-                if (isMute)
-                {
-                    _vlcMediaPlayer.OnMediaPlayerMuted();
-                }
-                else
-                {
-                    _vlcMediaPlayer.OnMediaPlayerUnmuted();
-                }
+                _vlcMediaPlayer.Audio.IsMute = isMute;
             }
 
         }
@@ -101,23 +94,24 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
         }
 
         /// <summary>
-        /// Only tears down when the player is in one of the listed states; a player still in
-        /// NothingSpecial, Stopped or Paused is left as it is and no completion is reported.
+        /// Tears down the player in whatever state it is in; the fields are cleared at once, so a
+        /// second call does nothing.
         /// </summary>
         private async void Dispose(bool isNextMediaToBePlayed = true)
         {
             try
             {
-                if (_vlcMediaPlayer != null
-                    && (_vlcMediaPlayer.State == MediaStates.Playing ||
-                        _vlcMediaPlayer.State == MediaStates.Ended ||
-                        _vlcMediaPlayer.State == MediaStates.Error ||
-                        _vlcMediaPlayer.State == MediaStates.Buffering ||
-                        _vlcMediaPlayer.State == MediaStates.Opening))
+                if (_vlcMediaPlayer != null)
                 {
                     // Completion is reported before the teardown runs, so the next item can start
                     // while this player is still being released.
                     OnComplete(isNextMediaToBePlayed);
+                    // The teardown works on its own references, so a player that the next item
+                    // prepares on this view meanwhile is left alone.
+                    VlcMediaPlayer vlcMediaPlayer = _vlcMediaPlayer;
+                    VlcControl mediaVLCPlayerElement = _mediaVLCPlayerElement;
+                    _vlcMediaPlayer = null;
+                    _mediaVLCPlayerElement = null;
                     // Stop and Dispose run on a pool thread because stopping libvlc can block;
                     // this lets the dispatcher keep running during the release.
                     await System.Threading.Tasks.Task.Run(() =>
@@ -126,28 +120,26 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
                         {
                             // Handlers are removed before Stop so that stopping does not raise
                             // EndReached or EncounteredError and re-enter PlayCompleted.
-                            _vlcMediaPlayer.EndReached -= OnMediaEnded;
-                            _vlcMediaPlayer.EncounteredError -= OnMediaFailed;
-                            _vlcMediaPlayer.Opening -= OnMediaOpening;
-                            _vlcMediaPlayer.Log -= OnLog;
-                            _vlcMediaPlayer.Stop();
-                            _vlcMediaPlayer.GetMedia().Dispose();
-                            _vlcMediaPlayer.Dispose();
-                            _vlcMediaPlayer = null;
-                            if (_mediaVLCPlayerElement != null)
+                            vlcMediaPlayer.EndReached -= OnMediaEnded;
+                            vlcMediaPlayer.EncounteredError -= OnMediaFailed;
+                            vlcMediaPlayer.Opening -= OnMediaOpening;
+                            vlcMediaPlayer.Log -= OnLog;
+                            vlcMediaPlayer.Stop();
+                            vlcMediaPlayer.GetMedia()?.Dispose();
+                            vlcMediaPlayer.Dispose();
+                            if (mediaVLCPlayerElement != null)
                             {
-                                _mediaVLCPlayerElement.SourceProvider.Dispose();
-                                _mediaVLCPlayerElement.Dispose();
-                                _mediaVLCPlayerElement = null;
+                                mediaVLCPlayerElement.SourceProvider.Dispose();
+                                mediaVLCPlayerElement.Dispose();
                             }
-                            // The child control lives in the visual tree, so clearing the
+                            // The child control lives in the visual tree, so removing it from the
                             // container has to go back through the dispatcher.
                             Application.Current.Dispatcher.Invoke(() =>
                             {
                                 if (VideoContainer != null &&
                                     VideoContainer.Children != null &&
                                     VideoContainer.Children.Count > 0)
-                                    VideoContainer.Children.Clear();
+                                    VideoContainer.Children.Remove(mediaVLCPlayerElement);
                             });
 
                         }
@@ -269,7 +261,11 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
                 Trace.WriteLine(e.Message);
                 LogManager.Instance.Log(e.Message, 1);
                 // On a setup failure the item is ended at once so the schedule does not stall;
-                // Dispose skips the teardown when there is no player.
+                // without a player Dispose has nothing to release, so completion is reported here.
+                if (_vlcMediaPlayer == null)
+                {
+                    OnComplete(true);
+                }
                 PlayCompleted();
             }
         }

@@ -87,15 +87,7 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
         {
             if (_vlcMediaPlayer != null)
             {
-                if (isMute)
-                {
-                    // These calls raise the player's muted and unmuted events.
-                    _vlcMediaPlayer.OnMediaPlayerMuted();
-                }
-                else
-                {
-                    _vlcMediaPlayer.OnMediaPlayerUnmuted();
-                }
+                _vlcMediaPlayer.Audio.IsMute = isMute;
             }
         }
 
@@ -111,21 +103,25 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
 
         /// <summary>
         /// The listener is notified only when isNextMediaToBePlayed is true;
-        /// ICICMediaPlayer.Dispose passes false to release without reporting completion. If the
-        /// player is in any other state, such as stopped or paused, nothing is released and
-        /// OnComplete is not raised.
+        /// ICICMediaPlayer.Dispose passes false to release without reporting completion. The
+        /// player is released in whatever state it is in; the fields are cleared at once, so a
+        /// second call does nothing.
         /// </summary>
         private async void Dispose(bool isNextMediaToBePlayed = true)
         {
             try
             {
-                if (_vlcMediaPlayer != null && (_vlcMediaPlayer.State == MediaStates.Playing || _vlcMediaPlayer.State == MediaStates.Ended
-                                                || _vlcMediaPlayer.State == MediaStates.Error || _vlcMediaPlayer.State == MediaStates.Buffering
-                                                || _vlcMediaPlayer.State == MediaStates.Opening))
+                if (_vlcMediaPlayer != null)
                 {
                     // Completion is raised before the release work, so the listener hears of it
                     // even if the release later throws.
                     OnComplete(isNextMediaToBePlayed);
+                    // The release works on its own references, so a player that the next item
+                    // prepares on this view meanwhile is left alone.
+                    VlcMediaPlayer vlcMediaPlayer = _vlcMediaPlayer;
+                    Vlc.DotNet.Wpf.VlcControl mediaVLCPlayerElement = _mediaVLCPlayerElement;
+                    _vlcMediaPlayer = null;
+                    _mediaVLCPlayerElement = null;
                     // Stop and Dispose run on a worker thread so the UI thread is not blocked.
                     // Because the method is async void, callers return before the release has
                     // finished.
@@ -135,20 +131,18 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
                         {
                             // Handlers are detached before Stop so that stopping cannot raise
                             // EndReached or EncounteredError and start a second completion.
-                            _vlcMediaPlayer.EndReached -= OnMediaEnded;
-                            _vlcMediaPlayer.EncounteredError -= OnMediaFailed;
-                            _vlcMediaPlayer.Opening -= OnMediaOpening;
-                            _vlcMediaPlayer.Log -= OnLog;
-                            _vlcMediaPlayer.Stop();
-                            _vlcMediaPlayer.GetMedia().Dispose();
-                            _vlcMediaPlayer.Dispose();
-                            _vlcMediaPlayer = null;
+                            vlcMediaPlayer.EndReached -= OnMediaEnded;
+                            vlcMediaPlayer.EncounteredError -= OnMediaFailed;
+                            vlcMediaPlayer.Opening -= OnMediaOpening;
+                            vlcMediaPlayer.Log -= OnLog;
+                            vlcMediaPlayer.Stop();
+                            vlcMediaPlayer.GetMedia()?.Dispose();
+                            vlcMediaPlayer.Dispose();
 
-                            if (_mediaVLCPlayerElement != null)
+                            if (mediaVLCPlayerElement != null)
                             {
-                                _mediaVLCPlayerElement.SourceProvider.Dispose();
-                                _mediaVLCPlayerElement.Dispose();
-                                _mediaVLCPlayerElement = null;
+                                mediaVLCPlayerElement.SourceProvider.Dispose();
+                                mediaVLCPlayerElement.Dispose();
                             }
 
                             // Only the removal from the visual tree needs the dispatcher; the
@@ -156,7 +150,7 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
                             Application.Current.Dispatcher.Invoke(() =>
                             {
                                 if (VideoContainer != null && VideoContainer.Children != null && VideoContainer.Children.Count > 0)
-                                    VideoContainer.Children.Clear();
+                                    VideoContainer.Children.Remove(mediaVLCPlayerElement);
                             });
                         }
                         catch (Exception ex)
@@ -217,7 +211,7 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
         }
 
         /// <summary>
-        /// Unlike the Video view, the timer is kept, so a later Play on the singleton can reuse it.
+        /// The timer is kept, so a later Play on the singleton can reuse it.
         /// </summary>
         private void ClosePlayNextMediaToPlayDispatcherIfAny()
         {
@@ -265,9 +259,12 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
             {
                 Trace.WriteLine(ex.Message);
                 LogManager.Instance.Log(ex.Message);
-                // If setup fails, completion still goes through Dispose. It only reports
-                // OnComplete when a player exists in an active state; otherwise nothing is
-                // reported.
+                // If setup fails, completion goes through Dispose, which releases a created
+                // player; without a player there is nothing to release, so it is reported here.
+                if (_vlcMediaPlayer == null)
+                {
+                    OnComplete(true);
+                }
                 PlayCompleted();
             }
         }
