@@ -96,7 +96,7 @@ namespace DorreZo.SolveTraPlayer.UI
 
         /// <summary>
         /// Entry point for a (re)start. Does nothing while an item is playing, so a refresh during
-        /// playback waits for OnComplete.
+        /// playback waits for OnComplete; a clear asked for meanwhile is kept for the next fill.
         /// </summary>
         public void CheckMediaPlan(bool isClearMediaQueue=false)
         {
@@ -105,6 +105,8 @@ namespace DorreZo.SolveTraPlayer.UI
             if (IsReallyPlaying())
             {
                 Trace.WriteLine("SolveTra :: Is playing...");
+                if (isClearMediaQueue)
+                    _isRefreshList = true;
                 return;
             }
 
@@ -417,8 +419,9 @@ namespace DorreZo.SolveTraPlayer.UI
             
             _solveTraPlayerSettings.CurrentMediaInfo = _mediaInfo;
 
-            // Only the video, network-stream and ISM/DB views set _solvetraMediaPlayer; for the other
-            // types it keeps the previous value, and Dispose relies on that field.
+            // Only the video, network-stream and ISM/DB views are an ICICMediaPlayer; for the other
+            // types _solvetraMediaPlayer is cleared after the switch, and Dispose relies on that
+            // field.
             switch (mediaType)
             {
                 case MediaInfo.MediaType.VIDEO:
@@ -473,7 +476,14 @@ namespace DorreZo.SolveTraPlayer.UI
                     }
                     return;
             }
+            // The DRM and PDF views cannot play an item, so it is skipped like an unknown type.
+            if (this._iMediaPlayer == null)
+            {
+                playNextMediaR(TimeSpan.FromMilliseconds(100));
+                return;
+            }
             _solveTraPlayerSettings.CurrentMediaInfo = _mediaInfo;
+            this._solvetraMediaPlayer = this._mediaViewControl as ICICMediaPlayer;
             _playNextMediaCounter = 0;
 
             // Subscriptions have to be in place before Prepare and Play so start and completion
@@ -658,6 +668,10 @@ namespace DorreZo.SolveTraPlayer.UI
                 {
                     _isSolveTraPlayerGoingToBeClosed = true;
                     _solvetraMediaPlayer.Dispose();
+                }
+                else
+                {
+                    _iMediaPlayer?.Dispose();
                 }
 
                 SolveTraPlayerContainer.Children.Clear();
