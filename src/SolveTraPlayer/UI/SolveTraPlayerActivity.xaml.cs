@@ -669,9 +669,10 @@ namespace DorreZo.SolveTraPlayer.UI
                     _isSolveTraPlayerGoingToBeClosed = true;
                     _solvetraMediaPlayer.Dispose();
                 }
-                else
+                else if (_iMediaPlayer != null)
                 {
-                    _iMediaPlayer?.Dispose();
+                    _isSolveTraPlayerGoingToBeClosed = true;
+                    _iMediaPlayer.Dispose();
                 }
 
                 SolveTraPlayerContainer.Children.Clear();
