@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Vlc.DotNet.Core;
-using Vlc.DotNet.Core.Interops.Signatures;
 using Vlc.DotNet.Wpf;
 
 namespace DorreZo.SolveTraPlayer.UI.MediaView

@@ -12,7 +12,6 @@ using DorreZo.Manager;
 using DorreZo.Models.ResponseData;
 using DorreZo.Utils;
 using Vlc.DotNet.Core;
-using Vlc.DotNet.Core.Interops.Signatures;
 
 namespace DorreZo.SolveTraPlayer.UI.MediaView
 {
