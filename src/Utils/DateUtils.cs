@@ -64,10 +64,8 @@ namespace DorreZo.Utils
         /// <returns></returns>
         public static bool IsCurrentDayGreaterThanDaysAfter(long millis, long daysAfter)
         {
-            // The DateTime(long) constructor reads the value as ticks (100 ns units since year 1),
-            // not Unix milliseconds. Passing a Timestamp() result here would give a date early in
-            // year 1.
-            var dateTime = new DateTime(millis);
+            // millis is a Timestamp() value: milliseconds since 1970-01-01 on the local clock.
+            var dateTime = new DateTime(1970, 1, 1, 0, 0, 0).AddMilliseconds(millis);
             dateTime = dateTime.AddDays(daysAfter);
             if (Timestamp(dateTime) < Timestamp(DateTime.Now)) return true;
             else return false;
@@ -81,9 +79,7 @@ namespace DorreZo.Utils
         /// <returns></returns>
         public static long DetDatetimeDifference(DateTime dateOne, DateTime dateTwo)
         {
-            // Both timestamps are already in milliseconds, so multiplying by 1000 scales the
-            // result by another thousand. Example: a 2 s gap returns 2,000,000.
-            return Math.Abs(Timestamp(dateOne) - Timestamp(dateTwo)) * 1000;
+            return Math.Abs(Timestamp(dateOne) - Timestamp(dateTwo));
         }
         #endregion =============================== Global time ===========================
 
@@ -107,11 +103,9 @@ namespace DorreZo.Utils
         /// <returns></returns>
         public static bool IsTomorrow(DateTime date)
         {
-            // True when date is yesterday, i.e. today is the day after date, despite the method
-            // name.
             var today = DateTime.Now.Date;
-            var tomorrow = date.AddDays(1).Date;
-            return tomorrow == today;
+            var tomorrow = today.AddDays(1);
+            return date.Date == tomorrow;
         }
 
         /// <summary>

@@ -32,6 +32,17 @@ namespace DorreZo.Tests
         }
 
         [Fact]
+        public void DateHelpersReadTimestampsAndDaysAsNamed()
+        {
+            DateTime now = DateTime.Now;
+            Assert.Equal(2000, DateUtils.DetDatetimeDifference(now, now.AddSeconds(2)));
+            Assert.True(DateUtils.IsTomorrow(now.AddDays(1)));
+            Assert.False(DateUtils.IsTomorrow(now.AddDays(-1)));
+            Assert.False(DateUtils.IsCurrentDayGreaterThanDaysAfter(DateUtils.Timestamp(now.AddDays(-1)), 2));
+            Assert.True(DateUtils.IsCurrentDayGreaterThanDaysAfter(DateUtils.Timestamp(now.AddDays(-3)), 2));
+        }
+
+        [Fact]
         public void IsoDurationParsesToCentiseconds()
         {
             Assert.Equal(8460000m, DateUtils.ISODurationToCentisec("PT23H30M"));
