@@ -117,7 +117,7 @@ namespace DorreZo.Utils
             {
                 _locAddr = string.Format("{0} {1} {2} {3} {4} {5}",
                     !string.IsNullOrEmpty(MachineLocation.From.ToString()) ? MachineLocation.From.ToString() : "",
-                    (MachineLocation.To.Equals(MachineLocation.From) && !string.IsNullOrEmpty(MachineLocation.To.ToString())) ? "- " + MachineLocation.To + " " : "",
+                    (!MachineLocation.To.Equals(MachineLocation.From) && !string.IsNullOrEmpty(MachineLocation.To.ToString())) ? "- " + MachineLocation.To + " " : "",
                     !string.IsNullOrEmpty(MachineLocation.Address) ? MachineLocation.Address : "",
                     MachineLocation.City, MachineLocation.Zip, MachineLocation.Country);
             }
@@ -203,11 +203,19 @@ namespace DorreZo.Utils
         }
 
         /// <summary>
-        /// async void: callers cannot await completion or catch its exceptions.
+        /// async void: callers cannot await completion; failures are logged only.
         /// </summary>
         public static async void SaveMachineAttribute(int attributeID, string attributeValue)
         {
-            await WcfClient.Instance.SaveMachineAttribute(MachineLocalPreferenceManager.Instance.AuthToken, MachineLocalPreferenceManager.Instance.MachineName, attributeID, attributeValue);
+            try
+            {
+                await WcfClient.Instance.SaveMachineAttribute(MachineLocalPreferenceManager.Instance.AuthToken, MachineLocalPreferenceManager.Instance.MachineName, attributeID, attributeValue);
+            }
+            catch (Exception exp)
+            {
+                Trace.WriteLine("SaveMachineAttribute:: Error in saving machine attribute " + exp.Message);
+                LogManager.Instance.Log("SaveMachineAttribute:: Error in saving machine attribute " + exp.Message, Android.Util.LogPriority.Error);
+            }
         }
 
         /// <summary>
@@ -265,9 +273,17 @@ namespace DorreZo.Utils
                 LogManager.Instance.Log("Error in converting bitmao to base 64 " + exp.Message, Android.Util.LogPriority.Error);
 
                 // Any failure still produces a heartbeat without an image, so the back office
-                // keeps hearing from the machine.
+                // keeps hearing from the machine; if that fails too, it is logged only.
                 MachineLocalPreferenceManager.Instance.LastHeartbeat = DateTime.Now;
-                await WcfClient.Instance.SendOMHeartBeatScreen(MachineLocalPreferenceManager.Instance.MachineName, null);
+                try
+                {
+                    await WcfClient.Instance.SendOMHeartBeatScreen(MachineLocalPreferenceManager.Instance.MachineName, null);
+                }
+                catch (Exception e)
+                {
+                    Trace.WriteLine("Error in sending heartbeat " + e.Message);
+                    LogManager.Instance.Log("Error in sending heartbeat " + e.Message, Android.Util.LogPriority.Error);
+                }
             }
         }
 

@@ -43,5 +43,18 @@ namespace DorreZo.Tests
             Assert.Equal(10013, (int)body["AttributeTypeID"]);
             Assert.Equal("0", (string)body["AttributeValue"]);
         }
+
+        [Fact]
+        public void MachineAttributeThatTheServerFailsToSaveIsLogged()
+        {
+            Reply("db_machineattributesave", "{\"DB_MachineAttributeSaveResult\": null}");
+            var context = new RecordingSyncContext();
+
+            context.Run(() => Utility.SaveMachineAttribute((int)MachineAttribute.MachineAttributeID.SLEEP_STATUS, "0"));
+
+            WaitUntil(() => context.IsIdle);
+            Assert.NotEmpty(Sent("db_machineattributesave"));
+            Assert.Empty(context.Thrown);
+        }
     }
 }
