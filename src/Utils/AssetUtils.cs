@@ -238,15 +238,14 @@ namespace DorreZo.Utils
         }
 
         /// <summary>
-        /// Monitor data is read on the UI thread through BeginInvoke, which does not wait.
-        /// GetAssetInfo can return before Monitors is set, so callers may see it null. Nothing is
-        /// queued when AppRootContainer.Instance is null.
+        /// Monitor data is read on the UI thread, and the caller waits for it. Monitors stays null
+        /// when AppRootContainer.Instance is null.
         /// </summary>
         private static void FillMonitorsInfo(Asset machineAssetDTO)
         {
             if (AppRootContainer.Instance != null)
             {
-                Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
                     machineAssetDTO.Monitors = MachineUtils.GetMonitors();
                 }));

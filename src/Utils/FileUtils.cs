@@ -69,8 +69,8 @@ namespace DorreZo.Utils
 
         public DirectoryInfo AppStorageDirectory => _appStorageDirectory;
         /// <summary>
-        /// One drive is used as is; with several, D:\ is preferred and C:\ is the fallback even if
-        /// C:\ is not listed; no drives yields null.
+        /// One drive is used as is; with several, D:\ is preferred when it is ready and not an
+        /// optical drive, and C:\ is the fallback even if C:\ is not listed; no drives yields null.
         /// </summary>
         private DirectoryInfo GetInternalStorageFolder()
         {
@@ -90,7 +90,8 @@ namespace DorreZo.Utils
                 internalStorage = null;
                 foreach (var d in rootDirs)
                 {
-                    if (d.Name.Equals(D_DRIVE, StringComparison.OrdinalIgnoreCase))
+                    var drive = new DriveInfo(d.FullName);
+                    if (d.Name.Equals(D_DRIVE, StringComparison.OrdinalIgnoreCase) && drive.IsReady && drive.DriveType != DriveType.CDRom)
                     {
                         internalStorage = d;
                         break;

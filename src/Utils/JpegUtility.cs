@@ -154,9 +154,7 @@ namespace DorreZo.Utils
     /// <param name="quality">quality percentage as a whole number between 0 and 100</param>
     public static void SaveJpeg(string path, string sourceFile, int quality)
     {
-			// The source bitmap is never disposed, so the source file can stay locked after this
-			// returns.
-			Bitmap image = new Bitmap(sourceFile);
+			using Bitmap image = new Bitmap(sourceFile);
 
 			if (quality < 0 || quality > 100)
 			{
