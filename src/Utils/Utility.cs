@@ -117,7 +117,7 @@ namespace DorreZo.Utils
             {
                 _locAddr = string.Format("{0} {1} {2} {3} {4} {5}",
                     !string.IsNullOrEmpty(MachineLocation.From.ToString()) ? MachineLocation.From.ToString() : "",
-                    (!MachineLocation.To.Equals(MachineLocation.From) && !string.IsNullOrEmpty(MachineLocation.To.ToString())) ? "- " + MachineLocation.To + " " : "",
+                    (!MachineLocation.To.Equals(MachineLocation.From) && !string.IsNullOrEmpty(MachineLocation.From) && !string.IsNullOrEmpty(MachineLocation.To.ToString())) ? "- " + MachineLocation.To + " " : "",
                     !string.IsNullOrEmpty(MachineLocation.Address) ? MachineLocation.Address : "",
                     MachineLocation.City, MachineLocation.Zip, MachineLocation.Country);
             }
