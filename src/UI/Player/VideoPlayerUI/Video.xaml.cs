@@ -16,9 +16,9 @@ namespace DorreZo.UI.Player.VideoPlayerUI
     public partial class Video : UserControl, IMediaPlayer
     {
         /// <summary>
-        /// The timer is created once per instance; ClosePlayNextMediaToPlayDispatcherIfAny sets it
-        /// to null, after which SchedulePlayNextMediaToPlay skips arming it, so only the first clip
-        /// played by this instance gets a backup end.
+        /// The timer is created once per instance and kept; ClosePlayNextMediaToPlayDispatcherIfAny
+        /// only stops it and detaches the handler, so every clip played by this instance gets a
+        /// backup end.
         /// </summary>
         private DispatcherTimer _playNextMediaDispatcherTimer = new DispatcherTimer();
 
@@ -156,7 +156,6 @@ namespace DorreZo.UI.Player.VideoPlayerUI
                 _playNextMediaDispatcherTimer.Tick -= _playNextMediaEventHandler;
                 _playNextMediaDispatcherTimer.Stop();
                 _playNextMediaEventHandler = null;
-                _playNextMediaDispatcherTimer = null;
             }
         }
 

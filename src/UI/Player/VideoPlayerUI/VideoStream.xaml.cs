@@ -206,7 +206,6 @@ namespace DorreZo.UI.Player.VideoPlayerUI
                 _playNextMediaDispatcherTimer.Tick -= _playNextMediaEventHandler;
                 _playNextMediaDispatcherTimer.Stop();
                 _playNextMediaEventHandler = null;
-                _playNextMediaDispatcherTimer = null;
             }
         }
 

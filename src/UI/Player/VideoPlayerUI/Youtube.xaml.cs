@@ -25,8 +25,8 @@ namespace DorreZo.UI.Player.VideoPlayerUI
         private IBaseMedia _iBaseMedia;
         private EventHandler _playNextMediaEventHandler;
         /// <summary>
-        /// Created once per instance; closing the timer clears it to null, so a later schedule on
-        /// this instance never starts a timer.
+        /// Created once per instance and kept; closing the timer only stops it and detaches the
+        /// handler, so every schedule on this instance starts it again.
         /// </summary>
         private DispatcherTimer _playNextMediaDispatcherTimer = new DispatcherTimer();
 
@@ -140,8 +140,6 @@ namespace DorreZo.UI.Player.VideoPlayerUI
                 _playNextMediaDispatcherTimer.Tick -= _playNextMediaEventHandler;
                 _playNextMediaDispatcherTimer.Stop();
                 _playNextMediaEventHandler = null;
-                // The timer is dropped after the first close, which makes later calls here no-ops.
-                _playNextMediaDispatcherTimer = null;
             }
         }
 
