@@ -84,11 +84,11 @@ namespace DorreZo.UI.Player.VideoPlayerUI
             {
                 if (isMute)
                 {
-                    _vlcMediaPlayer.OnMediaPlayerMuted();
+                    _vlcMediaPlayer.Audio.IsMute = isMute;
                 }
                 else
                 {
-                    _vlcMediaPlayer.OnMediaPlayerUnmuted();
+                    _vlcMediaPlayer.Audio.IsMute = isMute;
                 }
             }
         }
@@ -116,6 +116,13 @@ namespace DorreZo.UI.Player.VideoPlayerUI
                     // the scheduler is told before the native player is released and does not wait
                     // for it.
                     OnComplete();
+                    // The old player and control are taken off the fields here on the UI thread,
+                    // so a second Dispose call finds no player and does nothing, and the release
+                    // below never touches a player prepared for the next stream meanwhile.
+                    var vlcMediaPlayer = _vlcMediaPlayer;
+                    var mediaVLCPlayerElement = _mediaVLCPlayerElement;
+                    _vlcMediaPlayer = null;
+                    _mediaVLCPlayerElement = null;
                     // Native stop and release run off the UI thread; the method is async void, so
                     // callers return before release finishes and exceptions inside are only
                     // logged.
@@ -125,28 +132,25 @@ namespace DorreZo.UI.Player.VideoPlayerUI
                         {
                             // Handlers are removed before Stop so the stop itself cannot raise
                             // EndReached or EncounteredError and re-enter PlayCompleted.
-                            _vlcMediaPlayer.EndReached -= OnMediaEnded;
-                            _vlcMediaPlayer.EncounteredError -= OnMediaFailed;
-                            _vlcMediaPlayer.Opening -= OnMediaOpening;
-                            _vlcMediaPlayer.Log -= OnLog;
-                            _vlcMediaPlayer.Stop();
-                            _vlcMediaPlayer.GetMedia().Dispose();
-                            _vlcMediaPlayer.Dispose();
-                            // Cleared so a second Dispose call finds no player and does nothing.
-                            _vlcMediaPlayer = null;
-                            if (_mediaVLCPlayerElement != null)
+                            vlcMediaPlayer.EndReached -= OnMediaEnded;
+                            vlcMediaPlayer.EncounteredError -= OnMediaFailed;
+                            vlcMediaPlayer.Opening -= OnMediaOpening;
+                            vlcMediaPlayer.Log -= OnLog;
+                            vlcMediaPlayer.Stop();
+                            vlcMediaPlayer.GetMedia().Dispose();
+                            vlcMediaPlayer.Dispose();
+                            if (mediaVLCPlayerElement != null)
                             {
-                                _mediaVLCPlayerElement.SourceProvider.Dispose();
-                                _mediaVLCPlayerElement.Dispose();
-                                _mediaVLCPlayerElement = null;
+                                mediaVLCPlayerElement.SourceProvider.Dispose();
+                                mediaVLCPlayerElement.Dispose();
                             }
 
                             // Children of the container can only be changed on the UI thread, so
-                            // the clear is marshalled back.
+                            // the removal of the old control is marshalled back.
                             Application.Current.Dispatcher.Invoke(new Action(() =>
                             {
                                 if (VideoContainer != null && VideoContainer.Children != null && VideoContainer.Children.Count > 0)
-                                    VideoContainer.Children.Clear();
+                                    VideoContainer.Children.Remove(mediaVLCPlayerElement);
                             }));
                         }
                         catch (Exception ex)
@@ -247,9 +251,10 @@ namespace DorreZo.UI.Player.VideoPlayerUI
             {
                 Trace.WriteLine(ex.Message);
                 LogManager.Instance.Log("PrepareVLCPlayer: " + ex.Message);
-                // On a failed setup PlayCompleted still runs, but Dispose sees no usable player
-                // state, so no OnComplete may reach the scheduler.
+                // On a failed setup Dispose sees no usable player state and reports nothing, so
+                // the completion is reported here.
                 PlayCompleted();
+                OnComplete();
             }
         }
 
