@@ -71,7 +71,8 @@ namespace DorreZo.UI.Player.VideoPlayerUI
             // Playback advances on IBaseMedia's timer after the item's duration. This class does
             // not use its own timer.
             SchedulePlayNextMediaToPlay();
-            // Each call adds a new Image, and this class never clears ImageViewContainer.
+            // The container holds only the image being played.
+            ImageViewContainer.Children.Clear();
             ImageViewContainer.Children.Add(_imageView);
             if (_iMediaPlayState is not null)
             {

@@ -178,6 +178,7 @@ namespace DorreZo.UI.Player.VideoPlayerUI
             _mediaPlayerElement.LoadedBehavior = System.Windows.Controls.MediaState.Manual;
             _mediaPlayerElement.UnloadedBehavior = System.Windows.Controls.MediaState.Manual;
             _mediaPlayerElement.Stretch = System.Windows.Media.Stretch.UniformToFill;
+            VideoContainer.Children.Clear();
             VideoContainer.Children.Add(_mediaPlayerElement);
         }
 

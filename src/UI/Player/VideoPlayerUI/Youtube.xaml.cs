@@ -163,6 +163,7 @@ namespace DorreZo.UI.Player.VideoPlayerUI
                 _mediaPlayerElement.MediaFailed += OnMediaFailed;
                 _mediaPlayerElement.MediaOpened += OnMediaOpened;
                 _mediaPlayerElement.Stretch = Stretch.UniformToFill;
+                YTContainer.Children.Clear();
                 YTContainer.Children.Add(_mediaPlayerElement);
             }
             catch (Exception e)
