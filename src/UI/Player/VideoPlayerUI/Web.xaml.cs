@@ -28,12 +28,12 @@ namespace DorreZo.UI.Player.VideoPlayerUI
         private DateTime _mediaPlayStartTime;
         /// <summary>
         /// Created fresh in each Prepare and released in Dispose; Play adds it to the container, so
-        /// Prepare must run first.
+        /// Prepare must run first. Prepare takes the last item's browser off the container.
         /// </summary>
         private ChromiumWebBrowser _webPage;
         /// <summary>
-        /// Limits the forced reload to one per instance, because the reload raises FrameLoadEnd
-        /// again and would otherwise loop.
+        /// Limits the forced reload to one per item, because the reload raises FrameLoadEnd
+        /// again and would otherwise loop; Prepare resets it.
         /// </summary>
         private bool _isWebPageReLoaded;
 
@@ -54,6 +54,8 @@ namespace DorreZo.UI.Player.VideoPlayerUI
             try
             {
                 _mediaInfo = mediaInfo;
+                _isWebPageReLoaded = false;
+                WebviewContainer.Children.Clear();
                 InitView();
             }
             catch (Exception e)
