@@ -32,6 +32,12 @@ namespace DorreZo.UI.Player.VideoPlayerUI
 
         private DateTime _mediaPlayStartTime;
 
+        /// <summary>
+        /// SetMute comes while the stream address is still being looked up, before the element
+        /// exists, so the state is kept and given to the element when it is made.
+        /// </summary>
+        private bool _isMute;
+
         private static Youtube _intance;
         public static Youtube Instance => _intance ?? (_intance = new Youtube());
 
@@ -65,6 +71,7 @@ namespace DorreZo.UI.Player.VideoPlayerUI
         /// <param name="isMute"></param>
         public void SetMute(bool isMute)
         {
+            _isMute = isMute;
             if (_mediaPlayerElement == null) return;
             if (isMute)
             {
@@ -157,7 +164,8 @@ namespace DorreZo.UI.Player.VideoPlayerUI
             {
                 _mediaPlayerElement = new MediaElement
                 {
-                    Source = await GetYoutubeUri(_mediaInfo.GetYouTubeVideoId())
+                    Source = await GetYoutubeUri(_mediaInfo.GetYouTubeVideoId()),
+                    IsMuted = _isMute
                 };
                 _mediaPlayerElement.MediaEnded += OnMediaEnded;
                 _mediaPlayerElement.MediaFailed += OnMediaFailed;
