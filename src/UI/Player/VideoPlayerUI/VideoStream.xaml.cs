@@ -103,14 +103,8 @@ namespace DorreZo.UI.Player.VideoPlayerUI
         {
             try
             {
-                // Only these states trigger release and the completion callback; a player that is
-                // Stopped, Paused or NothingSpecial is left as is and no OnComplete is raised.
-                if (_vlcMediaPlayer != null
-                && (_vlcMediaPlayer.State == Vlc.DotNet.Core.Interops.Signatures.MediaStates.Buffering ||
-                _vlcMediaPlayer.State == Vlc.DotNet.Core.Interops.Signatures.MediaStates.Opening ||
-                _vlcMediaPlayer.State == Vlc.DotNet.Core.Interops.Signatures.MediaStates.Playing ||
-                _vlcMediaPlayer.State == Vlc.DotNet.Core.Interops.Signatures.MediaStates.Ended ||
-                _vlcMediaPlayer.State == Vlc.DotNet.Core.Interops.Signatures.MediaStates.Error))
+                // The player is released and completion raised in whatever state it is in.
+                if (_vlcMediaPlayer != null)
                 {
                     // Completion is queued to the thread pool and then back to the dispatcher, so
                     // the scheduler is told before the native player is released and does not wait
@@ -137,7 +131,7 @@ namespace DorreZo.UI.Player.VideoPlayerUI
                             vlcMediaPlayer.Opening -= OnMediaOpening;
                             vlcMediaPlayer.Log -= OnLog;
                             vlcMediaPlayer.Stop();
-                            vlcMediaPlayer.GetMedia().Dispose();
+                            vlcMediaPlayer.GetMedia()?.Dispose();
                             vlcMediaPlayer.Dispose();
                             if (mediaVLCPlayerElement != null)
                             {
@@ -251,10 +245,10 @@ namespace DorreZo.UI.Player.VideoPlayerUI
             {
                 Trace.WriteLine(ex.Message);
                 LogManager.Instance.Log("PrepareVLCPlayer: " + ex.Message);
-                // On a failed setup Dispose sees no usable player state and reports nothing, so
-                // the completion is reported here.
+                // Without a player Dispose has nothing to release, so completion is reported here.
+                if (_vlcMediaPlayer == null)
+                    OnComplete();
                 PlayCompleted();
-                OnComplete();
             }
         }
 
