@@ -111,7 +111,8 @@ namespace DorreZo.DownloadClient
             try
             {
                 // Set before any work so that progress events arriving during the move are
-                // ignored. It is cleared only on the success path when a listener is subscribed.
+                // ignored. It is cleared before the listener hears of a completed file, and on
+                // every path once this handler ends.
                 _isFileBeingRenamed = true;
                 if (e != null && e.UserState != null && e.UserState is MediaInfo)
                 {
@@ -132,9 +133,9 @@ namespace DorreZo.DownloadClient
                     }
 
                     FileInfo fiDownloadedMediaFileToBeRenamed = new FileInfo(mediaFilePath + ".tmp");
-                    // A missing .tmp file, for example after a cancelled or failed transfer, is
-                    // reported as an error so the listener can retry.
-                    if (fiDownloadedMediaFileToBeRenamed != null && fiDownloadedMediaFileToBeRenamed.Exists)
+                    // A failed or cancelled transfer, whose .tmp file may be partial, and a missing
+                    // .tmp file are reported as an error so the listener can retry.
+                    if (e.Error == null && !e.Cancelled && fiDownloadedMediaFileToBeRenamed != null && fiDownloadedMediaFileToBeRenamed.Exists)
                     {
                         try
                         {
@@ -167,8 +168,8 @@ namespace DorreZo.DownloadClient
                     }
                     else
                     {
-                        Trace.WriteLine("Media_OnDownloadCompleted::Downloaded temp file does not exist");
-                        LogManager.Instance.Log("Media_OnDownloadCompleted::Downloaded temp file does not exist", 1);
+                        Trace.WriteLine("Media_OnDownloadCompleted::Download failed or temp file does not exist");
+                        LogManager.Instance.Log("Media_OnDownloadCompleted::Download failed or temp file does not exist", 1);
                         this.DisposeWebClient();
                         //To retry the download again
                         if (this._iDownload != null)
@@ -190,6 +191,10 @@ namespace DorreZo.DownloadClient
                     // type; the listener receives that null.
                     this._iDownload.OnDownloadError(e.UserState as MediaInfo);
                 }
+            }
+            finally
+            {
+                _isFileBeingRenamed = false;
             }
         }
 

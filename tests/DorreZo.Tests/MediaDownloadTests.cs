@@ -1,7 +1,10 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using DorreZo.DownloadClient;
+using DorreZo.Listener;
 using DorreZo.Manager;
 using DorreZo.Models.ResponseData;
 using DorreZo.Service;
@@ -44,6 +47,55 @@ namespace DorreZo.Tests
             JObject report = JObject.Parse(Sent(StatusTemplate)[0].Body);
             Assert.Equal(4711d, (double)report["authToken"]);
             Assert.Equal(new[] { 5, 31, 7, 8, 9 }, new[] { "MediaID", "MachineApplicationID", "ChannelID", "MediaBlockID", "PlayblockID" }.Select(k => (int)report["mediaFileStatusDTO"][k]));
+        }
+
+        /// <summary>Keeps what the downloader tells its listener, in order.</summary>
+        private sealed class Listener : IDownload
+        {
+            public readonly List<string> Events = new List<string>();
+            public void OnDownloadStarted(MediaInfo mediaInfo) { }
+            public void OnDownloadProgress(DownloadProgressChangedEventArgs progress, MediaInfo mediaInfo) { lock (Events) Events.Add("progress " + mediaInfo.FileName); }
+            public void OnDownloadComepleted(MediaInfo mediaInfo) { lock (Events) Events.Add("completed " + mediaInfo.FileName); }
+            public void OnDownloadError(MediaInfo mediaInfo) { lock (Events) Events.Add("error " + mediaInfo.FileName); }
+        }
+
+        [Fact]
+        public void MediaMissingOnTheServerIsAnErrorAndIsNotSaved()
+        {
+            var listener = new Listener();
+            Downloader.Instance.SubscribeDownloader(listener);
+
+            Downloader.Instance.StartDownload(_item);
+
+            WaitUntil(() => listener.Events.Count > 0);
+            Thread.Sleep(500);
+            Assert.Equal(new[] { "error clip.mp4" }, listener.Events);
+            Assert.False(File.Exists(Path.Combine(FileUtils.Instance.MediaDirectory.FullName, "clip.mp4")));
+        }
+
+        [Fact]
+        public void AFailedCompletionDoesNotSilenceTheNextDownloadsProgress()
+        {
+            // A folder at the final name makes moving the downloaded file into place fail.
+            string blocked = Path.Combine(FileUtils.Instance.MediaDirectory.FullName, "blocked.mp4");
+            Directory.CreateDirectory(blocked);
+            File.WriteAllBytes(Path.Combine(DataFolder, "media", "5"), new byte[] { 1, 2, 3, 4 });
+            File.WriteAllBytes(Path.Combine(DataFolder, "media", "6"), new byte[4000]);
+            var listener = new Listener();
+            Downloader.Instance.SubscribeDownloader(listener);
+            try
+            {
+                Downloader.Instance.StartDownload(new MediaInfo { MediaID = 5, FileName = "blocked.mp4", FileSize = 4 });
+                WaitUntil(() => listener.Events.Contains("error blocked.mp4"));
+                Downloader.Instance.StartDownload(new MediaInfo { MediaID = 6, FileName = "next.mp4", FileSize = 4000 });
+                WaitUntil(() => listener.Events.Contains("completed next.mp4"));
+            }
+            finally
+            {
+                Directory.Delete(blocked, true);
+            }
+
+            Assert.Contains("progress next.mp4", listener.Events);
         }
 
         [Fact]
