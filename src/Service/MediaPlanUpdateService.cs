@@ -128,6 +128,10 @@ namespace DorreZo.Service
                         // prConfigs[0] is never read and the stored config is deleted.
                         if (playerConfigList.Count > 0)
                         {
+                            // A failed request comes back as a list whose first item starts with
+                            // "Error"; the stored config is kept then.
+                            if (((Newtonsoft.Json.Linq.JProperty)((Newtonsoft.Json.Linq.JContainer)playerConfigList[0]).First).Name == "Error")
+                                return;
 
                             PlayerConfig newPlayerConfig = prConfigs[0];
                             PlayerConfig oldPlayerConfig = FileUtils.Instance.GetPlayerConfig();

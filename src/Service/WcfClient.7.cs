@@ -17,10 +17,8 @@ namespace DorreZo.Service
             // The anonymous object's property names become the request's field names, so renaming
             // them changes what the server receives.
             dynamic param = new { authToken = authToken, mediaFileStatusDTO = mediaFileStatusDTO };
-            // The POST result is discarded, so this always reports true once the request
-            // completes; only an exception from MakePostRequest surfaces a failure.
-            await MakePostRequest("db_reportmediafilestatus", param);
-            return true;
+            JsonObject callResult = await MakePostRequest("db_reportmediafilestatus", param);
+            return (callResult != null && !callResult.ContainsKey("IsError"));
         }
 
         public async Task<bool> ReportMediaFilePlayedStatusList(double authToken, List<MediaFileStatus> mediaFileStatusDTOs)
@@ -28,10 +26,10 @@ namespace DorreZo.Service
             Trace.WriteLine("ReportMediaFilePlayedStatusList invoked");
             LogManager.Instance.Log("ReportMediaFilePlayedStatusList invoked", 1);
             dynamic param = new { authToken = authToken, mediaFileStatusDTOs = mediaFileStatusDTOs };
-            // Success means MakePostRequest returned a non-null JsonObject; an empty list is still
-            // sent as-is.
+            // Success means MakePostRequest returned a JsonObject without IsError; an empty list is
+            // still sent as-is.
             JsonObject callResult = await MakePostRequest("db_reportmediafileplaystatus", param);
-            return (callResult != null);
+            return (callResult != null && !callResult.ContainsKey("IsError"));
         }
 
         public async Task<bool> ReportMediaPlanFilesStatus(int machineApplicationId, bool active, int totalFiles, int missingFiles)
@@ -42,7 +40,7 @@ namespace DorreZo.Service
             // non-negative.
             dynamic param = new { machineApplicationId = machineApplicationId, active = active, totalFiles = totalFiles, missingFiles = missingFiles };
             JsonObject callResult = await MakePostRequest("db_reportmediaplanfilesstatus", param);
-            return (callResult != null);
+            return (callResult != null && !callResult.ContainsKey("IsError"));
         }
 
         /// <summary>

@@ -59,7 +59,8 @@ namespace DorreZo.Service
         /// Central POST path for every operation: the server routes on the "db-uri-template"
         /// header, not on the URL, so every call posts to the same base address. A transport
         /// failure or an exception in parsing is logged and turned into {'IsError': true} instead
-        /// of being thrown, so callers that index a specific key get no value for it.
+        /// of being thrown, as is a non-success status in the default mode, so callers that index
+        /// a specific key get no value for it.
         /// </summary>
         private async Task<JsonObject> MakePostRequest(string uriTemplate, object body = null, bool isOnlySuccessStatusCodeReturn = false)
         {
@@ -95,15 +96,18 @@ namespace DorreZo.Service
 
                     string resultString = null;
 
-                    // In the default mode a non-success status leaves resultString empty.
-                    // Deserializing "" gives null, so a caller that indexes the response then hits
-                    // a null reference.
+                    // In the default mode a non-success status gives the same {'IsError': true}
+                    // as a failed request, which every caller checks for.
                     if (!isOnlySuccessStatusCodeReturn)
                     {
                         if (response.IsSuccessStatusCode)
                         {
 
                             resultString = await response.Content.ReadAsStringAsync();
+                        }
+                        else
+                        {
+                            resultString = "{'IsError': true}";
                         }
 
                         if (resultString == null)
@@ -142,8 +146,9 @@ namespace DorreZo.Service
 
         /// <summary>
         /// This is a blocking GET. It waits synchronously on .Result, so calling it on the WPF UI
-        /// thread freezes the UI until the request completes. On failure it returns null instead of
-        /// throwing.
+        /// thread freezes the UI until the request completes. A relative url is resolved against the
+        /// base address and the query string is appended. On failure, a non-success status
+        /// included, it returns null instead of throwing.
         /// </summary>
         private string MakeGetRequest(string url, string queryString)
         {
@@ -158,9 +163,9 @@ namespace DorreZo.Service
                 ClientHeaderInfo(client);
                 try
                 {
-                    // Only url is requested, and queryString is not appended to it.
-                    var requestUri = new Uri(url);
+                    var requestUri = new Uri(url + "?" + queryString, UriKind.RelativeOrAbsolute);
                     var response = client.GetAsync(requestUri).Result;
+                    response.EnsureSuccessStatusCode();
                     var awaiter = response.Content.ReadAsStringAsync().GetAwaiter();
                     return awaiter.GetResult();
                 }
@@ -187,9 +192,8 @@ namespace DorreZo.Service
                     screenData = screenData
                 });
 
-            // These direct casts assume the key exists and holds a boolean. A missing key or a
-            // failed request gives an exception in the caller rather than false.
-            return (bool)response["Status"];
+            // A failed request or a reply without the key gives false.
+            return response != null && response.ContainsKey("Status") && (bool)response["Status"];
         }
 
 
@@ -208,7 +212,8 @@ namespace DorreZo.Service
         {
             var response = await MakePostRequest("GetWeatherData", new { Country = country, Zip = zip });
 
-            return response["WeatherData"];
+            // A failed request or a reply without the key gives null.
+            return response != null && response.ContainsKey("WeatherData") ? response["WeatherData"] : null;
         }
 
         public string GetPlayerNameBYSNandMAC(string snMACQueryString)

@@ -24,5 +24,11 @@ namespace DorreZo.Tests
 
             Assert.Contains("\"machineName\":\"PLAYER-1\"", Sent("UpdatePlayerStatus")[0].Body);
         }
+
+        [Fact]
+        public void AHeartbeatTheServerDoesNotTakeReadsAsNotSent()
+        {
+            Assert.False(WcfClient.Instance.SendOMHeartBeatScreen("PLAYER-1", null).Result);
+        }
     }
 }

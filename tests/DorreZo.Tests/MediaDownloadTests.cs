@@ -6,6 +6,7 @@ using System.Threading;
 using DorreZo.DownloadClient;
 using DorreZo.Listener;
 using DorreZo.Manager;
+using DorreZo.Models;
 using DorreZo.Models.ResponseData;
 using DorreZo.Service;
 using DorreZo.Utils;
@@ -96,6 +97,15 @@ namespace DorreZo.Tests
             }
 
             Assert.Contains("progress next.mp4", listener.Events);
+        }
+
+        [Fact]
+        public void StatusReportIsDeliveredOnlyWhenTheServerTakesIt()
+        {
+            Assert.False(WcfClient.Instance.ReportMediaDownloadFileStatus(4711, new MediaFileStatus()).Result);
+
+            Reply(StatusTemplate, "{}");
+            Assert.True(WcfClient.Instance.ReportMediaDownloadFileStatus(4711, new MediaFileStatus()).Result);
         }
 
         [Fact]

@@ -63,6 +63,24 @@ namespace DorreZo.Tests
         }
 
         [Fact]
+        public void AFailedConfigRequestKeepsThePlayerConfig()
+        {
+            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { ChannelId = 7 });
+
+            RunLoopStep("GetPlayerConfig");
+
+            WaitUntil(() => Sent(ConfigsTemplate).Count > 0);
+            Thread.Sleep(500);
+            Assert.Equal(7, FileUtils.Instance.GetPlayerConfig().ChannelId);
+        }
+
+        [Fact]
+        public void AFailedWeatherRequestGivesNoWeather()
+        {
+            Assert.Null(WcfClient.Instance.GetWeatherData("NO", "0150").Result);
+        }
+
+        [Fact]
         public void EmptyConfigListDeletesThePlayerConfig()
         {
             FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { ChannelId = 7 });
