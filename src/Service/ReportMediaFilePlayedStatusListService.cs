@@ -95,8 +95,9 @@ namespace DorreZo.Service
         }
 
         /// <summary>
-        /// The played list is cleared only when the server returns true, so entries from a failed
-        /// report are sent again on the next cycle.
+        /// The reported entries are removed from the played list only when the server returns true,
+        /// so entries from a failed report are sent again on the next cycle, and entries added while
+        /// the report is in flight are kept for the next one.
         /// </summary>
         private async void ReportMediaFilePlayedStatusList()
         {
@@ -109,10 +110,10 @@ namespace DorreZo.Service
                     // below skips the missing count report for this cycle.
                     if (task.Result)
                     {
-                        // Clear empties the old list and then a fresh list is assigned, so any
-                        // code still holding the old reference sees it empty.
-                        PlayerApp.Instance.LastMediaPlayedStatusList.Clear();
-                        PlayerApp.Instance.LastMediaPlayedStatusList = new List<MediaFileStatus>();
+                        // New entries are only ever appended, so the reported ones are the first.
+                        List<MediaFileStatus> lastMediaPlayedStatusList = PlayerApp.Instance.LastMediaPlayedStatusList;
+                        lastMediaPlayedStatusList.RemoveRange(0, Math.Min(mediaFileStatuses?.Count ?? 0, lastMediaPlayedStatusList.Count));
+                        PlayerApp.Instance.LastMediaPlayedStatusList = lastMediaPlayedStatusList;
                     }
                 });
 

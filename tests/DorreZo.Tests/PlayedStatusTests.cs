@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using DorreZo.Models;
@@ -47,6 +48,27 @@ namespace DorreZo.Tests
             Assert.Equal(42, (int)counts["machineApplicationId"]);
             Assert.Equal(3, (int)counts["totalFiles"]);
             Assert.Equal(1, (int)counts["missingFiles"]);
+        }
+
+        [Fact]
+        public void MediaPlayedWhileTheReportIsUnderwayIsKeptForTheNextReport()
+        {
+            Reply("db_reportmediafileplaystatus", "{}");
+            Reply("db_reportmediaplanfilesstatus", "{}");
+            // The stand-in records each request under this lock before it answers, so holding the
+            // lock holds the answer back.
+            object requests = Backend.GetType().GetField("_requests", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Backend);
+            lock (requests)
+            {
+                ReportMediaFilePlayedStatusList();
+                List<MediaFileStatus> played = PlayerApp.Instance.LastMediaPlayedStatusList;
+                played.Add(new MediaFileStatus { MachineApplicationID = 42, MediaID = 12 });
+                PlayerApp.Instance.LastMediaPlayedStatusList = played;
+            }
+
+            WaitUntil(() => Sent("db_reportmediaplanfilesstatus").Count > 0);
+            Assert.Equal(11, (int)JObject.Parse(Sent("db_reportmediafileplaystatus")[0].Body)["mediaFileStatusDTOs"].Single()["MediaID"]);
+            Assert.Equal(12, Assert.Single(PlayerApp.Instance.LastMediaPlayedStatusList).MediaID);
         }
 
         [Fact]
