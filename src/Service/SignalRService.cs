@@ -87,8 +87,9 @@ namespace DorreZo.Service
             try
             {
                 // A connection is kept only after a successful start, so a failed or dropped
-                // connection is rebuilt on the next 1 minute tick.
-                if (this.HubConnection == null || this.HubConnection.State != ConnectionState.Connected)
+                // connection is rebuilt on the next 1 minute tick. One that is reconnecting is left
+                // to the client's own reconnect, which ends in Connected or Disconnected.
+                if (this.HubConnection == null || this.HubConnection.State == ConnectionState.Disconnected)
                 {
                     int channelId = 0;
                     var playerConfig = FileUtils.Instance.GetPlayerConfig();
@@ -133,29 +134,6 @@ namespace DorreZo.Service
                     };
 
                     var ocHub = connection.CreateHubProxy("OmniControlHub");
-                    Trace.WriteLine(connection.State);
-                    LogManager.Instance.Log("connection State: " + connection.State.ToString(), (int)LogManager.PlayerLogPriority.INFO);
-                    // Wait blocks this worker thread until the start attempt finishes, so the
-                    // retry tick is not counted until then.
-                    connection.Start().ContinueWith(task =>
-                    {
-                        if (task.IsFaulted)
-                        {
-                            Trace.WriteLine(String.Format("There was an error opening the connection:{0}", task.Exception.GetBaseException()));
-                            LogManager.Instance.Log(String.Format("There was an error opening the connection:{0}", task.Exception.GetBaseException()), (int)LogManager.PlayerLogPriority.INFO);
-                        }
-                        else
-                        {
-                            Trace.WriteLine("SignalR Connected");
-                            LogManager.Instance.Log("SignalR Connected", (int)LogManager.PlayerLogPriority.INFO);
-
-                            //// Send signalR once we connected
-                            ocHub.Invoke<string>("send", "HELLO WORLD!");
-
-                            //// Assign SignalR hub connection
-                            this.HubConnection = connection;
-                        }
-                    }).Wait();
 
                     //// SignalR on command
                     ocHub.On<string>("onCommand",
@@ -182,6 +160,30 @@ namespace DorreZo.Service
                             CommandOperationManager.Instance.ExecuteCommands(cmd.ToLower(), true);
                         }
                     });
+
+                    Trace.WriteLine(connection.State);
+                    LogManager.Instance.Log("connection State: " + connection.State.ToString(), (int)LogManager.PlayerLogPriority.INFO);
+                    // Wait blocks this worker thread until the start attempt finishes, so the
+                    // retry tick is not counted until then.
+                    connection.Start().ContinueWith(task =>
+                    {
+                        if (task.IsFaulted)
+                        {
+                            Trace.WriteLine(String.Format("There was an error opening the connection:{0}", task.Exception.GetBaseException()));
+                            LogManager.Instance.Log(String.Format("There was an error opening the connection:{0}", task.Exception.GetBaseException()), (int)LogManager.PlayerLogPriority.INFO);
+                        }
+                        else
+                        {
+                            Trace.WriteLine("SignalR Connected");
+                            LogManager.Instance.Log("SignalR Connected", (int)LogManager.PlayerLogPriority.INFO);
+
+                            //// Send signalR once we connected
+                            ocHub.Invoke<string>("send", "HELLO WORLD!");
+
+                            //// Assign SignalR hub connection
+                            this.HubConnection = connection;
+                        }
+                    }).Wait();
                 }
             }
             catch (Exception e)
