@@ -228,10 +228,11 @@ namespace DorreZo.Service
 
         public async Task<bool> UpdateMachineCommand(string machineName, string commandType, bool status)
         {
-            // Only the HTTP status decides the result, because the call runs in status-only mode.
+            // Only the HTTP status decides the result, because the call runs in status-only mode;
+            // a failed request carries no SUCCESS key and gives false.
             var response = await MakePostRequest("UpdateMachineCommand", new { MachineName = machineName, CommandType = commandType, Status = status }, true);
 
-            return (bool)response["SUCCESS"];
+            return response.ContainsKey("SUCCESS") && (bool)response["SUCCESS"];
         }
 
         #endregion

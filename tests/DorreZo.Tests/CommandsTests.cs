@@ -63,6 +63,14 @@ namespace DorreZo.Tests
         }
 
         [Fact]
+        public void AnAcknowledgementThatCannotBeSentReadsAsNotSent()
+        {
+            Backend.Dispose();
+
+            Assert.False(WcfClient.Instance.UpdateMachineCommand("PLAYER-1", "screenshot", true).Result);
+        }
+
+        [Fact]
         public void MediaPlanChangesFetchThePlanOfTheStoredConfig()
         {
             CatchingSyncContext.Run(() => CommandOperationManager.Instance.ExecuteCommands("mediaplanchange"));
