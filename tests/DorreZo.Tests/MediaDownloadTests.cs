@@ -81,14 +81,14 @@ namespace DorreZo.Tests
             string blocked = Path.Combine(FileUtils.Instance.MediaDirectory.FullName, "blocked.mp4");
             Directory.CreateDirectory(blocked);
             File.WriteAllBytes(Path.Combine(DataFolder, "media", "5"), new byte[] { 1, 2, 3, 4 });
-            File.WriteAllBytes(Path.Combine(DataFolder, "media", "6"), new byte[4000]);
+            File.WriteAllBytes(Path.Combine(DataFolder, "media", "6"), new byte[200000]);
             var listener = new Listener();
             Downloader.Instance.SubscribeDownloader(listener);
             try
             {
                 Downloader.Instance.StartDownload(new MediaInfo { MediaID = 5, FileName = "blocked.mp4", FileSize = 4 });
                 WaitUntil(() => listener.Events.Contains("error blocked.mp4"));
-                Downloader.Instance.StartDownload(new MediaInfo { MediaID = 6, FileName = "next.mp4", FileSize = 4000 });
+                Downloader.Instance.StartDownload(new MediaInfo { MediaID = 6, FileName = "next.mp4", FileSize = 200000 });
                 WaitUntil(() => listener.Events.Contains("completed next.mp4"));
             }
             finally
