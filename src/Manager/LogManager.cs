@@ -42,6 +42,7 @@ namespace DorreZo.Manager
         }
 
         private List<PlayerLog> playerLogs = new List<PlayerLog>(); 
+        private readonly object playerLogsLock = new object();
         /// <summary>
         /// This is the upload batch size. A backlog larger than this is sent in slices of 100, and
         /// each successful slice starts the next one.
@@ -80,10 +81,7 @@ namespace DorreZo.Manager
 
         public List<PlayerLog> ReadPlayerLogList()
         {
-            // The lock is taken on the current list object, and line 75 replaces that object. A
-            // thread that arrives afterwards locks the new list, so two callers can end up holding
-            // different locks.
-            lock (playerLogs)
+            lock (playerLogsLock)
             {
                 try
                 {
@@ -111,7 +109,7 @@ namespace DorreZo.Manager
 
         private void WritePlayerLogList()
         {
-            lock (playerLogs)
+            lock (playerLogsLock)
             {
                 try
                 {
@@ -131,7 +129,7 @@ namespace DorreZo.Manager
         {
             try
             {
-                lock (playerLogs)
+                lock (playerLogsLock)
                 {
                     string DotNetConfigFile = FileUtils.Instance.ArchiveDirectory.FullName + "\\" + FileUtils.FILENAME_PLAYER_LOGS;
                     FileInfo DotNetConfigFileInfo = new FileInfo(DotNetConfigFile);
@@ -145,10 +143,8 @@ namespace DorreZo.Manager
                         // it gets trimmed.
                         if (DotNetConfigFileInfo.Length > FileUtils.MB_1) //Is File Greater than 1 MB
                         {
-                            // This replaces the in-memory list with what is on disk. Entries added
-                            // since the last write, including the one from SaveLog, are dropped
-                            // before the trim.
-                            playerLogs = ReadPlayerLogList();
+                            // The list in memory is trimmed; it holds every entry on disk and
+                            // those added since.
                             if (playerLogs != null && playerLogs.Count > 100)
                             {
 
@@ -201,8 +197,11 @@ namespace DorreZo.Manager
         /// </summary>
         public void SetPlayerLogList(List<PlayerLog> playerLogList)
         {
-            playerLogs = playerLogList;
-            WritePlayerLogList();
+            lock (playerLogsLock)
+            {
+                playerLogs = playerLogList;
+                WritePlayerLogList();
+            }
         }
 
         public void ClearPlayerLogFromLocal()
@@ -215,13 +214,13 @@ namespace DorreZo.Manager
         /// </summary>
         public void ClearPlayerLogFromLocal(int fromIndex ,int count)
         {
-            lock (playerLogs)
+            lock (playerLogsLock)
             {
                 try
                 {
-                    // The list must be strictly longer than count. If there are exactly 100
-                    // entries, nothing is removed and only the rewrite happens.
-                    if (playerLogs != null && playerLogs.Count > count)
+                    // The list must hold at least count entries, or nothing is removed and only
+                    // the rewrite happens.
+                    if (playerLogs != null && playerLogs.Count >= count)
                     {
                         System.Diagnostics.Trace.WriteLine("player log size before:: " + playerLogs.Count.ToString());
                         playerLogs.RemoveRange(fromIndex, count - fromIndex);
@@ -355,35 +354,40 @@ namespace DorreZo.Manager
                     Trace.WriteLine("Neither it is a networking recovery log nor logging enabled");
                     return;
                 }
-                List<PlayerLog> playerLogs = LogManager.Instance.GetPlayerLogList();
-                if (playerLogs == null)
+                // The entry is added under the same lock as every other change of the list, so
+                // an upload that clears or trims it on another thread cannot interleave.
+                lock (playerLogsLock)
                 {
-                    playerLogs = new List<PlayerLog>();
-                }
+                    List<PlayerLog> playerLogs = LogManager.Instance.GetPlayerLogList();
+                    if (playerLogs == null)
+                    {
+                        playerLogs = new List<PlayerLog>();
+                    }
                
-                PlayerLog playerLog = new PlayerLog();
-                // When a class name is given, it fills ModuleName and MethodName is left empty.
-                // Module and method arguments are then ignored.
-                if (className!=null)
-                {
-                    playerLog.MethodName = "";
-                    playerLog.ModuleName = className;
+                    PlayerLog playerLog = new PlayerLog();
+                    // When a class name is given, it fills ModuleName and MethodName is left empty.
+                    // Module and method arguments are then ignored.
+                    if (className!=null)
+                    {
+                        playerLog.MethodName = "";
+                        playerLog.ModuleName = className;
+                    }
+                    else
+                    {
+                        playerLog.MethodName = (methodName==null)?"":methodName;
+                        playerLog.ModuleName = (moduleName == null) ? "" : moduleName;
+                    }
+                
+                    // This is local time, not UTC.
+                    playerLog.LogTimeStamp = DateTime.Now;
+                    playerLog.LogMessage = (logMessage ==null)? "" : logMessage;
+                
+                    // The new entry is added to the shared list and the whole file is rewritten for
+                    // every log call.
+                    playerLogs.Add(playerLog);   
+                
+                    LogManager.Instance.SetPlayerLogList(playerLogs);                
                 }
-                else
-                {
-                    playerLog.MethodName = (methodName==null)?"":methodName;
-                    playerLog.ModuleName = (moduleName == null) ? "" : moduleName;
-                }
-                
-                // This is local time, not UTC.
-                playerLog.LogTimeStamp = DateTime.Now;
-                playerLog.LogMessage = (logMessage ==null)? "" : logMessage;
-                
-                // The new entry is added to the shared list and the whole file is rewritten for
-                // every log call.
-                playerLogs.Add(playerLog);   
-                
-                LogManager.Instance.SetPlayerLogList(playerLogs);                
             }
             catch (Exception e)
             {
@@ -441,14 +445,15 @@ namespace DorreZo.Manager
 
                 Trace.WriteLine(playerLogs.Count.ToString()+ " player logs are left to be sent.");
                 // Only the first 100 entries are sent now. toIndex tells the callback how many to
-                // clear after success so the next slice can be sent.
+                // clear after success so the next slice can be sent. A smaller backlog is sent as a
+                // copy, so entries logged during the upload are neither sent nor cleared.
                 if (playerLogs.Count > PLAYER_LOG_SENT_MINIMUM_COUNT)
                 {
                     SendPlayerLogsToServer(playerLogs.GetRange(0,PLAYER_LOG_SENT_MINIMUM_COUNT), PLAYER_LOG_SENT_MINIMUM_COUNT);
                 }
                 else
                 {
-                    SendPlayerLogsToServer(playerLogs);
+                    SendPlayerLogsToServer(playerLogs.GetRange(0, playerLogs.Count));
                 }          
             }
             catch (Exception e)
@@ -495,7 +500,7 @@ namespace DorreZo.Manager
                             }
                                 
                             else
-                                LogManager.Instance.ClearPlayerLogFromLocal();
+                                LogManager.Instance.ClearPlayerLogFromLocal(0, playerLogs.Count);
                         }
 
                     });

@@ -45,6 +45,70 @@ namespace DorreZo.Tests
         }
 
         [Fact]
+        public void LogsAddedDuringAnUploadAreKept()
+        {
+            LogManager.Instance.Log("entry 0", 1);
+            Reply("saveplayerlogs", "{}");
+
+            LogManager.Instance.ReportPlayerLogs();
+            LogManager.Instance.Log("entry 1", 1);
+
+            WaitUntil(() => Kept("entry 0") == false);
+            Assert.True(Kept("entry 1"));
+            Assert.Single(Sent("saveplayerlogs"));
+        }
+
+        [Fact]
+        public void SavingOverAMegabyteTrimsTheOldestAndKeepsTheNewEntry()
+        {
+            string text = new string('x', 500);
+            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_LOGS, Enumerable.Range(0, 2500).Select(i => new PlayerLog { LogMessage = "old " + i + text }).ToList());
+
+            LogManager.Instance.Log("entry new", 1);
+
+            List<PlayerLog> kept = FileUtils.Instance.GetPlayerLogs();
+            Assert.Equal(2401, kept.Count);
+            Assert.StartsWith("old 100", kept[0].LogMessage);
+            Assert.Equal("entry new", kept.Last().LogMessage);
+        }
+
+        [Fact]
+        public void LogsFromTwoThreadsAreAllKeptAndEveryWriteSucceeds()
+        {
+            var listener = new StringTraceListener();
+            System.Diagnostics.Trace.Listeners.Add(listener);
+            try
+            {
+                var other = new Thread(() => { for (int i = 0; i < 150; i++) LogManager.Instance.Log("entry b" + i, 1); });
+                other.Start();
+                for (int i = 0; i < 150; i++)
+                    LogManager.Instance.Log("entry a" + i, 1);
+                other.Join();
+            }
+            finally
+            {
+                System.Diagnostics.Trace.Listeners.Remove(listener);
+            }
+
+            Assert.DoesNotContain("Error in writing file [" + FileUtils.FILENAME_PLAYER_LOGS, listener.Text.ToString());
+            Assert.Equal(300, FileUtils.Instance.GetPlayerLogs().Count);
+        }
+
+        private sealed class StringTraceListener : System.Diagnostics.TraceListener
+        {
+            public readonly System.Text.StringBuilder Text = new System.Text.StringBuilder();
+            public override void Write(string message) { lock (Text) Text.Append(message); }
+            public override void WriteLine(string message) { lock (Text) Text.AppendLine(message); }
+        }
+
+        /// <summary>Null while the kept log file cannot be read (being rewritten).</summary>
+        private static bool? Kept(string message)
+        {
+            List<PlayerLog> kept = FileUtils.Instance.GetPlayerLogs();
+            return kept == null ? (bool?)null : kept.Any(l => l.LogMessage == message);
+        }
+
+        [Fact]
         public void LogsAreKeptWhenTheUploadFails()
         {
             LogManager.Instance.Log("entry 0", 1);
