@@ -1,9 +1,10 @@
+using System.IO;
 using DorreZo.Models.ResponseData;
 using Xunit;
 
 namespace DorreZo.Tests
 {
-    public class MediaInfoTests
+    public class MediaInfoTests : JobTestBase
     {
         [Theory]
         [InlineData(10, "song", MediaInfo.MediaType.TIDAL)]
@@ -21,6 +22,28 @@ namespace DorreZo.Tests
             var mediaInfo = new MediaInfo { MediaTypeID = mediaTypeId, FileName = fileName };
 
             Assert.Equal(expected, mediaInfo.GetMediaType());
+        }
+
+        /// <summary>An item that may play every day at any time, with its file of 4 bytes.</summary>
+        private static MediaInfo Playable(int mediaId, string fileName)
+        {
+            return new MediaInfo
+            {
+                MediaID = mediaId, FileName = fileName, FileSize = 4, MFFromTime = 0, MFToTime = 86400,
+                Monday = true, Tuesday = true, Wednesday = true, Thursday = true, Friday = true, Saturday = true, Sunday = true,
+            };
+        }
+
+        [Fact]
+        public void LocalFilesThatAreMissingOrPartialAreNotPlayed()
+        {
+            File.WriteAllText(Playable(2, "partial.mp3").GetLocalPath(), "ab");
+            File.WriteAllText(Playable(4, "whole.mp3").GetLocalPath(), "abcd");
+
+            Assert.Null(MediaInfo.GetValidMediaToBePlayed(Playable(1, "missing.mp3")));
+            Assert.Null(MediaInfo.GetValidMediaToBePlayed(Playable(2, "partial.mp3")));
+            Assert.Null(MediaInfo.GetValidMediaToBePlayed(Playable(3, "missing.mp4")));
+            Assert.NotNull(MediaInfo.GetValidMediaToBePlayed(Playable(4, "whole.mp3")));
         }
     }
 }

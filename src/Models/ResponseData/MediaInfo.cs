@@ -795,11 +795,12 @@ namespace DorreZo.Models.ResponseData
                     return null;
                 }
 
-                // Login background media skips the file check. For PDF, image and video items, the
-                // check runs when the file is missing or the item is not yet flagged as local.
+                // Login background media skips the file check. For PDF, image, audio and video
+                // items, the check runs when the file is missing or the item is not yet flagged as
+                // local.
                 if (
                     (!isLoginBackgroundMedia && ((mediaInfo.GetMediaType() == MediaType.PDF || mediaInfo.GetMediaType() == MediaType.IMAGE ||
-                    mediaInfo.IsVideoMediaFile()) && (!File.Exists(mediaInfo.GetLocalPath()) || !mediaInfo.IsExistsLocal)))
+                    mediaInfo.GetMediaType() == MediaType.AUDIO || mediaInfo.IsVideoMediaFile()) && (!File.Exists(mediaInfo.GetLocalPath()) || !mediaInfo.IsExistsLocal)))
                 )
                 {
                     FileInfo fileInfo = new FileInfo(mediaInfo.GetLocalPath());
@@ -814,7 +815,7 @@ namespace DorreZo.Models.ResponseData
                         {
                             mediaInfo.IsExistsLocal = true;
                             UpdateMediaQueuePlaying(mediaInfo);
-                            UpdateMediaInfoInLocal(mediaInfo);
+                            UpdateMediaInfoInLocal(mediaInfo, mediaInfo.IsSolveTraMedia);
 
 
                         }
