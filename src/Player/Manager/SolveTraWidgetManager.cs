@@ -191,7 +191,7 @@ namespace DorreZo.Player.Manager
                         {
                             // An existing entry with the same WidgetID is replaced in place, which
                             // keeps its position in the list.
-                            SolveTraWidgetSettings solveTraPlayerSettings = solvetraWidgetSettings.Where(i => i.WidgetID == newSolveTraWidgetSetting.WidgetID).FirstOrDefault();
+                            SolveTraWidgetSettings solveTraPlayerSettings = solvetraWidgetSettings.Where(i => i != null && i.WidgetID == newSolveTraWidgetSetting.WidgetID).FirstOrDefault();
                             if (solveTraPlayerSettings != null)
                             {
                                 int index = solvetraWidgetSettings.IndexOf(solveTraPlayerSettings);
@@ -219,7 +219,7 @@ namespace DorreZo.Player.Manager
                     {
                         if (solvetraWidgetSettings.Count > 0)
                         {
-                            SolveTraWidgetSettings solveTraPlayerSettings = solvetraWidgetSettings.Where(i => i.WidgetID == newSolveTraWidgetSetting.WidgetID).FirstOrDefault();
+                            SolveTraWidgetSettings solveTraPlayerSettings = solvetraWidgetSettings.Where(i => i != null && i.WidgetID == newSolveTraWidgetSetting.WidgetID).FirstOrDefault();
                             if (solveTraPlayerSettings != null)
                             {
                                 int index = solvetraWidgetSettings.IndexOf(solveTraPlayerSettings);
@@ -534,7 +534,7 @@ namespace DorreZo.Player.Manager
         public static SolveTraWidgetSettings GetSolveTraWidgetSettingsByWidgetID(List<SolveTraWidgetSettings> solveTraWidgetSettings, int solvetraWidgetID)
 
         {
-            return solveTraWidgetSettings.Find(x => x.WidgetID == solvetraWidgetID);
+            return solveTraWidgetSettings.Find(x => x != null && x.WidgetID == solvetraWidgetID);
         }
 
         /// <summary>
