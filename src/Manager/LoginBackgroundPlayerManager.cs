@@ -93,37 +93,44 @@ namespace DorreZo.Manager
                     {
                         Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                         {
-                            // This runs inside the continuation, so an exception from task.Result
-                            // or deserialization is raised on the dispatcher and not in the catch
-                            // below.
-                            List<MediaInfo> mediaInfoList = Utility.DeserializeObject<List<MediaInfo>>(task.Result);
-                            if (mediaInfoList == null)
-                                return;
-
-                            foreach (var mediaInfo in mediaInfoList)
+                            try
                             {
-                                if (mediaInfo.IsLink() || mediaInfo.GetMediaType() == MediaInfo.MediaType.ISM 
-                                    || mediaInfo.GetMediaType() == MediaInfo.MediaType.DRM
-                                    || mediaInfo.GetMediaType() == MediaInfo.MediaType.DB_DRM
-                                    || mediaInfo.GetMediaType() == MediaInfo.MediaType.DB_BROADCAST
-                                    || mediaInfo.GetMediaType() == MediaInfo.MediaType.YOUTUBE
-                                    || mediaInfo.IsVideoMediaFile()
-                                    || mediaInfo.GetMediaType() == MediaInfo.MediaType.IMAGE)
+                                // This runs on the dispatcher, outside the catch below, so a failed
+                                // request or a plan that cannot be read is caught here.
+                                List<MediaInfo> mediaInfoList = Utility.DeserializeObject<List<MediaInfo>>(task.Result);
+                                if (mediaInfoList == null)
+                                    return;
+
+                                foreach (var mediaInfo in mediaInfoList)
                                 {
-                                    mediaInfo.IsExistsLocal = true;
+                                    if (mediaInfo.IsLink() || mediaInfo.GetMediaType() == MediaInfo.MediaType.ISM 
+                                        || mediaInfo.GetMediaType() == MediaInfo.MediaType.DRM
+                                        || mediaInfo.GetMediaType() == MediaInfo.MediaType.DB_DRM
+                                        || mediaInfo.GetMediaType() == MediaInfo.MediaType.DB_BROADCAST
+                                        || mediaInfo.GetMediaType() == MediaInfo.MediaType.YOUTUBE
+                                        || mediaInfo.IsVideoMediaFile()
+                                        || mediaInfo.GetMediaType() == MediaInfo.MediaType.IMAGE)
+                                    {
+                                        mediaInfo.IsExistsLocal = true;
+                                    }
+
+                                    // The title is compared case-insensitively. Items with a null
+                                    // title are never kept. Only video, image and broadcast items are
+                                    // kept, even though more types are flagged above.
+                                    if (mediaInfo.PlayBlockTitle?.ToLower() == "login"
+                                        && (mediaInfo.IsVideoMediaFile() || mediaInfo.GetMediaType() == MediaInfo.MediaType.IMAGE || mediaInfo.GetMediaType() == MediaInfo.MediaType.DB_BROADCAST))
+                                    {
+                                        _mediaList.Add(mediaInfo);
+                                    }
                                 }
 
-                                // The title is compared case-insensitively. Items with a null
-                                // title are never kept. Only video, image and broadcast items are
-                                // kept, even though more types are flagged above.
-                                if (mediaInfo.PlayBlockTitle?.ToLower() == "login"
-                                    && (mediaInfo.IsVideoMediaFile() || mediaInfo.GetMediaType() == MediaInfo.MediaType.IMAGE || mediaInfo.GetMediaType() == MediaInfo.MediaType.DB_BROADCAST))
-                                {
-                                    _mediaList.Add(mediaInfo);
-                                }
+                                PlayNextMedia();
                             }
-
-                            PlayNextMedia();
+                            catch (Exception exception)
+                            {
+                                Trace.WriteLine(exception.Message);
+                                LogManager.Instance.Log(exception.Message, 1);
+                            }
                         }));
                     });
                 }
@@ -283,7 +290,7 @@ namespace DorreZo.Manager
 
                 _mediaPlayerElement = new MediaElement
                 {
-                    Source = new Uri(mediaUrl.Replace("https","http"), UriKind.Absolute),
+                    Source = new Uri(mediaUrl, UriKind.Absolute),
                 };
                 _mediaPlayerElement.MediaEnded += OnMediaEnded;
                 _mediaPlayerElement.MediaFailed += OnMediaFailed;

@@ -117,7 +117,7 @@ namespace DorreZo.Listener.PropertyChangeListener
 			}
 		}
 
-		private Visibility LoginWithIconVisibility
+		public Visibility LoginWithIconVisibility
 		{
 			get { return _loginWithIconVisibility; }
 
