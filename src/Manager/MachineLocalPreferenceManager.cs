@@ -249,7 +249,8 @@ namespace DorreZo.Manager
             }
         }
 
-        private MachineLocalPreference _machineLocalPreference = new MachineLocalPreference();
+        private MachineLocalPreference _machineLocalPreference;
+        private readonly object _machineLocalPreferenceLock = new object();
 
         public static MachineLocalPreferenceManager Instance
         {
@@ -268,47 +269,62 @@ namespace DorreZo.Manager
             ReadMachineLocalPreference();
         }
 
+        /// <summary>
+        /// Reads the file only until it has been read or written once. From then on the fields in
+        /// memory are as new as the file or newer, so a read would only bring back older values.
+        /// Reads and writes take one lock, so a first read cannot land after a write.
+        /// </summary>
         private void ReadMachineLocalPreference()
         {
-            _machineLocalPreference = FileUtils.Instance.ReadFile<MachineLocalPreference>(FileUtils.FILENAME_LOCAL_PREFERNCE);
-            if (_machineLocalPreference != null)
+            lock (_machineLocalPreferenceLock)
             {
-                _authToken = _machineLocalPreference.AuthToken;
-                _isPlayerAudio = _machineLocalPreference.IsPlayerAudio;
-                _lastHeartbeat = _machineLocalPreference.LastHeartbeat;
-                _loginType = _machineLocalPreference.LoginType;
-                _machineName = _machineLocalPreference.MachineName;
-                _isLiveOverride = _machineLocalPreference.IsLiveOverride;
-                _isAlertMode = _machineLocalPreference.IsAlertMode;
-                _lastPlayedIndex = _machineLocalPreference.LastPlayedIndex;
-                _lastValidDatetime = _machineLocalPreference.LastValidDatetime;
-                _isActualLSHR24_7 = _machineLocalPreference.IsActualLSHR24_7;
-                _appUpdateFailedAttemptCount = _machineLocalPreference.AppUpdateFailedAttemptCount;
-                _lastAppUpdateAttemptTime = _machineLocalPreference.LastAppUpdateAttemptTime;
-                _nwStatus = _machineLocalPreference.NwStatus;
+                if (_machineLocalPreference != null)
+                {
+                    return;
+                }
+                _machineLocalPreference = FileUtils.Instance.ReadFile<MachineLocalPreference>(FileUtils.FILENAME_LOCAL_PREFERNCE);
+                if (_machineLocalPreference != null)
+                {
+                    _authToken = _machineLocalPreference.AuthToken;
+                    _isPlayerAudio = _machineLocalPreference.IsPlayerAudio;
+                    _lastHeartbeat = _machineLocalPreference.LastHeartbeat;
+                    _loginType = _machineLocalPreference.LoginType;
+                    _machineName = _machineLocalPreference.MachineName;
+                    _isLiveOverride = _machineLocalPreference.IsLiveOverride;
+                    _isAlertMode = _machineLocalPreference.IsAlertMode;
+                    _lastPlayedIndex = _machineLocalPreference.LastPlayedIndex;
+                    _lastValidDatetime = _machineLocalPreference.LastValidDatetime;
+                    _isActualLSHR24_7 = _machineLocalPreference.IsActualLSHR24_7;
+                    _appUpdateFailedAttemptCount = _machineLocalPreference.AppUpdateFailedAttemptCount;
+                    _lastAppUpdateAttemptTime = _machineLocalPreference.LastAppUpdateAttemptTime;
+                    _nwStatus = _machineLocalPreference.NwStatus;
+                }
             }
         }
 
         private void WriteMachineLocalPreference()
         {
-            if (_machineLocalPreference == null)
+            lock (_machineLocalPreferenceLock)
             {
-                _machineLocalPreference = new MachineLocalPreference();
+                if (_machineLocalPreference == null)
+                {
+                    _machineLocalPreference = new MachineLocalPreference();
+                }
+                _machineLocalPreference.AuthToken = _authToken;
+                _machineLocalPreference.IsPlayerAudio = _isPlayerAudio;
+                _machineLocalPreference.LastHeartbeat = _lastHeartbeat;
+                _machineLocalPreference.LoginType = _loginType;
+                _machineLocalPreference.MachineName = _machineName;
+                _machineLocalPreference.IsLiveOverride = _isLiveOverride;
+                _machineLocalPreference.IsAlertMode = _isAlertMode;
+                _machineLocalPreference.LastPlayedIndex = _lastPlayedIndex;
+                _machineLocalPreference.LastValidDatetime = _lastValidDatetime;
+                _machineLocalPreference.IsActualLSHR24_7 = _isActualLSHR24_7;
+                _machineLocalPreference.AppUpdateFailedAttemptCount = _appUpdateFailedAttemptCount;
+                _machineLocalPreference.LastAppUpdateAttemptTime = _lastAppUpdateAttemptTime;
+                _machineLocalPreference.NwStatus = _nwStatus;
+                FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_LOCAL_PREFERNCE, _machineLocalPreference);
             }
-            _machineLocalPreference.AuthToken = _authToken;
-            _machineLocalPreference.IsPlayerAudio = _isPlayerAudio;
-            _machineLocalPreference.LastHeartbeat = _lastHeartbeat;
-            _machineLocalPreference.LoginType = _loginType;
-            _machineLocalPreference.MachineName = _machineName;
-            _machineLocalPreference.IsLiveOverride = _isLiveOverride;
-            _machineLocalPreference.IsAlertMode = _isAlertMode;
-            _machineLocalPreference.LastPlayedIndex = _lastPlayedIndex;
-            _machineLocalPreference.LastValidDatetime = _lastValidDatetime;
-            _machineLocalPreference.IsActualLSHR24_7 = _isActualLSHR24_7;
-            _machineLocalPreference.AppUpdateFailedAttemptCount = _appUpdateFailedAttemptCount;
-            _machineLocalPreference.LastAppUpdateAttemptTime = _lastAppUpdateAttemptTime;
-            _machineLocalPreference.NwStatus = _nwStatus;
-            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_LOCAL_PREFERNCE, _machineLocalPreference);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Threading;
 using DorreZo.Manager;
 using DorreZo.Models;
 using Xunit;
@@ -7,6 +8,29 @@ namespace DorreZo.Tests
 {
     public class LocalPreferencesTests : JobTestBase
     {
+        [Fact]
+        public void AValueSetOnOneThreadIsNotRevertedByReadsOnAnother()
+        {
+            MachineLocalPreferenceManager preferences = MachineLocalPreferenceManager.Instance;
+            bool done = false;
+            // Another service reads a preference that is still unset, over and over.
+            var reader = new Thread(() => { while (!Volatile.Read(ref done)) _ = preferences.IsLiveOverride; });
+            reader.Start();
+            try
+            {
+                for (int i = 1; i <= 300; i++)
+                {
+                    preferences.LastPlayedIndex = i;
+                    Assert.Equal(i, preferences.LastPlayedIndex);
+                }
+            }
+            finally
+            {
+                Volatile.Write(ref done, true);
+                reader.Join();
+            }
+        }
+
         [Fact]
         public void ValuesSetByOneInstanceAreReadByTheNext()
         {
