@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Net;
 using System.Text;
 
 namespace DorreZo.Manager
@@ -45,7 +46,7 @@ namespace DorreZo.Manager
    "    body, html { font-family: OpensansRegular; - webkit-touch-callout: none;-webkit-user-select: none; - khtml-user-select: none; - moz-user-select: none; - ms-user-select: none; user-select: none;}" +
    "</style>" +
    "<script>" +
-     "LocalWidgetData= JSON.stringify(" + AllPlayerData + ") ;" +
+     "LocalWidgetData= JSON.stringify(" + ScriptJson(AllPlayerData) + ") ;" +
    "</script>" +
 " </head> <body>";
         }
@@ -145,13 +146,17 @@ namespace DorreZo.Manager
                         "                        ";
 
 
+                // Each value is encoded for where it lands: the script's address, an HTML
+                // attribute, or a quoted script string.
+                widgetJsonFile = widgetJsonFile.Replace("__WIDGETTYPE__", Uri.EscapeDataString(widgetType ?? "")).Replace("__CONTAINERID__", Uri.EscapeDataString(containerId ?? ""));
                 widgetDiv = widgetDiv.Replace("__JSSRCMAIN__", widgetJsonFile);
-                widgetDiv = widgetDiv.Replace("__CONTAINERID__", containerId);
+                widgetDiv = widgetDiv.Replace("__CONTAINERID__", WebUtility.HtmlEncode(containerId));
                 widgetDiv = widgetDiv.Replace("__STYLE__", style);
-                widgetDiv = widgetDiv.Replace("__RANDOMID__", randomElementId);
-                widgetDiv = widgetDiv.Replace("__WIDGETTYPE__", widgetType);
-                widgetDiv = widgetDiv.Replace("__JSONSETTINGS__", "encodeURI(JSON.stringify(" + jsonSettings + "))");
-                widgetDiv = widgetDiv.Replace("__CUSTOMSETTINGS__", customSettings);
+                widgetDiv = widgetDiv.Replace("id='__RANDOMID__'", "id='" + WebUtility.HtmlEncode(randomElementId) + "'");
+                widgetDiv = widgetDiv.Replace("__RANDOMID__", ScriptText(randomElementId));
+                widgetDiv = widgetDiv.Replace("__WIDGETTYPE__", ScriptText(widgetType));
+                widgetDiv = widgetDiv.Replace("__JSONSETTINGS__", "encodeURI(JSON.stringify(" + ScriptJson(jsonSettings) + "))");
+                widgetDiv = widgetDiv.Replace("__CUSTOMSETTINGS__", ScriptText(customSettings));
             }
             catch(Exception ex)
             {
@@ -160,6 +165,25 @@ namespace DorreZo.Manager
             }
 
             return widgetDiv;
+        }
+
+        /// <summary>
+        /// The text escaped for use inside a quoted script string: quotes, markup characters and
+        /// line breaks are escaped, so it can end neither the string nor the script element.
+        /// </summary>
+        private static string ScriptText(string value)
+        {
+            string quoted = JsonConvert.ToString(value ?? "", '\'', StringEscapeHandling.EscapeHtml);
+            return quoted.Substring(1, quoted.Length - 2);
+        }
+
+        /// <summary>
+        /// JSON text as a script expression that parses it, e.g. {"a":1} becomes
+        /// JSON.parse("{\u0022a\u0022:1}"); empty text gives an empty expression, as before.
+        /// </summary>
+        private static string ScriptJson(string json)
+        {
+            return String.IsNullOrWhiteSpace(json) ? "" : "JSON.parse(" + JsonConvert.ToString(json, '"', StringEscapeHandling.EscapeHtml) + ")";
         }
     }
 }

@@ -1,4 +1,7 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using DorreZo.Manager;
 using DorreZo.Models.ResponseData;
 using DorreZo.Service;
@@ -16,6 +19,20 @@ namespace DorreZo.Tests
         /// PlayerApp.ScreenDesigns) cannot run, as it names Application and PlayerActivity; what the
         /// job produces before it is the request for the saved config's channel.
         /// </summary>
+        [Fact]
+        public void WidgetSettingsHoldingMarkupStayInsideTheirScript()
+        {
+            var design = new ScreenDesign { ContainerID = "w_1", SubContainerID = "wt_html15", WidgetTypeID = "html",
+                JsonString = "{\"Html\": \"<p>Today's menu</p><script src='https://cdn.example/ticker.js'></script>\"}" };
+
+            string html = File.ReadAllText(new WidgetManager().GetWidgetHtmlFile(new List<ScreenDesign> { design }));
+
+            // One script element in the head and one for the widget.
+            Assert.Equal(2, Regex.Matches(html, "</script>").Count);
+            Assert.Contains("<div id='w_1'", html);
+            Assert.Contains("Today\\u0027s menu", html);
+        }
+
         [Fact]
         public void DesignsAreRequestedForTheConfigsChannel()
         {
