@@ -14,11 +14,6 @@ namespace DorreZo.Tests
     {
         private const string DesignsTemplate = "media_getscreendesignsbychannel";
 
-        /// <summary>
-        /// Under Mono the fetch's continuation (skipping globalchannel/nrktv, filling
-        /// PlayerApp.ScreenDesigns) cannot run, as it names Application and PlayerActivity; what the
-        /// job produces before it is the request for the saved config's channel.
-        /// </summary>
         [Fact]
         public void WidgetSettingsHoldingMarkupStayInsideTheirScript()
         {
@@ -33,6 +28,11 @@ namespace DorreZo.Tests
             Assert.Contains("Today\\u0027s menu", html);
         }
 
+        /// <summary>
+        /// Under Mono the fetch's continuation (skipping globalchannel/nrktv, filling
+        /// PlayerApp.ScreenDesigns) cannot run, as it names Application and PlayerActivity; what the
+        /// job produces before it is the request for the saved config's channel.
+        /// </summary>
         [Fact]
         public void DesignsAreRequestedForTheConfigsChannel()
         {
