@@ -53,8 +53,13 @@ namespace DorreZo.Tests
             LogManager.Instance.ReportPlayerLogs();
             LogManager.Instance.Log("entry 1", 1);
 
-            WaitUntil(() => Kept("entry 0") == false);
-            Assert.True(Kept("entry 1"));
+            // The file is read once, after the answer has cleared the sent entries, so the read
+            // cannot block that write.
+            WaitUntil(() => Sent("saveplayerlogs").Count > 0);
+            Thread.Sleep(500);
+            List<string> kept = FileUtils.Instance.GetPlayerLogs().Select(l => l.LogMessage).ToList();
+            Assert.DoesNotContain("entry 0", kept);
+            Assert.Contains("entry 1", kept);
             Assert.Single(Sent("saveplayerlogs"));
         }
 
@@ -99,13 +104,6 @@ namespace DorreZo.Tests
             public readonly System.Text.StringBuilder Text = new System.Text.StringBuilder();
             public override void Write(string message) { lock (Text) Text.Append(message); }
             public override void WriteLine(string message) { lock (Text) Text.AppendLine(message); }
-        }
-
-        /// <summary>Null while the kept log file cannot be read (being rewritten).</summary>
-        private static bool? Kept(string message)
-        {
-            List<PlayerLog> kept = FileUtils.Instance.GetPlayerLogs();
-            return kept == null ? (bool?)null : kept.Any(l => l.LogMessage == message);
         }
 
         [Fact]
