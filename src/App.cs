@@ -48,7 +48,11 @@ namespace DorreZo
                 var settings = new CefSharp.Wpf.CefSettings();
 
                 settings.CachePath = DorreZo.Utils.FileUtils.Instance.WebCacheDirectory.FullName;
-                CefSharp.Cef.Initialize(settings, performDependencyCheck: true, browserProcessHandler: null);
+                // The browser's native files sit in the x64/x86 subfolder beside the assemblies
+                // that Resolver loads, where the dependency check, which looks in the application
+                // folder, would not find them.
+                settings.BrowserSubprocessPath = Path.Combine(AppDomain.CurrentDomain.SetupInformation.ApplicationBase, Environment.Is64BitProcess ? "x64" : "x86", "CefSharp.BrowserSubprocess.exe");
+                CefSharp.Cef.Initialize(settings, performDependencyCheck: false, browserProcessHandler: null);
             }
             catch (Exception exception)
             {

@@ -11,6 +11,8 @@ namespace CefSharp
     public class CefSettingsBase
     {
         public string CachePath { get; set; }
+
+        public string BrowserSubprocessPath { get; set; }
     }
 
     public interface IBrowserProcessHandler
