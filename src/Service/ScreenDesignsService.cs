@@ -182,6 +182,9 @@ namespace DorreZo.Service
                     // removing from a list while enumerating it throws.
                     foreach (var item in solvetraWidgetSettings)
                     {
+                        // A widget whose plan was empty leaves a null slot, which is skipped.
+                        if (item == null)
+                            continue;
                         var isContained = false;
                         foreach (var refreshedwidget in refreshedWidgetList)
                         {
