@@ -116,8 +116,8 @@ namespace DorreZo.Service
                     // Checked again after the network call because StopService may have run in the
                     // meantime.
                     if (_isStoppedService) return;
-                    // task.Result rethrows a failed request as AggregateException inside this
-                    // continuation, so the await above surfaces it in an async void method.
+                    // A failed request comes back as the [{'Error': true}] list checked below; only
+                    // an answer that cannot be parsed faults the task, and task.Result rethrows it.
                     List<object> playerConfigList = task.Result;
                     if (playerConfigList != null)
                     {

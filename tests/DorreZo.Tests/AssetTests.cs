@@ -48,9 +48,7 @@ namespace DorreZo.Tests
         public void MachineAttributeThatTheServerFailsToSaveIsLogged()
         {
             Reply("db_machineattributesave", "{\"DB_MachineAttributeSaveResult\": null}");
-            var context = new RecordingSyncContext();
-
-            context.Run(() => Utility.SaveMachineAttribute((int)MachineAttribute.MachineAttributeID.SLEEP_STATUS, "0"));
+            CatchingSyncContext context = CatchingSyncContext.Run(() => Utility.SaveMachineAttribute((int)MachineAttribute.MachineAttributeID.SLEEP_STATUS, "0"));
 
             WaitUntil(() => context.IsIdle);
             Assert.NotEmpty(Sent("db_machineattributesave"));

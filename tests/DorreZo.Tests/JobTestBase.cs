@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -106,25 +107,39 @@ namespace DorreZo.Tests
     /// <summary>
     /// Under Mono a continuation that names a WPF type fails as a whole, and an async void method
     /// rethrows that on the thread pool, which ends the test process. Code started inside Run keeps
-    /// this context through its awaits, so such a failure is dropped here instead.
+    /// this context through its awaits, so such a failure is kept in Thrown instead. Idle once every
+    /// async void method started inside Run and every piece of work posted here has finished.
     /// </summary>
     internal sealed class CatchingSyncContext : SynchronizationContext
     {
-        public static void Run(Action action)
+        public readonly ConcurrentQueue<Exception> Thrown = new ConcurrentQueue<Exception>();
+        private int _pending;
+
+        public bool IsIdle => Volatile.Read(ref _pending) == 0;
+
+        public static CatchingSyncContext Run(Action action)
         {
+            var context = new CatchingSyncContext();
             SynchronizationContext previous = Current;
-            SetSynchronizationContext(new CatchingSyncContext());
+            SetSynchronizationContext(context);
             try { action(); }
             finally { SetSynchronizationContext(previous); }
+            return context;
         }
+
+        public override void OperationStarted() => Interlocked.Increment(ref _pending);
+
+        public override void OperationCompleted() => Interlocked.Decrement(ref _pending);
 
         public override void Post(SendOrPostCallback callback, object state)
         {
+            Interlocked.Increment(ref _pending);
             ThreadPool.QueueUserWorkItem(_ =>
             {
                 SetSynchronizationContext(this);
                 try { callback(state); }
-                catch (Exception) { }
+                catch (Exception e) { Thrown.Enqueue(e); }
+                finally { Interlocked.Decrement(ref _pending); }
             });
         }
     }
