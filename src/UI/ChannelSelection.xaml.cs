@@ -346,6 +346,12 @@ namespace DorreZo.UI
             // request even though the timer is shared with the initial load.
             _dispatcherTimer.Tick -= _eventHandler;
             _dispatcherTimer.Stop();
+            // The row may have been deselected while the save waited for the tick.
+            if (_selectedChannelInfo == null)
+            {
+                Loader.Visibility = Visibility.Collapsed;
+                return;
+            }
 
             await WcfClient.Instance.SaveChannel(_authToken,
                 _machineApplicationID, _selectedChannelInfo.ChannelID)
