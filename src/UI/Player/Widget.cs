@@ -29,17 +29,17 @@ namespace DorreZo.UI.Player
         /// <summary>
         /// Lazily created singleton with no locking, so it must only be touched from the UI thread.
         /// </summary>
-        private static Widget _intance;
+        private static Widget _instance;
         public static Widget Instance
         {
             get
             {
-                if (_intance is null)
+                if (_instance is null)
                 {
-                    _intance = new Widget();
+                    _instance = new Widget();
                 }
 
-                return _intance;
+                return _instance;
             }
         }
 

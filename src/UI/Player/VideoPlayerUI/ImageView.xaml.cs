@@ -18,17 +18,17 @@ namespace DorreZo.UI.Player.VideoPlayerUI
         /// <summary>
         /// Lazily created singleton with no locking, so it is used only from the UI thread.
         /// </summary>
-        private static ImageView _intance;
+        private static ImageView _instance;
         public static ImageView Instance
         {
             get
             {
-                if (_intance is null)
+                if (_instance is null)
                 {
-                    _intance = new ImageView();
+                    _instance = new ImageView();
                 }
 
-                return _intance;
+                return _instance;
             }
         }
 

@@ -29,17 +29,17 @@ namespace DorreZo.UI.Player.VideoPlayerUI
         //using sync dispatche timer to not to create new thread
         private System.Windows.Threading.DispatcherTimer _playNextMediaDispatcherTimer = new System.Windows.Threading.DispatcherTimer();
 
-        private static NetworkStream _intance;
+        private static NetworkStream _instance;
         public static NetworkStream Instance
         {
             get
             {
-                if (_intance is null)
+                if (_instance is null)
                 {
-                    _intance = new NetworkStream();
+                    _instance = new NetworkStream();
                 }
 
-                return _intance;
+                return _instance;
             }
         }
         /// <summary>

@@ -31,7 +31,7 @@ namespace DorreZo.UI.Player.VideoPlayerUI
 
         private EventHandler _playNextMediaEventHandler;
 
-        private static VLCVideo _intance;
+        private static VLCVideo _instance;
         /// <summary>
         /// Lazily created without locking; use only from the UI thread.
         /// </summary>
@@ -39,11 +39,11 @@ namespace DorreZo.UI.Player.VideoPlayerUI
         {
             get
             {
-                if (_intance == null)
+                if (_instance == null)
                 {
-                    _intance = new VLCVideo();
+                    _instance = new VLCVideo();
                 }
-                return _intance;
+                return _instance;
             }
         }
 

@@ -32,7 +32,7 @@ namespace DorreZo.UI.Player.VideoPlayerUI
 
         private EventHandler _playNextMediaEventHandler;
 
-        private static Video _intance;
+        private static Video _instance;
         /// <summary>
         /// Lazily created and not thread safe; read it only from the UI thread.
         /// </summary>
@@ -40,11 +40,11 @@ namespace DorreZo.UI.Player.VideoPlayerUI
         {
             get
             {
-                if (_intance == null)
+                if (_instance == null)
                 {
-                    _intance = new Video();
+                    _instance = new Video();
                 }
-                return _intance;
+                return _instance;
             }
         }
 

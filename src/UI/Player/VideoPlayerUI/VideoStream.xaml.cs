@@ -30,16 +30,16 @@ namespace DorreZo.UI.Player.VideoPlayerUI
 
         private EventHandler _playNextMediaEventHandler;
 
-        private static VideoStream _intance;
+        private static VideoStream _instance;
         public static VideoStream Instance
         {
             get
             {
-                if (_intance == null)
+                if (_instance == null)
                 {
-                    _intance = new VideoStream();
+                    _instance = new VideoStream();
                 }
-                return _intance;
+                return _instance;
             }
         }
 

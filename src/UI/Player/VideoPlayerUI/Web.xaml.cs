@@ -20,8 +20,8 @@ namespace DorreZo.UI.Player.VideoPlayerUI
         /// Lazily created shared instance; the getter is not locked, so first use is expected on
         /// the UI thread.
         /// </summary>
-        private static Web _intance;
-        public static Web Instance => _intance ?? (_intance = new Web());
+        private static Web _instance;
+        public static Web Instance => _instance ?? (_instance = new Web());
         private MediaInfo _mediaInfo;
         private IMediaPlayState _iMediaPlayState;
         private IBaseMedia _iBaseMedia;

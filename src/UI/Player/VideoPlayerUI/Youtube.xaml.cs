@@ -38,8 +38,8 @@ namespace DorreZo.UI.Player.VideoPlayerUI
         /// </summary>
         private bool _isMute;
 
-        private static Youtube _intance;
-        public static Youtube Instance => _intance ?? (_intance = new Youtube());
+        private static Youtube _instance;
+        public static Youtube Instance => _instance ?? (_instance = new Youtube());
 
 
         public Youtube()
