@@ -1379,9 +1379,9 @@ namespace DorreZo
                         {
                             BasePopUp.Instance.JustDismiss();
                             PopupControl = null;
-                            if (UI.Player.Widget.Instance.CurrentscreenDesignsByPB != null)
+                            if (UI.Player.Widget.Instance.CurrentScreenDesignsByPB != null)
                             {
-                                UI.Player.Widget.Instance.CurrentscreenDesignsByPB = null;
+                                UI.Player.Widget.Instance.CurrentScreenDesignsByPB = null;
                             }
                             
                             NavigateFrame(new LoginContainer());
@@ -1389,9 +1389,9 @@ namespace DorreZo
                     }
                     else
                     {
-                        if (UI.Player.Widget.Instance.CurrentscreenDesignsByPB != null)
+                        if (UI.Player.Widget.Instance.CurrentScreenDesignsByPB != null)
                         {
-                            UI.Player.Widget.Instance.CurrentscreenDesignsByPB = null;
+                            UI.Player.Widget.Instance.CurrentScreenDesignsByPB = null;
                         }
                         NavigateFrame(new LoginContainer());
                     }

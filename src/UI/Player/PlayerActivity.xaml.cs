@@ -1167,9 +1167,9 @@ namespace DorreZo.UI.Player
             // removed.
             if (_instance.PlayerRootContainer.Children.Count > 1) // to exclude the media container from removal
             {
-                if (Widget.Instance.CurrentscreenDesignsByPB != null)
+                if (Widget.Instance.CurrentScreenDesignsByPB != null)
                 {
-                    Widget.Instance.CurrentscreenDesignsByPB = null;
+                    Widget.Instance.CurrentScreenDesignsByPB = null;
                 }
                 Widget.Instance.Dispose();
                 _instance.PlayerRootContainer.Children.RemoveAt(1);

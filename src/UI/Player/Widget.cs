@@ -21,7 +21,7 @@ namespace DorreZo.UI.Player
         /// rendered yet, so the next UpdateDesigns always renders.
         /// </summary>
         private List<ScreenDesign> _screenDesignsByPB = null;
-        public List<ScreenDesign> CurrentscreenDesignsByPB
+        public List<ScreenDesign> CurrentScreenDesignsByPB
         {
             get => _screenDesignsByPB;
             set => _screenDesignsByPB = value;
