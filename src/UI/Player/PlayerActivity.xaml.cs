@@ -225,15 +225,15 @@ namespace DorreZo.UI.Player
         /// added to left and top and stored as the app window location, which the widgets are
         /// placed against.
         /// </summary>
-        private void ExecuteSolveTraPostionCalTimer(bool isWidgetToBeInitialized = true, int left = 0, int top = 0)
+        private void ExecuteSolveTraPositionCalTimer(bool isWidgetToBeInitialized = true, int left = 0, int top = 0)
         {
             try
             {
-                CloseExecuteSolveTraPostionCalTimer();
+                CloseExecuteSolveTraPositionCalTimer();
 
                 _solvetraPlayDispatcherTimer.Interval = TimeSpan.FromMilliseconds(500);
                 _solvetraPlayEventHandler = new EventHandler((sender1, e1) => {
-                    CloseExecuteSolveTraPostionCalTimer();
+                    CloseExecuteSolveTraPositionCalTimer();
 
                     Vector offSet = VisualTreeHelper.GetOffset(this);
                     // A negative offset means the control is not placed yet; it is then left out.
@@ -260,7 +260,7 @@ namespace DorreZo.UI.Player
             }
         }
 
-        private void CloseExecuteSolveTraPostionCalTimer()
+        private void CloseExecuteSolveTraPositionCalTimer()
         {
             if (_solvetraPlayEventHandler != null && _solvetraPlayDispatcherTimer != null)
             {
@@ -299,7 +299,7 @@ namespace DorreZo.UI.Player
                     this.Width = PlayerApp.Instance.PlayerWidthByChannelTargetRes;
                     this.Height = PlayerApp.Instance.PlayerHeightByChannelTargetRes;
 
-                    ExecuteSolveTraPostionCalTimer(isWidgetToBeInitialized, 0, 0);
+                    ExecuteSolveTraPositionCalTimer(isWidgetToBeInitialized, 0, 0);
                 }
             }
             catch (Exception e)
@@ -642,7 +642,7 @@ namespace DorreZo.UI.Player
             }
         }
 
-        private void PlayNextMediaR(TimeSpan delay)
+        private void PlayNextMediaAfter(TimeSpan delay)
         {
             ClosePlayNextMediaHandler();
             _playNextMediaDispatcherTimer.Interval = delay;
@@ -756,7 +756,7 @@ namespace DorreZo.UI.Player
                         PlayerApp.Instance.CurrentPlayIndex = 0;
                         // Retrying through the dispatcher timer ends the current call stack and
                         // gives the UI thread time between attempts.
-                        PlayNextMediaR(TimeSpan.FromMilliseconds(100));
+                        PlayNextMediaAfter(TimeSpan.FromMilliseconds(100));
                         return;
                     }
 
@@ -768,7 +768,7 @@ namespace DorreZo.UI.Player
                     {
                         Trace.WriteLine("Media info is null");
                         LogManager.Instance.Log("Media info is null", 1);
-                        PlayNextMediaR(TimeSpan.FromMilliseconds(100));        // Job not Found - Schedule next file !
+                        PlayNextMediaAfter(TimeSpan.FromMilliseconds(100));        // Job not Found - Schedule next file !
                         return;
                     }
 
@@ -779,7 +779,7 @@ namespace DorreZo.UI.Player
                     {
                         Trace.WriteLine("Media info is null");
                         LogManager.Instance.Log("Media info is null", 1);
-                        PlayNextMediaR(TimeSpan.FromMilliseconds(100));        // Job not Found - Schedule next file !
+                        PlayNextMediaAfter(TimeSpan.FromMilliseconds(100));        // Job not Found - Schedule next file !
                         return;
                     }
                 }
@@ -869,7 +869,7 @@ namespace DorreZo.UI.Player
                     // holding only unknown types ends on the no-content screen.
                     case MediaInfo.MediaType.UNKNOWN:
                     default:
-                        PlayNextMediaR(TimeSpan.FromMilliseconds(100));
+                        PlayNextMediaAfter(TimeSpan.FromMilliseconds(100));
                         return;
                 }
 
@@ -909,7 +909,7 @@ namespace DorreZo.UI.Player
             {
                 Trace.WriteLine("Error in playing media:: playnext " + e.Message);
                 LogManager.Instance.Log("Error in playing media:: playnext " + e.Message, 1);
-                PlayNextMediaR(TimeSpan.FromMilliseconds(100));
+                PlayNextMediaAfter(TimeSpan.FromMilliseconds(100));
             }
         }
 
