@@ -218,9 +218,9 @@ namespace DorreZo.UI.Player.VideoPlayerUI
                                                                     ? "win-x86" : "win-x64"
                                                     ));
 
-                string[] _options = { "avcodec-hw=any" };
+                string[] options = { "avcodec-hw=any" };
                 _mediaVLCPlayerElement = new VlcControl();
-                _mediaVLCPlayerElement.SourceProvider.CreatePlayer(libDirectory, _options);
+                _mediaVLCPlayerElement.SourceProvider.CreatePlayer(libDirectory, options);
 
                 _vlcMediaPlayer = _mediaVLCPlayerElement.SourceProvider.MediaPlayer;
                 _vlcMediaPlayer.Log += OnLog;
@@ -231,7 +231,7 @@ namespace DorreZo.UI.Player.VideoPlayerUI
                 _vlcMediaPlayer.Opening += OnMediaOpening;
                 // Local files are read from the media folder by FileName, as in the MediaElement
                 // player.
-                _vlcMediaPlayer.SetMedia(new Uri($"{PlayerApp.MEDIA_GARVEVIO_FOLDER_PATH}\\{_mediaInfo.FileName}", UriKind.Absolute), _options);
+                _vlcMediaPlayer.SetMedia(new Uri($"{PlayerApp.MEDIA_GARVEVIO_FOLDER_PATH}\\{_mediaInfo.FileName}", UriKind.Absolute), options);
                 VideoContainer.Children.Add(_mediaVLCPlayerElement);
             }
             catch (Exception ex)

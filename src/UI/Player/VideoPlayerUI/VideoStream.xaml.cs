@@ -226,9 +226,9 @@ namespace DorreZo.UI.Player.VideoPlayerUI
                                                     ));
 
                 // The same options go to the player and to the media.
-                string[] _options = { "avcodec-hw=any" };
+                string[] options = { "avcodec-hw=any" };
                 _mediaVLCPlayerElement = new VlcControl();
-                _mediaVLCPlayerElement.SourceProvider.CreatePlayer(libDirectory, _options);
+                _mediaVLCPlayerElement.SourceProvider.CreatePlayer(libDirectory, options);
 
                 _vlcMediaPlayer = _mediaVLCPlayerElement.SourceProvider.MediaPlayer;
 
@@ -238,7 +238,7 @@ namespace DorreZo.UI.Player.VideoPlayerUI
                 _vlcMediaPlayer.Opening += OnMediaOpening;
                 // Streams use ISMFileName as an absolute URI, unlike local files which are built
                 // from the media folder and FileName.
-                _vlcMediaPlayer.SetMedia(new Uri(_mediaInfo.ISMFileName, UriKind.Absolute), _options);
+                _vlcMediaPlayer.SetMedia(new Uri(_mediaInfo.ISMFileName, UriKind.Absolute), options);
                 VideoContainer.Children.Add(_mediaVLCPlayerElement);
             }
             catch (Exception ex)
