@@ -89,7 +89,7 @@ namespace DorreZo.UI.Player
             PlayerConfig playerConfig = FileUtils.Instance.GetPlayerConfig();
             // Auto display fits the player to the screen; otherwise a stored position is applied
             // only when both width and height are positive.
-            if (playerConfig != null && playerConfig != null)
+            if (playerConfig != null)
             {
                 if (playerConfig.AutoDisplayOn2)
                     SetPlayerMediaViewSizeByChannelTargetRes(new System.Drawing.Size());
