@@ -77,7 +77,7 @@ namespace DorreZo.Utils
         /// <param name="dateOne"></param>
         /// <param name="dateTwo"></param>
         /// <returns></returns>
-        public static long DetDatetimeDifference(DateTime dateOne, DateTime dateTwo)
+        public static long GetDatetimeDifference(DateTime dateOne, DateTime dateTwo)
         {
             return Math.Abs(Timestamp(dateOne) - Timestamp(dateTwo));
         }
@@ -90,10 +90,8 @@ namespace DorreZo.Utils
         public static long GetSecondOfDay()
         {
             DateTime today = DateTime.Now;
-            long secondOfDay;
             // Seconds since local midnight. Example: 01:02:03 gives 3723.
-            secondOfDay = today.Hour * 60 * 60 + today.Minute * 60 + today.Second;
-            return secondOfDay;
+            return today.Hour * 60 * 60 + today.Minute * 60 + today.Second;
         }
 
         /// <summary>
@@ -114,7 +112,7 @@ namespace DorreZo.Utils
         /// <param name="date"></param>
         /// <param name="days"></param>
         /// <returns></returns>
-        public static DateTime addDays(DateTime date, int days)
+        public static DateTime AddDays(DateTime date, int days)
         {
             return date.AddDays(days);
         }
@@ -142,25 +140,25 @@ namespace DorreZo.Utils
         }
 
         /// <summary>
-        /// Convert centiseconds to SCOMR centiseconds
+        /// Convert centiseconds to a SCORM 1.2 duration (hhhh:mm:ss.cc)
         /// </summary>
         /// <param name="n"></param>
         /// <returns></returns>
         public static String CentisecsToSCORM12Duration(decimal n)
         {
             n = Math.Round(n);
-            decimal thousands = Math.Floor((n / (new decimal(360000))));
-            n = n - (thousands * (new decimal(360000)));
+            decimal thousands = Math.Floor((n / 360000m));
+            n = n - (thousands * 360000m);
 
-            decimal hundreds = Math.Floor((n / (new decimal(6000))));
-            n = n - (hundreds * (new decimal(6000)));
+            decimal hundreds = Math.Floor((n / 6000m));
+            n = n - (hundreds * 6000m);
 
-            decimal tens = Math.Floor((n / (new decimal(100))));
-            n = n - (tens * (new decimal(100)));
+            decimal tens = Math.Floor((n / 100m));
+            n = n - (tens * 100m);
 
-            if (thousands > (new decimal(9999)))
+            if (thousands > 9999m)
             {
-                thousands = (new decimal(9999));
+                thousands = 9999m;
             }
 
             String str = "0000" + thousands.ToString() + ":";
@@ -168,16 +166,16 @@ namespace DorreZo.Utils
             // because hours were capped at 9999.
             str = str.Substring(str.Length - 5, 5);
 
-            if (hundreds < (new decimal(10))) str += "0";
+            if (hundreds < 10m) str += "0";
             str += hundreds.ToString() + ":";
 
-            if (tens < (new decimal(10))) str += "0";
+            if (tens < 10m) str += "0";
             str += tens.ToString();
 
             if (n > Decimal.Zero)
             {
                 str += ".";
-                if (n < (new decimal(10))) str += "0";
+                if (n < 10m) str += "0";
                 str += n.ToString();
             }
 
@@ -261,7 +259,7 @@ namespace DorreZo.Utils
         /// <returns></returns>
         public static string GetTodaySHR(LocationServiceHours locationServiceHours)
         {
-            var library_time_str = "07:00 - 23:59";
+            var serviceHoursText = "07:00 - 23:59";
             var dayOfWeek = DateTime.Now.DayOfWeek;
             if (locationServiceHours.Is24_7)
             {
@@ -274,36 +272,36 @@ namespace DorreZo.Utils
                     switch (dayOfWeek)
                     {
                         case DayOfWeek.Monday:
-                            library_time_str = String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.MonOpenTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.MonOpenTime)).Substring(2, 7).Split(':')[1]) + " - " + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.MonCloseTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.MonCloseTime)).Substring(2, 7).Split(':')[1]);
+                            serviceHoursText = String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.MonOpenTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.MonOpenTime)).Substring(2, 7).Split(':')[1]) + " - " + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.MonCloseTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.MonCloseTime)).Substring(2, 7).Split(':')[1]);
                             break;
                         case DayOfWeek.Tuesday:
-                            library_time_str = String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.TueOpenTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.TueOpenTime)).Substring(2, 7).Split(':')[1]) + " - " + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.TueCloseTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.TueCloseTime)).Substring(2, 7).Split(':')[1]);
+                            serviceHoursText = String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.TueOpenTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.TueOpenTime)).Substring(2, 7).Split(':')[1]) + " - " + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.TueCloseTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.TueCloseTime)).Substring(2, 7).Split(':')[1]);
                             break;
                         case DayOfWeek.Wednesday:
-                            library_time_str = String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.WedOpenTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.WedOpenTime)).Substring(2, 7).Split(':')[1]) + " - " + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.WedCloseTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.WedCloseTime)).Substring(2, 7).Split(':')[1]);
+                            serviceHoursText = String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.WedOpenTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.WedOpenTime)).Substring(2, 7).Split(':')[1]) + " - " + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.WedCloseTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.WedCloseTime)).Substring(2, 7).Split(':')[1]);
                             break;
                         case DayOfWeek.Thursday:
-                            library_time_str = String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.ThuOpenTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.ThuOpenTime)).Substring(2, 7).Split(':')[1]) + " - " + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.ThuCloseTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.ThuCloseTime)).Substring(2, 7).Split(':')[1]);
+                            serviceHoursText = String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.ThuOpenTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.ThuOpenTime)).Substring(2, 7).Split(':')[1]) + " - " + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.ThuCloseTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.ThuCloseTime)).Substring(2, 7).Split(':')[1]);
                             break;
                         case DayOfWeek.Friday:
-                            library_time_str = String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.FriOpenTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.FriOpenTime)).Substring(2, 7).Split(':')[1]) + " - " + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.FriCloseTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.FriCloseTime)).Substring(2, 7).Split(':')[1]);
+                            serviceHoursText = String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.FriOpenTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.FriOpenTime)).Substring(2, 7).Split(':')[1]) + " - " + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.FriCloseTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.FriCloseTime)).Substring(2, 7).Split(':')[1]);
                             break;
                         case DayOfWeek.Saturday:
-                            library_time_str = String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.SatOpenTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.SatOpenTime)).Substring(2, 7).Split(':')[1]) + " - " + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.SatCloseTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.SatCloseTime)).Substring(2, 7).Split(':')[1]);
+                            serviceHoursText = String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.SatOpenTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.SatOpenTime)).Substring(2, 7).Split(':')[1]) + " - " + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.SatCloseTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.SatCloseTime)).Substring(2, 7).Split(':')[1]);
                             break;
                         case DayOfWeek.Sunday:
-                            library_time_str = String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.SunOpenTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.SunOpenTime)).Substring(2, 7).Split(':')[1]) + " - " + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.SunCloseTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.SunCloseTime)).Substring(2, 7).Split(':')[1]);
+                            serviceHoursText = String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.SunOpenTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.SunOpenTime)).Substring(2, 7).Split(':')[1]) + " - " + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.SunCloseTime)).Substring(2, 7).Split(':')[0]) + ":" + String.Format("{0:00}", CentisecsToSCORM12Duration(ISODurationToCentisec(locationServiceHours.SunCloseTime)).Substring(2, 7).Split(':')[1]);
                             break;
                         default:
-                            library_time_str = "07:00 - 23:59";
+                            serviceHoursText = "07:00 - 23:59";
                             break;
                     }
                 }
                 catch (Exception)
                 {
-                    return library_time_str;
+                    return serviceHoursText;
                 }
-                return library_time_str;
+                return serviceHoursText;
             }
         }
         private static bool TimeCheckForDay(int fromTime, int toTime)
@@ -312,12 +310,11 @@ namespace DorreZo.Utils
 
             // A close time of 0 or less, e.g. PT0S or an unparsable value, counts as open all day.
             // Bounds are inclusive, and a window past midnight is never matched.
-            var isWithIn = toTime <= 0 || (now >= fromTime && now <= toTime);
-            return isWithIn;
+            return toTime <= 0 || (now >= fromTime && now <= toTime);
         }
 
         /// <summary>
-        /// Method to convert ISO duration o Centisec
+        /// Method to convert an ISO 8601 duration to centiseconds
         /// </summary>
         /// <param name="periodString"></param>
         /// <returns></returns>
@@ -348,25 +345,25 @@ namespace DorreZo.Utils
                         j = Math.Max(j, 3);
                         timeFound = true;
                     }
-                    i = periodString.IndexOf((char)parse.GetValue(j));
+                    i = periodString.IndexOf(parse[j]);
                     if (i > -1)
                     {
                         // An 'M' that appears after 'T' is minutes, so the month slot skips it.
                         if (j == 1 && periodString.IndexOf("T") > -1 && periodString.IndexOf("T") < i) continue;
 
-                        if (((char)parse.GetValue(j)) == 'S')
+                        if (parse[j] == 'S')
                         {
                             // The seconds value is parsed as float, then stored as int, so
                             // fractional seconds are truncated. Example: 5.5S counts as 500
                             // centiseconds.
-                            comps.SetValue((int)float.Parse(periodString.Substring(0, i)), j);
+                            comps[j] = (int)float.Parse(periodString.Substring(0, i));
                         }
                         else
                         {
-                            comps.SetValue((int.Parse(periodString.Substring(0, i))), j);
+                            comps[j] = int.Parse(periodString.Substring(0, i));
                         }
 
-                        if (Double.IsNaN(Convert.ToDouble(comps.GetValue(j))))
+                        if (Double.IsNaN(Convert.ToDouble(comps[j])))
                         {
                             error = true;
                             break;
@@ -394,12 +391,12 @@ namespace DorreZo.Utils
             }
             else
             {
-                return (int)comps.GetValue(0) * 3155760000L +
-                        (int)comps.GetValue(1) * 262980000 +
-                        (int)comps.GetValue(2) * 8640000 +
-                        (int)comps.GetValue(3) * 360000 +
-                        (int)comps.GetValue(4) * 6000 +
-                        Math.Round(Convert.ToDecimal(comps.GetValue(5)) * (new decimal(100)));
+                return comps[0] * 3155760000L +
+                        comps[1] * 262980000 +
+                        comps[2] * 8640000 +
+                        comps[3] * 360000 +
+                        comps[4] * 6000 +
+                        Math.Round(Convert.ToDecimal(comps[5]) * 100m);
             }
         }
 

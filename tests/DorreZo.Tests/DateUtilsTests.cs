@@ -35,7 +35,7 @@ namespace DorreZo.Tests
         public void DateHelpersReadTimestampsAndDaysAsNamed()
         {
             DateTime now = DateTime.Now;
-            Assert.Equal(2000, DateUtils.DetDatetimeDifference(now, now.AddSeconds(2)));
+            Assert.Equal(2000, DateUtils.GetDatetimeDifference(now, now.AddSeconds(2)));
             Assert.True(DateUtils.IsTomorrow(now.AddDays(1)));
             Assert.False(DateUtils.IsTomorrow(now.AddDays(-1)));
             Assert.False(DateUtils.IsCurrentDayGreaterThanDaysAfter(DateUtils.Timestamp(now.AddDays(-1)), 2));
