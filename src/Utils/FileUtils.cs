@@ -134,7 +134,7 @@ namespace DorreZo.Utils
 			{
 				if (_mediaDirectory == null)
 				{
-					_mediaDirectory = CreateDirectoryAsync(MEDIA_STORAGE_DIRECTORY);
+					_mediaDirectory = CreateStorageDirectory(MEDIA_STORAGE_DIRECTORY);
 				}
 
 				return _mediaDirectory;
@@ -147,7 +147,7 @@ namespace DorreZo.Utils
 			{
 				if (_webCacheDirectory == null)
 				{
-					_webCacheDirectory = CreateDirectoryAsync(WEB_CACHE_DIRECTORY);
+					_webCacheDirectory = CreateStorageDirectory(WEB_CACHE_DIRECTORY);
 				}
 
 				return _webCacheDirectory;
@@ -160,7 +160,7 @@ namespace DorreZo.Utils
 			{
 				if (_fontDirectory == null)
 				{
-					_fontDirectory = CreateDirectoryAsync(FONT_DIRECTORY);
+					_fontDirectory = CreateStorageDirectory(FONT_DIRECTORY);
 				}
 
 				return _fontDirectory;
@@ -173,7 +173,7 @@ namespace DorreZo.Utils
 			{
 				if (_archiveDirectory == null)
 				{
-					_archiveDirectory = CreateDirectoryAsync(ARCHIVE_STORAGE_DIRECTORY);
+					_archiveDirectory = CreateStorageDirectory(ARCHIVE_STORAGE_DIRECTORY);
 				}
 
 				return _archiveDirectory;
@@ -206,8 +206,8 @@ namespace DorreZo.Utils
         {
             try
             {
-                _mediaDirectory = CreateDirectoryAsync(MEDIA_STORAGE_DIRECTORY);
-                _archiveDirectory = CreateDirectoryAsync(ARCHIVE_STORAGE_DIRECTORY);
+                _mediaDirectory = CreateStorageDirectory(MEDIA_STORAGE_DIRECTORY);
+                _archiveDirectory = CreateStorageDirectory(ARCHIVE_STORAGE_DIRECTORY);
             }
             catch (Exception e)
             {
@@ -216,14 +216,12 @@ namespace DorreZo.Utils
         }
               
         /// <summary>
-        /// Despite the name this runs synchronously; CreateDirectory returns the folder when it
-        /// already exists. A root such as "D:\" ends in a separator, so the result is
-        /// "D:\DorreZo\garvevio".
+        /// Directory.CreateDirectory returns the folder when it already exists. A root such as "D:\"
+        /// ends in a separator, so the result is "D:\DorreZo\garvevio".
         /// </summary>
-        private DirectoryInfo CreateDirectoryAsync(string dirName)
+        private DirectoryInfo CreateStorageDirectory(string dirName)
         {
-            DirectoryInfo di = Directory.CreateDirectory($@"{_appStorageDirectory.FullName}DorreZo\" + dirName);
-			return di;
+            return Directory.CreateDirectory($@"{_appStorageDirectory.FullName}DorreZo\" + dirName);
 		}
 
         /// <summary>
@@ -283,7 +281,7 @@ namespace DorreZo.Utils
             }
         }
 
-        public bool IsFileExits(DirectoryInfo parentFolder, string fileName)
+        public bool IsFileExists(DirectoryInfo parentFolder, string fileName)
         {
             try
             {
@@ -355,8 +353,8 @@ namespace DorreZo.Utils
 
                 // The widget temp page and the file currently downloading are skipped so neither
                 // is removed while in use.
-                FileInfo[] Files = Instance.MediaDirectory.GetFiles();
-                foreach (FileInfo file in Files)
+                FileInfo[] files = Instance.MediaDirectory.GetFiles();
+                foreach (FileInfo file in files)
                 {
                     if (file != null && file.Name != null &&
                         file.Exists &&
