@@ -86,44 +86,44 @@ namespace DorreZo.Utils
         /// A null Country returns an empty string. The passed object is changed: a null or empty
         /// From or To is set to string.Empty before formatting.
         /// </summary>
-        public static string GetLocationAddress(MachineLocation MachineLocation)
+        public static string GetLocationAddress(MachineLocation machineLocation)
         {
-            string _locAddr = string.Empty;
-            if (MachineLocation.Country == null)
-                return _locAddr;
+            string locationAddress = string.Empty;
+            if (machineLocation.Country == null)
+                return locationAddress;
 
-            if (string.IsNullOrEmpty(MachineLocation.From))
+            if (string.IsNullOrEmpty(machineLocation.From))
             {
-                MachineLocation.From = string.Empty;
+                machineLocation.From = string.Empty;
             }
 
-            if (string.IsNullOrEmpty(MachineLocation.To))
+            if (string.IsNullOrEmpty(machineLocation.To))
             {
-                MachineLocation.To = string.Empty;
+                machineLocation.To = string.Empty;
             }
 
             // Outside the USA the order is address, range, zip, city, country. For the USA it is
             // range, address, city, zip, country.
-            if (!MachineLocation.Country.Equals("USA"))
+            if (!machineLocation.Country.Equals("USA"))
             {
-                _locAddr = string.Format("{0} {1} {2} {3} {4} {5}",
-                    !string.IsNullOrEmpty(MachineLocation.Address) ? MachineLocation.Address : "",
-                    !string.IsNullOrEmpty(MachineLocation.From.ToString()) ? MachineLocation.From.ToString() : "",
-                    (MachineLocation.To.Equals(MachineLocation.From) && !string.IsNullOrEmpty(MachineLocation.To.ToString())) ? "" :
-                        !string.IsNullOrEmpty(MachineLocation.From) && !string.IsNullOrEmpty(MachineLocation.To) ? "- " + MachineLocation.To : MachineLocation.To,
-                    MachineLocation.Zip, MachineLocation.City, MachineLocation.Country);
+                locationAddress = string.Format("{0} {1} {2} {3} {4} {5}",
+                    !string.IsNullOrEmpty(machineLocation.Address) ? machineLocation.Address : "",
+                    !string.IsNullOrEmpty(machineLocation.From.ToString()) ? machineLocation.From.ToString() : "",
+                    (machineLocation.To.Equals(machineLocation.From) && !string.IsNullOrEmpty(machineLocation.To.ToString())) ? "" :
+                        !string.IsNullOrEmpty(machineLocation.From) && !string.IsNullOrEmpty(machineLocation.To) ? "- " + machineLocation.To : machineLocation.To,
+                    machineLocation.Zip, machineLocation.City, machineLocation.Country);
             }
             else
             {
-                _locAddr = string.Format("{0} {1} {2} {3} {4} {5}",
-                    !string.IsNullOrEmpty(MachineLocation.From.ToString()) ? MachineLocation.From.ToString() : "",
-                    (!MachineLocation.To.Equals(MachineLocation.From) && !string.IsNullOrEmpty(MachineLocation.From) && !string.IsNullOrEmpty(MachineLocation.To.ToString())) ? "- " + MachineLocation.To + " " : "",
-                    !string.IsNullOrEmpty(MachineLocation.Address) ? MachineLocation.Address : "",
-                    MachineLocation.City, MachineLocation.Zip, MachineLocation.Country);
+                locationAddress = string.Format("{0} {1} {2} {3} {4} {5}",
+                    !string.IsNullOrEmpty(machineLocation.From.ToString()) ? machineLocation.From.ToString() : "",
+                    (!machineLocation.To.Equals(machineLocation.From) && !string.IsNullOrEmpty(machineLocation.From) && !string.IsNullOrEmpty(machineLocation.To.ToString())) ? "- " + machineLocation.To + " " : "",
+                    !string.IsNullOrEmpty(machineLocation.Address) ? machineLocation.Address : "",
+                    machineLocation.City, machineLocation.Zip, machineLocation.Country);
             }
 
             // Newlines inside any field are removed so the address fits on one line.
-            return _locAddr.Replace("\n", "");
+            return locationAddress.Replace("\n", "");
         }
 
         /// <summary>
@@ -131,16 +131,16 @@ namespace DorreZo.Utils
         /// "01:02:05", 3600 s gives "01:00" because zero seconds are omitted, and 125 s gives
         /// "02:05".
         /// </summary>
-        public static string GetDurationString(double TimeInSeconds)
+        public static string GetDurationString(double timeInSeconds)
         {
             string duration;
 
-            TimeSpan time = TimeSpan.FromSeconds(TimeInSeconds);
+            TimeSpan time = TimeSpan.FromSeconds(timeInSeconds);
 
             if (time.TotalDays >= 1)
             {
-                double totalDaysPlugged = time.Days;
-                string days = string.Format("{0} {1}", (int)totalDaysPlugged, (totalDaysPlugged > 1) ? "days" : "day");
+                double totalDays = time.Days;
+                string days = string.Format("{0} {1}", (int)totalDays, (totalDays > 1) ? "days" : "day");
                 duration = string.Format("{0} {1:d2}:{2:d2}", days, time.Hours, time.Minutes);
             }
             else if (time.TotalHours >= 1)
@@ -316,10 +316,10 @@ namespace DorreZo.Utils
                     height = screen.Bounds.Height;
                 }
 
-                int width2 = System.Windows.Forms.SystemInformation.VirtualScreen.Width;
-                int height2 = System.Windows.Forms.SystemInformation.VirtualScreen.Height;
+                int virtualScreenWidth = System.Windows.Forms.SystemInformation.VirtualScreen.Width;
+                int virtualScreenHeight = System.Windows.Forms.SystemInformation.VirtualScreen.Height;
 
-                using (Bitmap bitmap = new Bitmap(width2, height2))
+                using (Bitmap bitmap = new Bitmap(virtualScreenWidth, virtualScreenHeight))
                 {
                     using (Graphics g = Graphics.FromImage(bitmap))
                     {
@@ -488,7 +488,7 @@ namespace DorreZo.Utils
         /// </summary>
         public static bool IsThisKeyAllowedOnScreenSaverCountScreen(Key keyPressed)
         {
-            bool rs = false;
+            bool isAllowed = false;
 
             switch (keyPressed)
             {
@@ -505,12 +505,12 @@ namespace DorreZo.Utils
                 case Key.NumPad0:
                 case Key.NumPad1:
                 case Key.NumPad3:
-                    rs = true;
+                    isAllowed = true;
                     break;
             }
 
             
-            return rs;
+            return isAllowed;
         }
 
         /// <summary>
