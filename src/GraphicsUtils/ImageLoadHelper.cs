@@ -17,16 +17,16 @@ namespace DorreZo.GraphicsUtils
 {
     class ImageLoadHelper: IValueConverter
     {
-        private static readonly ImageLoadHelper _imgageLoadHelper = new ImageLoadHelper();
+        private static readonly ImageLoadHelper _imageLoadHelper = new ImageLoadHelper();
         public static ImageLoadHelper Instance
         {
             get {
-                if (_imgageLoadHelper == null)
+                if (_imageLoadHelper == null)
                 {
                     new ImageLoadHelper();
                 }
                 
-                return _imgageLoadHelper;
+                return _imageLoadHelper;
             }
         } 
         public static Dictionary<int, BitmapImage> _channelGraphics = new Dictionary<int, BitmapImage>();
@@ -98,11 +98,11 @@ namespace DorreZo.GraphicsUtils
 
             return scaledImage;
         }
-        private BitmapImage GetAlreadyLoadedGraphics(int ChannelID)
+        private BitmapImage GetAlreadyLoadedGraphics(int channelID)
         {
 
             BitmapImage bitMap;
-            if (_channelGraphics.TryGetValue(ChannelID, out bitMap))
+            if (_channelGraphics.TryGetValue(channelID, out bitMap))
             {
                 return bitMap;
             }

@@ -38,13 +38,13 @@ namespace DorreZo.Utils
                 // Create the Console window
                 AllocConsole();
 
-                //Initialize the height of the consoly window
+                //Initialize the height of the console window
                 Console.BufferHeight = 999;
                 // Buffer height is set before the window so the 45-row window fits inside the
                 // 999-row buffer.
                 Console.WindowHeight = 45;
 
-                //Initialize the width of the consoly window
+                //Initialize the width of the console window
                 int windowWidth = 125;
                 // Window width goes first so the buffer width is never smaller than the window
                 // while both change to 125.

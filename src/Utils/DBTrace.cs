@@ -31,7 +31,7 @@ namespace DorreZo.Utils
                 }
                 else
                 {
-                    Trace.WriteLine(s.ToString());
+                    Trace.WriteLine(s);
                 }
             }
             catch

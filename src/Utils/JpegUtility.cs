@@ -68,7 +68,7 @@ namespace DorreZo.Utils
 		}
 
     /// <summary>
-    /// resize image to new width/height  with out mainting aspect ratio
+    /// resize image to new width/height  without maintaining the aspect ratio
     /// </summary>
     /// <param name="image">The image</param>
     ///<param name="width">New width of the image</param>
@@ -139,7 +139,7 @@ namespace DorreZo.Utils
 
 			var qualityEncoder = System.Drawing.Imaging.Encoder.Quality;
 			EncoderParameter ratio = new EncoderParameter(qualityEncoder, quality);
-			ImageCodecInfo codecInfo = getEncoderInfo("image/jpeg");
+			ImageCodecInfo codecInfo = GetEncoderInfo("image/jpeg");
 			EncoderParameters encoderParams = new EncoderParameters(1);
 			encoderParams.Param[0] = ratio;
 			image.Save(path, codecInfo, encoderParams);
@@ -163,7 +163,7 @@ namespace DorreZo.Utils
 			
 			var qualityEncoder = System.Drawing.Imaging.Encoder.Quality;
 			EncoderParameter ratio = new EncoderParameter(qualityEncoder, quality);
-			ImageCodecInfo codecInfo = getEncoderInfo("image/jpeg");
+			ImageCodecInfo codecInfo = GetEncoderInfo("image/jpeg");
 			EncoderParameters encoderParams = new EncoderParameters(1);
 			encoderParams.Param[0] = ratio;
 			image.Save(path, codecInfo, encoderParams);
@@ -184,7 +184,7 @@ namespace DorreZo.Utils
 			
 			var qualityEncoder = System.Drawing.Imaging.Encoder.Quality;
 			EncoderParameter ratio = new EncoderParameter(qualityEncoder, quality);
-			ImageCodecInfo codecInfo = getEncoderInfo("image/jpeg");
+			ImageCodecInfo codecInfo = GetEncoderInfo("image/jpeg");
 			EncoderParameters encoderParams = new EncoderParameters(1);
 			encoderParams.Param[0] = ratio;
 
@@ -209,7 +209,7 @@ namespace DorreZo.Utils
 			var qualityEncoder = System.Drawing.Imaging.Encoder.Quality;
 			EncoderParameter ratio = new EncoderParameter(qualityEncoder, quality);
 			// The PNG encoder is given the same quality parameter as JPEG.
-			ImageCodecInfo codecInfo = getEncoderInfo("image/png");
+			ImageCodecInfo codecInfo = GetEncoderInfo("image/png");
 			EncoderParameters encoderParams = new EncoderParameters(1);
 			encoderParams.Param[0] = ratio;
 
@@ -222,7 +222,7 @@ namespace DorreZo.Utils
     /// <summary> 
     /// Returns the image encoder with the given mime type 
     /// </summary> 
-    private static ImageCodecInfo getEncoderInfo(String mimeType)
+    private static ImageCodecInfo GetEncoderInfo(String mimeType)
     {
 			// Keys were stored lowercase, so the lookup is lowercased too; an unknown type returns
 			// null.
@@ -240,7 +240,7 @@ namespace DorreZo.Utils
     /// <summary> 
     /// Returns the image decoder with the given mime type 
     /// </summary> 
-    private static ImageCodecInfo getDecoderInfo(String mimeType)
+    private static ImageCodecInfo GetDecoderInfo(String mimeType)
     {
 			mimeType = mimeType.ToLower();
 

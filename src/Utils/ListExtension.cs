@@ -10,9 +10,9 @@ namespace DorreZo.Utils
         /// </summary>
         public static T PopAt<T>(this List<T> list, int index)
         {
-            T r = list[index];
+            T item = list[index];
             list.RemoveAt(index);
-            return r;
+            return item;
         }
     }
 }

@@ -20,7 +20,7 @@ namespace DorreZo.Utils
         public const string CHANNEL_CHANGE = "channelchange";
         public const string VOLUME_CHANGE = "volumechange";
         public const string WIDGET_CHANGE = "widgetchange";
-        public const string MEDIAPLAN_CHAGE = "mediaplanchange";
-        public const string MEDIAPLAN_CHAGE_URGENT = "mediaplanchangeurgent";
+        public const string MEDIAPLAN_CHANGE = "mediaplanchange";
+        public const string MEDIAPLAN_CHANGE_URGENT = "mediaplanchangeurgent";
     }
 }
