@@ -32,15 +32,12 @@ namespace DorreZo.Models
         ///////////////////////////////////////////////////////////
         public const string NETWORK_STATUS_TEXT_COLOR_GREEN = "#34D33B";
 
-        /// <summary>
-        /// The WLAN names point to lan image files.
-        /// </summary>
         public const string NETWORK_STATUS_WIFI_GREEN = "ic_wifi_green.png";
         public const string NETWORK_STATUS_WIFI_RED = "ic_wifi_red.png";
         public const string NETWORK_STATUS_WIFI_BLUE = "ic_wifi_blue.png";
-        public const string NETWORK_STATUS_WLAN_GREEN = "ic_lan_green.png";
-        public const string NETWORK_STATUS_WLAN_RED = "ic_lan_red.png";
-        public const string NETWORK_STATUS_WLAN_BLUE = "ic_lan_blue.png";
+        public const string NETWORK_STATUS_LAN_GREEN = "ic_lan_green.png";
+        public const string NETWORK_STATUS_LAN_RED = "ic_lan_red.png";
+        public const string NETWORK_STATUS_LAN_BLUE = "ic_lan_blue.png";
 
         /// <summary>
         /// After UNKNOWN the values run 1 to 6. SUCCESSFUL_REBOOT_RECOVERY is fixed at 16, so
