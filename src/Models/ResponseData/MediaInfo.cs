@@ -510,12 +510,12 @@ namespace DorreZo.Models.ResponseData
         /// </summary>
         public string GetFileExtension()
         {
-            int extentionIndex = FileName.LastIndexOf(".");
-            if (extentionIndex == -1)
+            int extensionIndex = FileName.LastIndexOf(".");
+            if (extensionIndex == -1)
             {
                 return "";
             }
-            return FileName.Substring(extentionIndex + 1);
+            return FileName.Substring(extensionIndex + 1);
         }
 
         /// <summary>
@@ -595,7 +595,7 @@ namespace DorreZo.Models.ResponseData
                 return false;
         }
 
-        public bool IsMediaExitsInLocal(MediaInfo mediaInfo)
+        public bool IsMediaExistsInLocal(MediaInfo mediaInfo)
         {
           return File.Exists(mediaInfo.LocalFilePath);
                 	
@@ -624,8 +624,8 @@ namespace DorreZo.Models.ResponseData
 
             // Returns everything after the first "v=", so any query parameters that follow are
             // kept in the result.
-            int previousIndexOfV = FileName.IndexOf("v=");
-            return FileName.Substring(previousIndexOfV + 2);
+            int indexOfV = FileName.IndexOf("v=");
+            return FileName.Substring(indexOfV + 2);
         }
 
         /// <summary>
