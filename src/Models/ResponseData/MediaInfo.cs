@@ -694,7 +694,7 @@ namespace DorreZo.Models.ResponseData
             if (!mediaInfo.IsTemperatureControl)
                 return true;
 
-            // GetCurrentTemperature always returns 0 as shown, so the -9999 case never occurs and
+            // GetCurrentTemperature always returns 0, so the -9999 case never occurs and
             // the threshold is compared against 0.
             int currentTemp = GetCurrentTemperature();
             Trace.WriteLine("Current location temperature: " + currentTemp);
