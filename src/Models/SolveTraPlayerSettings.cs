@@ -27,8 +27,7 @@ namespace DorreZo.Models
         {
             get
             {
-                var newValue = CurrentPlayIndex + 1;
-                CurrentPlayIndex = newValue;
+                CurrentPlayIndex = CurrentPlayIndex + 1;
                 return CurrentPlayIndex - 1;
             }
         }
