@@ -77,8 +77,7 @@ namespace DorreZo.Utils
         {
             get
             {
-                var newValue = CurrentPlayIndex + 1;
-                CurrentPlayIndex = newValue;
+                CurrentPlayIndex = CurrentPlayIndex + 1;
                 return CurrentPlayIndex - 1;
             }
         }
