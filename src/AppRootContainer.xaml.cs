@@ -1258,8 +1258,8 @@ namespace DorreZo
         {
             if (isKeysSubscribeWithoutCheckChildUserControl || (_childUserControl != null && (_childUserControl is LoginContainer || _childUserControl is PlayerActivity)))
             {
-                KeyUp -= KeyboradKeyReceived;
-                KeyUp += KeyboradKeyReceived;
+                KeyUp -= KeyboardKeyReceived;
+                KeyUp += KeyboardKeyReceived;
             }
         }
 
@@ -1267,13 +1267,13 @@ namespace DorreZo
         /// This public entry point skips the login-key filter and the repeated-key filter applied
         /// to real KeyUp events.
         /// </summary>
-        public void KeyboradKeyReceived(Key key)
+        public void KeyboardKeyReceived(Key key)
         {
             if (PlayerActivity.Instance != null) PlayerActivity.Instance.OnUserInteraction();
             HandleKey(key);
         }
 
-        private void KeyboradKeyReceived(object sender, System.Windows.Input.KeyEventArgs e)
+        private void KeyboardKeyReceived(object sender, System.Windows.Input.KeyEventArgs e)
         {
             try
             {

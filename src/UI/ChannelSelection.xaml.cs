@@ -280,7 +280,7 @@ namespace DorreZo.UI
             if (e != null && (e.Key == Key.Up || e.Key == Key.Down))
                 return;
 
-            AppRootContainer.Instance.KeyboradKeyReceived(e.Key);
+            AppRootContainer.Instance.KeyboardKeyReceived(e.Key);
         }
 
         private void ApplyStyleOnSelectedItem()
@@ -313,7 +313,7 @@ namespace DorreZo.UI
                 if (_selectedChannelInfo != null && _currentPlayingChannelID == _selectedChannelInfo.ChannelID)
                 {
                     Loader.Visibility = Visibility.Collapsed;
-                    AppRootContainer.Instance.KeyboradKeyReceived(Key.Escape);
+                    AppRootContainer.Instance.KeyboardKeyReceived(Key.Escape);
                     return;
                 }
                 // Nothing is saved without a selection or with a non-positive channel ID.

@@ -68,18 +68,18 @@ namespace DorreZo.UI.CommonUI
             {
                 case "H":
                     
-                    AppRootContainer.Instance.KeyboradKeyReceived(Key.H);
+                    AppRootContainer.Instance.KeyboardKeyReceived(Key.H);
                     break;
 
                 case "Esc":
-                    AppRootContainer.Instance.KeyboradKeyReceived(Key.Escape);
+                    AppRootContainer.Instance.KeyboardKeyReceived(Key.Escape);
                     break;
                 case "Quit":
                     // Quit works as a toggle: if the quit popup is already open, Escape closes it,
                     // otherwise it is opened.
                     if (AppRootContainer.Instance.PopupControl != null && (AppRootContainer.Instance.PopupControl as QuitApp) != null)
                     {
-                        AppRootContainer.Instance.KeyboradKeyReceived(Key.Escape);
+                        AppRootContainer.Instance.KeyboardKeyReceived(Key.Escape);
                     }
                     else
                         AppRootContainer.Instance.DisplayQuitAppScreen();

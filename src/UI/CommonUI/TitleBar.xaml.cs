@@ -74,12 +74,12 @@ namespace DorreZo.UI.CommonUI
         public void Maximize_MouseLeftButtonDown(object sender = null, MouseButtonEventArgs e = null)
         {
             // Routed as the W key, so it takes the same path as the keyboard shortcut.
-            AppRootContainer.Instance.KeyboradKeyReceived(Key.W); // Maximize the app
+            AppRootContainer.Instance.KeyboardKeyReceived(Key.W); // Maximize the app
         }
         public void Quit_MouseLeftButtonDown(object sender = null, MouseButtonEventArgs e = null)
         {
             // Quit goes through the Escape key handling, not a direct close.
-            AppRootContainer.Instance.KeyboradKeyReceived(Key.Escape);
+            AppRootContainer.Instance.KeyboardKeyReceived(Key.Escape);
         }
 
         public void CloseDismissPopupDispatcherTimer()

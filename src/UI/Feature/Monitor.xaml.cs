@@ -137,13 +137,13 @@ namespace DorreZo.UI.Feature
         {
             if (PlayerApp.Instance.SelectedMonitor != null && PlayerApp.Instance.SelectedMonitor.SelectedMonitorID == selectedMonitorID)
             {
-                AppRootContainer.Instance.KeyboradKeyReceived(Key.Escape);
+                AppRootContainer.Instance.KeyboardKeyReceived(Key.Escape);
                 return;
             }
             if (selectedMonitorID == -1 || WinForm.Screen.AllScreens.Length == 1)
             {
                 //To Play Media On Default Monitor
-                AppRootContainer.Instance.KeyboradKeyReceived(Key.Escape);
+                AppRootContainer.Instance.KeyboardKeyReceived(Key.Escape);
             }
             else if (selectedMonitorID > 0 && (selectedMonitorID <= WinForm.Screen.AllScreens.Length || selectedMonitorID == 10))
             {
@@ -208,7 +208,7 @@ namespace DorreZo.UI.Feature
             }
             else
             {
-                AppRootContainer.Instance.KeyboradKeyReceived(Key.Escape);
+                AppRootContainer.Instance.KeyboardKeyReceived(Key.Escape);
             }
         }
     }

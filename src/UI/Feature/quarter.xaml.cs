@@ -81,13 +81,13 @@ namespace DorreZo.UI.Feature
             // it is.
             if (_selectedMonitor != null && _selectedQuarterScreen == selectedQuarterScreen)
             {
-                AppRootContainer.Instance.KeyboradKeyReceived(Key.Escape);
+                AppRootContainer.Instance.KeyboardKeyReceived(Key.Escape);
                 return;
             }
 
             if (selectedQuarterScreen == -1)
             {
-                AppRootContainer.Instance.KeyboradKeyReceived(Key.Escape);
+                AppRootContainer.Instance.KeyboardKeyReceived(Key.Escape);
             }
             else
             {
@@ -150,7 +150,7 @@ namespace DorreZo.UI.Feature
                 }
                 else
                 {
-                    AppRootContainer.Instance.KeyboradKeyReceived(Key.Escape);
+                    AppRootContainer.Instance.KeyboardKeyReceived(Key.Escape);
                 }
             }
 

@@ -36,35 +36,35 @@ namespace DorreZo.UI.MessageScreens
             switch (tag)
             {
                 case "H":
-                    AppRootContainer.Instance.KeyboradKeyReceived(System.Windows.Input.Key.H);
+                    AppRootContainer.Instance.KeyboardKeyReceived(System.Windows.Input.Key.H);
                     break;
                 case "0":
-                    AppRootContainer.Instance.KeyboradKeyReceived(System.Windows.Input.Key.D0);
+                    AppRootContainer.Instance.KeyboardKeyReceived(System.Windows.Input.Key.D0);
                     break;
                 case "C":
-                    AppRootContainer.Instance.KeyboradKeyReceived(System.Windows.Input.Key.C);
+                    AppRootContainer.Instance.KeyboardKeyReceived(System.Windows.Input.Key.C);
                     break;
                 case "1":
-                    AppRootContainer.Instance.KeyboradKeyReceived(System.Windows.Input.Key.D1);
+                    AppRootContainer.Instance.KeyboardKeyReceived(System.Windows.Input.Key.D1);
                     break;
                 case "F":
-                    AppRootContainer.Instance.KeyboradKeyReceived(System.Windows.Input.Key.F);
+                    AppRootContainer.Instance.KeyboardKeyReceived(System.Windows.Input.Key.F);
                     break;
                 case "3":
-                    AppRootContainer.Instance.KeyboradKeyReceived(System.Windows.Input.Key.D3);
+                    AppRootContainer.Instance.KeyboardKeyReceived(System.Windows.Input.Key.D3);
                     break;
                 case "I":
-                    AppRootContainer.Instance.KeyboradKeyReceived(System.Windows.Input.Key.I);
+                    AppRootContainer.Instance.KeyboardKeyReceived(System.Windows.Input.Key.I);
                     break;
                 case "S":
-                    AppRootContainer.Instance.KeyboradKeyReceived(System.Windows.Input.Key.S);
+                    AppRootContainer.Instance.KeyboardKeyReceived(System.Windows.Input.Key.S);
                     break;
                 // The Esc tag is spelled out in full, unlike the one-character tags.
                 case "Esc":
-                    AppRootContainer.Instance.KeyboradKeyReceived(Key.Escape);
+                    AppRootContainer.Instance.KeyboardKeyReceived(Key.Escape);
                     break;
                 case "W":
-                    AppRootContainer.Instance.KeyboradKeyReceived(System.Windows.Input.Key.W);
+                    AppRootContainer.Instance.KeyboardKeyReceived(System.Windows.Input.Key.W);
                     break;
             }
         }

@@ -78,7 +78,7 @@ namespace DorreZo.UI.MessageScreens
             if (e != null && e.Key == Key.Up) { return; }
             if (e.Key == Key.Down) { return; };
 
-            AppRootContainer.Instance.KeyboradKeyReceived(e.Key);
+            AppRootContainer.Instance.KeyboardKeyReceived(e.Key);
         }
 
         #endregion
