@@ -466,7 +466,7 @@ namespace DorreZo
             if (!NetworkUtils.IsNetworkConnected())
             {
                 NavigateFrame(new NoNetwork());
-                ScheduleExecuteProcessDispachterTimer((e, f) =>
+                ScheduleExecuteProcessDispatcherTimer((e, f) =>
                 {
                     StopDispachterTimerIfAny();
                     StartPlayer();
@@ -484,7 +484,7 @@ namespace DorreZo
             {
                 DisplayUI(new AppInitializingWindow());
 
-                ScheduleExecuteProcessDispachterTimer(async (e, f) =>
+                ScheduleExecuteProcessDispatcherTimer(async (e, f) =>
                 {
                     StopDispachterTimerIfAny();
 
@@ -500,7 +500,7 @@ namespace DorreZo
                             if (tokenLocal <= 0)
                             {
                                 NavigateFrame(new GarvevioServerNotConnected());
-                                ScheduleExecuteProcessDispachterTimer((g, h) =>
+                                ScheduleExecuteProcessDispatcherTimer((g, h) =>
                                 {
                                     StopDispachterTimerIfAny();
                                     CheckPlayerConfigAndStartPlayer();
@@ -536,7 +536,7 @@ namespace DorreZo
             {
                 DisplayUI(new AppInitializingWindow());
                 
-                ScheduleExecuteProcessDispachterTimer(async (e, f) =>
+                ScheduleExecuteProcessDispatcherTimer(async (e, f) =>
                 {
                     StopDispachterTimerIfAny();
 
@@ -551,7 +551,7 @@ namespace DorreZo
                                 NavigateFrame(new GarvevioServerNotConnected());
                                 // Even when authorisation fails, the media plan is still tried
                                 // after 30 seconds, with the loading screen shown.
-                                ScheduleExecuteProcessDispachterTimer((g, h) =>
+                                ScheduleExecuteProcessDispatcherTimer((g, h) =>
                                 {
                                     StopDispachterTimerIfAny();
                                     GetMediaPlanWithLoadingWindow(playerConfig);
@@ -583,7 +583,7 @@ namespace DorreZo
         /// handler calls StopDispachterTimerIfAny first to make it run once. For example,
         /// timeElasped = 2 runs the handler 2 seconds after this call.
         /// </summary>
-        public void ScheduleExecuteProcessDispachterTimer(EventHandler eventHandler, long timeElasped = 30)
+        public void ScheduleExecuteProcessDispatcherTimer(EventHandler eventHandler, long timeElasped = 30)
         {
             try
             {
@@ -630,7 +630,7 @@ namespace DorreZo
                 StopDispachterTimerIfAny();
                 DisplayUI(new AppInitializingWindow());
 
-                ScheduleExecuteProcessDispachterTimer(async (e, f) =>
+                ScheduleExecuteProcessDispatcherTimer(async (e, f) =>
                 {
                     StopDispachterTimerIfAny();
 
@@ -691,7 +691,7 @@ namespace DorreZo
                 StopDispachterTimerIfAny();
                 if (isApploadingScreenDisplay)
                     DisplayUI(new AppInitializingWindow());
-                ScheduleExecuteProcessDispachterTimer((e, f) => {
+                ScheduleExecuteProcessDispatcherTimer((e, f) => {
                     StopDispachterTimerIfAny();
                     GetMachineLocation(playerConfig, isChannelChange);
                 },
@@ -760,7 +760,7 @@ namespace DorreZo
         /// </summary>
         public void StartPlayerJustInOneSec(bool isScreenSaverTimerToBeDisposed = true, bool isChannelChange = false)
         {
-            ScheduleExecuteProcessDispachterTimer((e, f) =>
+            ScheduleExecuteProcessDispatcherTimer((e, f) =>
             {
                 try
                 {
@@ -787,7 +787,7 @@ namespace DorreZo
         }
 
         /// <summary>
-        /// This uses the same shared timer slot as ScheduleExecuteProcessDispachterTimer, so the
+        /// This uses the same shared timer slot as ScheduleExecuteProcessDispatcherTimer, so the
         /// two cancel each other.
         /// </summary>
         private void ScheduleShowUIDispachterTimer(UserControl userControl, long timeElasped = 30)

@@ -91,7 +91,7 @@ namespace DorreZo.UI
                     {
                         // Restarting the player is scheduled through the root container with an
                         // argument of 2, rather than run directly from this event.
-                        AppRootContainer.Instance.ScheduleExecuteProcessDispachterTimer(new EventHandler((e, f) =>
+                        AppRootContainer.Instance.ScheduleExecuteProcessDispatcherTimer(new EventHandler((e, f) =>
                         {
                             AppRootContainer.Instance.StopDispachterTimerIfAny();
                             AppRootContainer.Instance.StartPlayer(null, false, true);
