@@ -468,7 +468,7 @@ namespace DorreZo
                 NavigateFrame(new NoNetwork());
                 ScheduleExecuteProcessDispatcherTimer((e, f) =>
                 {
-                    StopDispachterTimerIfAny();
+                    StopDispatcherTimerIfAny();
                     StartPlayer();
                 },
                     30);
@@ -486,7 +486,7 @@ namespace DorreZo
 
                 ScheduleExecuteProcessDispatcherTimer(async (e, f) =>
                 {
-                    StopDispachterTimerIfAny();
+                    StopDispatcherTimerIfAny();
 
                     await Service.WcfClient.Instance.AuthorizeDefault(PlayerApp.AuthKey)
                     .ContinueWith(task =>
@@ -502,7 +502,7 @@ namespace DorreZo
                                 NavigateFrame(new GarvevioServerNotConnected());
                                 ScheduleExecuteProcessDispatcherTimer((g, h) =>
                                 {
-                                    StopDispachterTimerIfAny();
+                                    StopDispatcherTimerIfAny();
                                     CheckPlayerConfigAndStartPlayer();
                                 },
                                     30);
@@ -538,7 +538,7 @@ namespace DorreZo
                 
                 ScheduleExecuteProcessDispatcherTimer(async (e, f) =>
                 {
-                    StopDispachterTimerIfAny();
+                    StopDispatcherTimerIfAny();
 
                     await Service.WcfClient.Instance.AuthorizeDefault(PlayerApp.AuthKey)
                     .ContinueWith(task =>
@@ -553,7 +553,7 @@ namespace DorreZo
                                 // after 30 seconds, with the loading screen shown.
                                 ScheduleExecuteProcessDispatcherTimer((g, h) =>
                                 {
-                                    StopDispachterTimerIfAny();
+                                    StopDispatcherTimerIfAny();
                                     GetMediaPlanWithLoadingWindow(playerConfig);
                                 },
                                     30);
@@ -580,7 +580,7 @@ namespace DorreZo
         /// Every step of the start-up sequence shares this one DispatcherTimer and one handler
         /// slot. Scheduling a new step unhooks and stops whatever step was pending, so only the
         /// most recent step will fire. A DispatcherTimer repeats until stopped, so each scheduled
-        /// handler calls StopDispachterTimerIfAny first to make it run once. For example,
+        /// handler calls StopDispatcherTimerIfAny first to make it run once. For example,
         /// timeElasped = 2 runs the handler 2 seconds after this call.
         /// </summary>
         public void ScheduleExecuteProcessDispatcherTimer(EventHandler eventHandler, long timeElasped = 30)
@@ -605,7 +605,7 @@ namespace DorreZo
             }
         }
 
-        public void StopDispachterTimerIfAny()
+        public void StopDispatcherTimerIfAny()
         {
             try
             {
@@ -627,12 +627,12 @@ namespace DorreZo
         {
             try
             {
-                StopDispachterTimerIfAny();
+                StopDispatcherTimerIfAny();
                 DisplayUI(new AppInitializingWindow());
 
                 ScheduleExecuteProcessDispatcherTimer(async (e, f) =>
                 {
-                    StopDispachterTimerIfAny();
+                    StopDispatcherTimerIfAny();
 
                     // When offline, the player starts straight from the saved config instead of
                     // asking the server.
@@ -688,11 +688,11 @@ namespace DorreZo
         {
             try
             {
-                StopDispachterTimerIfAny();
+                StopDispatcherTimerIfAny();
                 if (isApploadingScreenDisplay)
                     DisplayUI(new AppInitializingWindow());
                 ScheduleExecuteProcessDispatcherTimer((e, f) => {
-                    StopDispachterTimerIfAny();
+                    StopDispatcherTimerIfAny();
                     GetMachineLocation(playerConfig, isChannelChange);
                 },
                     2);
@@ -768,7 +768,7 @@ namespace DorreZo
                     if (isScreenSaverTimerToBeDisposed)
                         ScreenSaverManager.Instance.Dispose();
 
-                    StopDispachterTimerIfAny();
+                    StopDispatcherTimerIfAny();
                     if (isChannelChange)
                         NavigateFrame(new PlayerActivity(true));
                     else
@@ -818,7 +818,7 @@ namespace DorreZo
         /// </summary>
         private void DisplayUI(object sender, object obj, UserControl userControl, bool shouldCheckFurtherProcessNow = false)
         {
-            StopDispachterTimerIfAny();
+            StopDispatcherTimerIfAny();
             Application.Current.Dispatcher.BeginInvoke(new Action(() => { NavigateFrame(userControl); }));
         }
         private void DisplayUI(UserControl userControl)

@@ -93,7 +93,7 @@ namespace DorreZo.UI
                         // argument of 2, rather than run directly from this event.
                         AppRootContainer.Instance.ScheduleExecuteProcessDispatcherTimer(new EventHandler((e, f) =>
                         {
-                            AppRootContainer.Instance.StopDispachterTimerIfAny();
+                            AppRootContainer.Instance.StopDispatcherTimerIfAny();
                             AppRootContainer.Instance.StartPlayer(null, false, true);
                         }), 2);
 
