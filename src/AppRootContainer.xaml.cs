@@ -194,10 +194,10 @@ namespace DorreZo
                 _resizeTimer.Tick += _resizeEventHandler;
                 StateChanged += Window_StateChanged;
 
-                TitleBarOverlay.IsVisibleChanged += TitleBarOverlayVisibiltyChange;
+                TitleBarOverlay.IsVisibleChanged += TitleBarOverlayVisibilityChange;
 
                 MachineUtils.GetMonitors();
-                MakeTitleBarTransparant();
+                MakeTitleBarTransparent();
                 Utility.SetupTraceListener();
 
                 // BeginInvoke puts the screenshot and asset report after construction, once the
@@ -260,7 +260,7 @@ namespace DorreZo
         /// A title bar that becomes visible restarts the auto-hide timer; any other visibility
         /// change stops the dismiss timer.
         /// </summary>
-        private void TitleBarOverlayVisibiltyChange(object sender, DependencyPropertyChangedEventArgs e)
+        private void TitleBarOverlayVisibilityChange(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (sender != null && sender is Canvas)
             {
@@ -398,7 +398,7 @@ namespace DorreZo
                         System.Diagnostics.Trace.WriteLine(">>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>> app width: " + this.Width.ToString() + " app height: " + this.Height.ToString());
                         PlayerActivity.Instance.UpdatePlayerViewSize(new Size(Convert.ToInt32(this.Width), Convert.ToInt32(this.Height)), (int)Left, (int)Top);
                     }
-                    MakeTitleBarTransparant();
+                    MakeTitleBarTransparent();
                 }
                 BasePopUp.Instance.UpdatePopupDimens();
             }
@@ -581,9 +581,9 @@ namespace DorreZo
         /// slot. Scheduling a new step unhooks and stops whatever step was pending, so only the
         /// most recent step will fire. A DispatcherTimer repeats until stopped, so each scheduled
         /// handler calls StopDispatcherTimerIfAny first to make it run once. For example,
-        /// timeElasped = 2 runs the handler 2 seconds after this call.
+        /// timeElapsed = 2 runs the handler 2 seconds after this call.
         /// </summary>
-        public void ScheduleExecuteProcessDispatcherTimer(EventHandler eventHandler, long timeElasped = 30)
+        public void ScheduleExecuteProcessDispatcherTimer(EventHandler eventHandler, long timeElapsed = 30)
         {
             try
             {
@@ -595,7 +595,7 @@ namespace DorreZo
                 }
                 _eventHandler = eventHandler;
                 _showUIDispatcherTimer.Tick += _eventHandler;
-                _showUIDispatcherTimer.Interval = TimeSpan.FromSeconds(timeElasped);
+                _showUIDispatcherTimer.Interval = TimeSpan.FromSeconds(timeElapsed);
                 _showUIDispatcherTimer.Start();
             }
             catch (Exception e)
@@ -790,7 +790,7 @@ namespace DorreZo
         /// This uses the same shared timer slot as ScheduleExecuteProcessDispatcherTimer, so the
         /// two cancel each other.
         /// </summary>
-        private void ScheduleShowUIDispachterTimer(UserControl userControl, long timeElasped = 30)
+        private void ScheduleShowUIDispatcherTimer(UserControl userControl, long timeElapsed = 30)
         {
             try
             {
@@ -802,7 +802,7 @@ namespace DorreZo
                 }
                 _eventHandler = (sender, e) => DisplayUI(sender, e, userControl);
                 _showUIDispatcherTimer.Tick += _eventHandler;
-                _showUIDispatcherTimer.Interval = TimeSpan.FromSeconds(timeElasped);
+                _showUIDispatcherTimer.Interval = TimeSpan.FromSeconds(timeElapsed);
                 _showUIDispatcherTimer.Start();
             }
             catch (Exception e)
@@ -886,7 +886,7 @@ namespace DorreZo
 
 
 
-        private void MakeTitleBarTransparant()
+        private void MakeTitleBarTransparent()
         {
         }
 
@@ -1664,7 +1664,7 @@ namespace DorreZo
                             WindowStyle = System.Windows.WindowStyle.None;
                         }
 
-                        MakeTitleBarTransparant();
+                        MakeTitleBarTransparent();
                     }
                     else
                     {
