@@ -656,13 +656,13 @@ namespace DorreZo
                             }
                             else
                             {
-                                var returnedCustomer = Utility.DeserializeObject<List<PlayerConfig>>(result);
-                                if (returnedCustomer != null && returnedCustomer.Count > 0)
+                                var returnedConfigs = Utility.DeserializeObject<List<PlayerConfig>>(result);
+                                if (returnedConfigs != null && returnedConfigs.Count > 0)
                                 {
                                     // Only the first config returned is saved and used; any others
                                     // are ignored.
-                                    FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, returnedCustomer.ElementAt(0), false);
-                                    GetMachineLocation(returnedCustomer.ElementAt(0));
+                                    FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, returnedConfigs.ElementAt(0), false);
+                                    GetMachineLocation(returnedConfigs.ElementAt(0));
                                 }
                                 else
                                 {
@@ -905,7 +905,7 @@ namespace DorreZo
                      if (returnedData != null)
                      {
                          FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_MACHINE_LOCATION, returnedData, false);
-                         GetLocationService(returnedData.LocationID, playerConfig, isChannelChange);
+                         GetLocationServiceHours(returnedData.LocationID, playerConfig, isChannelChange);
                      }
                      else
                      {
@@ -915,7 +915,7 @@ namespace DorreZo
              });
         }
 
-        private async void GetLocationService(int locationID, PlayerConfig playerConfig, bool isChannelChange = false)
+        private async void GetLocationServiceHours(int locationID, PlayerConfig playerConfig, bool isChannelChange = false)
         {
             await Service.WcfClient.Instance.GetLocationServiceHour(MachineLocalPreferenceManager.Instance.AuthToken, locationID)
              .ContinueWith(task =>
@@ -944,7 +944,7 @@ namespace DorreZo
         /// or mismatched files for download, writes the plan and then starts the player. A null
         /// plan starts the player from whatever was saved before.
         /// </summary>
-        private async void GetMediaPlan(PlayerConfig playerConfig, LocationServiceHours sh = null, bool isChannelChange = false)
+        private async void GetMediaPlan(PlayerConfig playerConfig, LocationServiceHours serviceHours = null, bool isChannelChange = false)
         {
             await Service.WcfClient.Instance.MediaPlanByChannelIdMachineGet(playerConfig.ChannelId,
                 playerConfig.MachineApplicationId)
@@ -954,15 +954,15 @@ namespace DorreZo
                     {
                         try
                         {
-                            List<MediaInfo> returnedCustomer = Utility.DeserializeObject<List<MediaInfo>>(task.Result);
-                            if (returnedCustomer == null)
+                            List<MediaInfo> returnedMediaInfos = Utility.DeserializeObject<List<MediaInfo>>(task.Result);
+                            if (returnedMediaInfos == null)
                             {
                                 StartPlayer(playerConfig, isChannelChange);
                             }
                             else
                             {
                                 List<MediaInfo> mediaInfos = new List<MediaInfo>();
-                                foreach (var item in returnedCustomer)
+                                foreach (var item in returnedMediaInfos)
                                 {
                                     if (item != null)
                                     {
@@ -986,14 +986,14 @@ namespace DorreZo
 
                                             bool addThis = true;
 
-                                            if(sh != null)
+                                            if(serviceHours != null)
                                             {
                                                 // Inside service hours, when the config does not
                                                 // allow downloads during those hours, the item is
                                                 // left out of the written media plan altogether, not
                                                 // only from downloading. A null playerConfig never
                                                 // excludes anything here.
-                                                if(DateUtils.IsWithinServiceHours(sh) && (playerConfig != null && !(playerConfig.IsDownloadInServiceHours)))
+                                                if(DateUtils.IsWithinServiceHours(serviceHours) && (playerConfig != null && !(playerConfig.IsDownloadInServiceHours)))
                                                 addThis = false;
                                             }
 
@@ -1132,9 +1132,9 @@ namespace DorreZo
                             int lower = 1;
                             int numberOfSolveTra = 0;
                             List<ScreenDesign> screenDesigns = new List<ScreenDesign>();
-                            List<ScreenDesign> returnedCustomer = Utility.DeserializeObject<List<ScreenDesign>>(task.Result);
+                            List<ScreenDesign> returnedScreenDesigns = Utility.DeserializeObject<List<ScreenDesign>>(task.Result);
 
-                            foreach (var item in returnedCustomer)
+                            foreach (var item in returnedScreenDesigns)
                             {
                                 // Items with no widget type, and global-channel and NRK-channel
                                 // items, are left out of the layout list.
@@ -1370,8 +1370,8 @@ namespace DorreZo
                 case Key.NumPad0:
                     if (PopupControl != null)
                     {
-                        var monitor = PopupControl as UI.Feature.ScreenSaver;
-                        if (monitor != null)
+                        var screenSaver = PopupControl as UI.Feature.ScreenSaver;
+                        if (screenSaver != null)
                         {
                             ((UI.Feature.ScreenSaver)PopupControl).UpdateScreenSaverTimeoutTime(0);
                         }
