@@ -496,7 +496,7 @@ namespace DorreZo
                             // The authorisation result is treated as a number. Zero or below means
                             // not authorised: the server-error screen is shown and the config step
                             // is retried after 30 seconds.
-                            var tokenLocal = (double)task.Result;
+                            var tokenLocal = task.Result;
                             if (tokenLocal <= 0)
                             {
                                 NavigateFrame(new GarvevioServerNotConnected());
@@ -545,7 +545,7 @@ namespace DorreZo
                     {
                         Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                         {
-                            var tokenLocal = (double)task.Result;
+                            var tokenLocal = task.Result;
                             if (tokenLocal <= 0)
                             {
                                 NavigateFrame(new GarvevioServerNotConnected());
@@ -649,7 +649,7 @@ namespace DorreZo
                             // ContinueWith runs on a pool thread, so the result is handled through
                             // the Dispatcher. A null result and an empty list both send the user
                             // to the login screen.
-                            List<object> result = (List<object>)task.Result;
+                            List<object> result = task.Result;
                             if (result == null)
                             {
                                 NavigateFrame(new LoginContainer());
