@@ -232,7 +232,7 @@ namespace DorreZo
             }
 
             // This runs on every construction, after both try blocks, whatever happened in them.
-            Utility.SaveMachineAttribute(10013, "0");
+            Utility.SaveMachineAttribute((int)Models.MachineAttribute.MachineAttributeID.SLEEP_STATUS, "0");
         }
 
         private void Window_StateChanged(object sender, EventArgs e)
