@@ -151,7 +151,7 @@ namespace DorreZo.DownloadClient
                             if (this._iDownload != null)
                             {
                                 _isFileBeingRenamed = false;
-                                this._iDownload.OnDownloadComepleted(e.UserState as MediaInfo);
+                                this._iDownload.OnDownloadCompleted(e.UserState as MediaInfo);
                             }
                         }
                         catch (Exception exp)
@@ -240,7 +240,7 @@ namespace DorreZo.DownloadClient
                         this.DisposeWebClient();
                         if (this._iDownload != null)
                         {
-                            this._iDownload.OnDownloadComepleted(mediaInfoToBeDownloaded);
+                            this._iDownload.OnDownloadCompleted(mediaInfoToBeDownloaded);
                         }
                     }
                     else

@@ -26,7 +26,7 @@ namespace DorreZo.Listener
     {
         void OnDownloadStarted(Models.ResponseData.MediaInfo mediaInfo);
         void OnDownloadProgress(System.Net.DownloadProgressChangedEventArgs currentProgress, Models.ResponseData.MediaInfo mediaInfo);
-        void OnDownloadComepleted(Models.ResponseData.MediaInfo mediaInfo);
+        void OnDownloadCompleted(Models.ResponseData.MediaInfo mediaInfo);
         void OnDownloadError(Models.ResponseData.MediaInfo mediaInfo);
     }
 

@@ -55,7 +55,7 @@ namespace DorreZo.Service
             }
         }
 
-        public void OnDownloadComepleted(MediaInfo mediaInfo)
+        public void OnDownloadCompleted(MediaInfo mediaInfo)
         {
             try
             {

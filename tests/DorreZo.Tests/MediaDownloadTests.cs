@@ -17,7 +17,7 @@ namespace DorreZo.Tests
 {
     /// <summary>
     /// Under Mono, MediaDownloadService.StartService stops at PrepareNextDownload and the completion
-    /// at OnDownloadComepleted (both name PlayerActivity), so the tests drive what these call:
+    /// at OnDownloadCompleted (both name PlayerActivity), so the tests drive what these call:
     /// the downloader (subscribed as StartService does) and the status report.
     /// </summary>
     public class MediaDownloadTests : JobTestBase
@@ -56,7 +56,7 @@ namespace DorreZo.Tests
             public readonly List<string> Events = new List<string>();
             public void OnDownloadStarted(MediaInfo mediaInfo) { }
             public void OnDownloadProgress(DownloadProgressChangedEventArgs progress, MediaInfo mediaInfo) { lock (Events) Events.Add("progress " + mediaInfo.FileName); }
-            public void OnDownloadComepleted(MediaInfo mediaInfo) { lock (Events) Events.Add("completed " + mediaInfo.FileName); }
+            public void OnDownloadCompleted(MediaInfo mediaInfo) { lock (Events) Events.Add("completed " + mediaInfo.FileName); }
             public void OnDownloadError(MediaInfo mediaInfo) { lock (Events) Events.Add("error " + mediaInfo.FileName); }
         }
 
