@@ -263,7 +263,7 @@ namespace DorreZo.Manager
         /// <summary>
         /// Only one listener is kept. A later subscription replaces the earlier one.
         /// </summary>
-        public void SubcribeNetworkRecoveryManager(INetworkRecovery networkRecovery)
+        public void SubscribeNetworkRecoveryManager(INetworkRecovery networkRecovery)
         {
             _iNetworkRecovery = networkRecovery;
         }

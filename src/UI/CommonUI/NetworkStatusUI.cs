@@ -25,7 +25,7 @@ namespace DorreZo.UI.CommonUI
         public NetworkStatusUI()
         {
             InitializeComponent();
-            NetworkRecoveryManager.Instance.SubcribeNetworkRecoveryManager(this);
+            NetworkRecoveryManager.Instance.SubscribeNetworkRecoveryManager(this);
         }
 
         /// <summary>
