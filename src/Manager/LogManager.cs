@@ -47,7 +47,7 @@ namespace DorreZo.Manager
         /// This is the upload batch size. A backlog larger than this is sent in slices of 100, and
         /// each successful slice starts the next one.
         /// </summary>
-        public readonly int PLAYER_LOG_SENT_MINIMUM_COUNT = 100;
+        public readonly int PLAYER_LOG_SEND_BATCH_SIZE = 100;
         public LogManager()
         {
             InitPlayerLogList();
@@ -131,17 +131,17 @@ namespace DorreZo.Manager
             {
                 lock (playerLogsLock)
                 {
-                    string DotNetConfigFile = FileUtils.Instance.ArchiveDirectory.FullName + "\\" + FileUtils.FILENAME_PLAYER_LOGS;
-                    FileInfo DotNetConfigFileInfo = new FileInfo(DotNetConfigFile);
+                    string playerLogFilePath = FileUtils.Instance.ArchiveDirectory.FullName + "\\" + FileUtils.FILENAME_PLAYER_LOGS;
+                    FileInfo playerLogFileInfo = new FileInfo(playerLogFilePath);
                     // Length is read before Exists is checked. When the file is missing, this line
                     // throws, and the catch skips the trim.
-                    System.Diagnostics.Trace.WriteLine("playerLogsFile length " + DotNetConfigFileInfo.Length.ToString());
-                    if (DotNetConfigFileInfo.Exists)
+                    System.Diagnostics.Trace.WriteLine("playerLogsFile length " + playerLogFileInfo.Length.ToString());
+                    if (playerLogFileInfo.Exists)
                     {
                         // The size is checked on the file already on disk, not on the list about
                         // to be written. That means the file can go past 1 MB by one batch before
                         // it gets trimmed.
-                        if (DotNetConfigFileInfo.Length > FileUtils.MB_1) //Is File Greater than 1 MB
+                        if (playerLogFileInfo.Length > FileUtils.MB_1) //Is File Greater than 1 MB
                         {
                             // The list in memory is trimmed; it holds every entry on disk and
                             // those added since.
@@ -209,21 +209,21 @@ namespace DorreZo.Manager
             SetPlayerLogList(new List<PlayerLog>());
         }
         /// <summary>
-        /// The number removed is count minus fromIndex. For example, (0, 100) removes items 0 to
+        /// The number removed is toIndex minus fromIndex. For example, (0, 100) removes items 0 to
         /// 99.
         /// </summary>
-        public void ClearPlayerLogFromLocal(int fromIndex ,int count)
+        public void ClearPlayerLogFromLocal(int fromIndex ,int toIndex)
         {
             lock (playerLogsLock)
             {
                 try
                 {
-                    // The list must hold at least count entries, or nothing is removed and only
+                    // The list must hold at least toIndex entries, or nothing is removed and only
                     // the rewrite happens.
-                    if (playerLogs != null && playerLogs.Count >= count)
+                    if (playerLogs != null && playerLogs.Count >= toIndex)
                     {
                         System.Diagnostics.Trace.WriteLine("player log size before:: " + playerLogs.Count.ToString());
-                        playerLogs.RemoveRange(fromIndex, count - fromIndex);
+                        playerLogs.RemoveRange(fromIndex, toIndex - fromIndex);
                         System.Diagnostics.Trace.WriteLine("player log size after:: "+ playerLogs.Count.ToString());
                     }
                 }
@@ -447,9 +447,9 @@ namespace DorreZo.Manager
                 // Only the first 100 entries are sent now. toIndex tells the callback how many to
                 // clear after success so the next slice can be sent. A smaller backlog is sent as a
                 // copy, so entries logged during the upload are neither sent nor cleared.
-                if (playerLogs.Count > PLAYER_LOG_SENT_MINIMUM_COUNT)
+                if (playerLogs.Count > PLAYER_LOG_SEND_BATCH_SIZE)
                 {
-                    SendPlayerLogsToServer(playerLogs.GetRange(0,PLAYER_LOG_SENT_MINIMUM_COUNT), PLAYER_LOG_SENT_MINIMUM_COUNT);
+                    SendPlayerLogsToServer(playerLogs.GetRange(0,PLAYER_LOG_SEND_BATCH_SIZE), PLAYER_LOG_SEND_BATCH_SIZE);
                 }
                 else
                 {
