@@ -13,22 +13,22 @@ namespace DorreZo.Manager
 {
     public class WidgetManager
     {
-        private static WidgetManager _intance;
+        private static WidgetManager _instance;
 
-        String widgetFontOpensensRegular = System.IO.Path.Combine(FileUtils.Instance.AppInstallationDirectory.FullName, "fonts\\OpenSansRegular.ttf");
-        String widgetFontOpensensLight = System.IO.Path.Combine(FileUtils.Instance.AppInstallationDirectory.FullName, "fonts\\OpenSansLight.ttf");
+        String widgetFontOpenSansRegular = System.IO.Path.Combine(FileUtils.Instance.AppInstallationDirectory.FullName, "fonts\\OpenSansRegular.ttf");
+        String widgetFontOpenSansLight = System.IO.Path.Combine(FileUtils.Instance.AppInstallationDirectory.FullName, "fonts\\OpenSansLight.ttf");
 
         private string GetHtmlStringBegin()
         {
-            if (widgetFontOpensensRegular != null)
+            if (widgetFontOpenSansRegular != null)
             {
-                widgetFontOpensensRegular = widgetFontOpensensRegular.Replace("\\", "/");
+                widgetFontOpenSansRegular = widgetFontOpenSansRegular.Replace("\\", "/");
             }
-            if (widgetFontOpensensLight != null)
+            if (widgetFontOpenSansLight != null)
             {
-                widgetFontOpensensLight = widgetFontOpensensLight.Replace("\\", "/");
+                widgetFontOpenSansLight = widgetFontOpenSansLight.Replace("\\", "/");
             }
-            String AllPlayerData = (String.IsNullOrEmpty(PlayerApp.Instance.LocalWidgetData) ? "" : PlayerApp.Instance.LocalWidgetData);
+            String localWidgetData = (String.IsNullOrEmpty(PlayerApp.Instance.LocalWidgetData) ? "" : PlayerApp.Instance.LocalWidgetData);
             return "<!DOCTYPE html> <html> " +
    "  <head> " +
    " <meta http-equiv='X-UA-Compatible' content='IE=edge,chrome=1'/> " +
@@ -37,16 +37,16 @@ namespace DorreZo.Manager
   "   <style>" +
     "     @font-face {" +
       "       font-family: OpensansRegular;" +
-      "       src: url(file:///" + widgetFontOpensensRegular + ");" +
+      "       src: url(file:///" + widgetFontOpenSansRegular + ");" +
       "       }" +
     "     @font-face {" +
       "       font-family: OpensansLight;" +
-      "       src: url(file:///" + widgetFontOpensensLight + ");" +
+      "       src: url(file:///" + widgetFontOpenSansLight + ");" +
       "       }" +
    "    body, html { font-family: OpensansRegular; - webkit-touch-callout: none;-webkit-user-select: none; - khtml-user-select: none; - moz-user-select: none; - ms-user-select: none; user-select: none;}" +
    "</style>" +
    "<script>" +
-     "LocalWidgetData= JSON.stringify(" + ScriptJson(AllPlayerData) + ") ;" +
+     "LocalWidgetData= JSON.stringify(" + ScriptJson(localWidgetData) + ") ;" +
    "</script>" +
 " </head> <body>";
         }
@@ -60,12 +60,12 @@ namespace DorreZo.Manager
         {
             get
             {
-                if (_intance == null)
+                if (_instance == null)
                 {
-                    _intance = new WidgetManager();
+                    _instance = new WidgetManager();
                 }
 
-                return _intance;
+                return _instance;
             }
         }
 
@@ -121,7 +121,7 @@ namespace DorreZo.Manager
 
         private string GetWidgetDiv(string containerId, string randomElementId, string widgetType, string style, string jsonSettings, string customSettings)
         {
-            String widgetJsonFile = @"https://www.widget-server.example/2/tpls/widget/wt___WIDGETTYPE__/widget.js?containerID=__CONTAINERID__&isRenderByURL=true";
+            String widgetScriptUrl = @"https://www.widget-server.example/2/tpls/widget/wt___WIDGETTYPE__/widget.js?containerID=__CONTAINERID__&isRenderByURL=true";
 
             String widgetDiv = null;
             try
@@ -148,8 +148,8 @@ namespace DorreZo.Manager
 
                 // Each value is encoded for where it lands: the script's address, an HTML
                 // attribute, or a quoted script string.
-                widgetJsonFile = widgetJsonFile.Replace("__WIDGETTYPE__", Uri.EscapeDataString(widgetType ?? "")).Replace("__CONTAINERID__", Uri.EscapeDataString(containerId ?? ""));
-                widgetDiv = widgetDiv.Replace("__JSSRCMAIN__", widgetJsonFile);
+                widgetScriptUrl = widgetScriptUrl.Replace("__WIDGETTYPE__", Uri.EscapeDataString(widgetType ?? "")).Replace("__CONTAINERID__", Uri.EscapeDataString(containerId ?? ""));
+                widgetDiv = widgetDiv.Replace("__JSSRCMAIN__", widgetScriptUrl);
                 widgetDiv = widgetDiv.Replace("__CONTAINERID__", WebUtility.HtmlEncode(containerId));
                 widgetDiv = widgetDiv.Replace("__STYLE__", style);
                 widgetDiv = widgetDiv.Replace("id='__RANDOMID__'", "id='" + WebUtility.HtmlEncode(randomElementId) + "'");
@@ -179,7 +179,7 @@ namespace DorreZo.Manager
 
         /// <summary>
         /// JSON text as a script expression that parses it, e.g. {"a":1} becomes
-        /// JSON.parse("{\u0022a\u0022:1}"); empty text gives an empty expression, as before.
+        /// JSON.parse("{\u0022a\u0022:1}"); empty text gives an empty expression.
         /// </summary>
         private static string ScriptJson(string json)
         {
