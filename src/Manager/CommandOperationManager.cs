@@ -69,8 +69,8 @@ namespace DorreZo.Manager
                     break;
                 case "channelchange": 
 
-                    // This is a static flag that only the code shown here sets. Nothing shown
-                    // resets it, so any later channel change depends on code elsewhere.
+                    // This static flag is set here and cleared when a new PlayerActivity starts,
+                    // so another channel change command is ignored until then.
                     if(_isChannelChangeInProgress == false)
                     {
                         _isChannelChangeInProgress = true;
@@ -179,7 +179,7 @@ namespace DorreZo.Manager
             // A one-shot timer with a period of Timeout.Infinite. Any pending timer is disposed
             // first so that only one reset is ever scheduled.
             _resetPreviousCommandTimer = new Timer(new TimerCallback(ResetPreviousCommandHandler),
-                null, (int)TimeSpan.FromSeconds(1).TotalMilliseconds, (int)Timeout.Infinite);
+                null, (int)TimeSpan.FromSeconds(1).TotalMilliseconds, Timeout.Infinite);
         }
         private void ResetPreviousCommandHandler(object state)
         {
