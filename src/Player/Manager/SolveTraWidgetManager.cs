@@ -620,21 +620,21 @@ namespace DorreZo.Player.Manager
             }
             // Example: templateW 1920, height 1920 and scaleX 1 give scaleX 1, so a
             // WidthBeforeScaled of 400 becomes a Width of 400.
-            scaleX = (Convert.ToDouble(Convert.ToDouble(templateW) / height)) * scaleX;
-            scaleY = (Convert.ToDouble(Convert.ToDouble(templateH) / width)) * scaleY;
+            scaleX = (templateW / height) * scaleX;
+            scaleY = (templateH / width) * scaleY;
 
-            if (Convert.ToDouble(solveTraWidgetSettings.HeightBeforeScaled) > 0 && scaleY > 0)
-                solveTraWidgetSettings.Height = Math.Round(Convert.ToDouble(solveTraWidgetSettings.HeightBeforeScaled) * scaleY);
+            if (solveTraWidgetSettings.HeightBeforeScaled > 0 && scaleY > 0)
+                solveTraWidgetSettings.Height = Math.Round(solveTraWidgetSettings.HeightBeforeScaled * scaleY);
 
             // A Height left over from an earlier calculation also passes this check when
             // HeightBeforeScaled is 0.
-            if (Convert.ToDouble(solveTraWidgetSettings.Height) <= 0)
+            if (solveTraWidgetSettings.Height <= 0)
                 return null;
 
-            if (Convert.ToDouble(solveTraWidgetSettings.WidthBeforeScaled) > 0 && scaleX > 0)
-                solveTraWidgetSettings.Width = Math.Round(Convert.ToDouble(solveTraWidgetSettings.WidthBeforeScaled) * scaleX);
+            if (solveTraWidgetSettings.WidthBeforeScaled > 0 && scaleX > 0)
+                solveTraWidgetSettings.Width = Math.Round(solveTraWidgetSettings.WidthBeforeScaled * scaleX);
 
-            if (Convert.ToDouble(solveTraWidgetSettings.Width) <= 0)
+            if (solveTraWidgetSettings.Width <= 0)
                 return null;
 
             if (templateH > 0)
