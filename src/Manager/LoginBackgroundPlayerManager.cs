@@ -83,13 +83,13 @@ namespace DorreZo.Manager
 
             _loginContainer = loginContainer;
 
-            int loginChanelID = LoginBackgroundChannelID;
+            int loginChannelID = LoginBackgroundChannelID;
 
-            if (loginChanelID > 0)
+            if (loginChannelID > 0)
             {
                 try
                 {
-                    await WcfClient.Instance.MediaPlanByChannelIdMachineGet(loginChanelID, 0).ContinueWith(task =>
+                    await WcfClient.Instance.MediaPlanByChannelIdMachineGet(loginChannelID, 0).ContinueWith(task =>
                     {
                         Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                         {
