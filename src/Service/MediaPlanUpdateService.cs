@@ -86,7 +86,7 @@ namespace DorreZo.Service
                     // Both calls are async void and are not awaited. The loop goes back to sleep
                     // while the requests are still running.
                     GetPlayerConfig();
-                    GetMachaineLocation();
+                    GetMachineLocation();
                     Thread.Sleep(REPEAT_DELAY);
                 }
             }
@@ -342,7 +342,7 @@ namespace DorreZo.Service
             return fullPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase);
         }
 
-        private async void GetMachaineLocation()
+        private async void GetMachineLocation()
         {
             if (_isStoppedService) return;
 

@@ -34,7 +34,7 @@ namespace DorreZo.Tests
             Reply("GetWeatherData", "{\"WeatherData\": {\"Current\": {\"Temperature\": {\"tempValue\": 12}}}}");
 
             RunLoopStep("GetPlayerConfig");
-            RunLoopStep("GetMachaineLocation");
+            RunLoopStep("GetMachineLocation");
 
             WaitUntil(() => PlayerApp.Instance.WeatherDataInfo != null && FileUtils.Instance.GetPlayerConfig() != null);
             PlayerConfig config = FileUtils.Instance.GetPlayerConfig();
