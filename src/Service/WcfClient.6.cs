@@ -18,10 +18,10 @@ namespace DorreZo.Service
         ///     country: string,
         ///     zip: string
         /// </summary>
-        public async System.Threading.Tasks.Task<object> MachineAssetsSave(string country, string zip)
+        public async System.Threading.Tasks.Task<object> GetWeatherInfo(string country, string zip)
         {
-            // The method name and log text say MachineAssetsSave, but the endpoint and result key
-            // are the weather lookup; searches through the logs must match this text.
+            // The log text says MachineAssetsSave, though the endpoint and result key are the
+            // weather lookup; searches through the logs must match this text.
             Trace.WriteLine("MachineAssetsSave invoked");
             LogManager.Instance.Log("MachineAssetsSave invoked", 1);
             dynamic jsonResponse = await this.MakePostRequest(
