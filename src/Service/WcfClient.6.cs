@@ -39,7 +39,7 @@ namespace DorreZo.Service
             return null;
         }
 
-        public async System.Threading.Tasks.Task<bool> GetPlayerConfigsByMachine(object assets)
+        public async System.Threading.Tasks.Task<bool> SaveMachineAssets(object assets)
         {
             Trace.WriteLine("GetPlayerConfigsByMachine invoked");
             LogManager.Instance.Log("GetPlayerConfigsByMachine invoked", 1);
