@@ -42,7 +42,7 @@ namespace DorreZo.Service
             }
         }
 
-        public async Task<object> GetDBDrmInfoByMachine(double authToken, long mediaID)
+        public async Task<object> GetDBDrmInfoByMedia(double authToken, long mediaID)
         {
             Trace.WriteLine("GetDBDrmInfoByMachine invoked");
             LogManager.Instance.Log("GetDBDrmInfoByMachine invoked");
