@@ -1,6 +1,0 @@
-namespace DorreZo.Service
-{
-    public partial class WcfClient
-    {
-    }
-}
