@@ -202,9 +202,8 @@ namespace DorreZo.DownloadClient
                     return;
                 }
 
-                String packageSouceURI = opPackageUpdaterExeinfo.PackageDownloadURL;
                 Uri uriSource;
-                if (!Uri.TryCreate(packageSouceURI, UriKind.Absolute, out uriSource))
+                if (!Uri.TryCreate(opPackageUpdaterExeinfo.PackageDownloadURL, UriKind.Absolute, out uriSource))
                 {
                     opPackageUpdaterExeinfo.Error = "Package download URL not found";
                     OnError(opPackageUpdaterExeinfo);
@@ -225,14 +224,14 @@ namespace DorreZo.DownloadClient
                     return;
                 }
 
-                FileInfo opUpdatPackageFile = new FileInfo(FileUtils.Instance.OPPackageUpdaterEXEDirectory.FullName + "\\" + opPackageUpdaterExeinfo.Name);
-                if (opUpdatPackageFile != null && opUpdatPackageFile.Exists)
+                FileInfo opUpdaterPackageFile = new FileInfo(FileUtils.Instance.OPPackageUpdaterEXEDirectory.FullName + "\\" + opPackageUpdaterExeinfo.Name);
+                if (opUpdaterPackageFile != null && opUpdaterPackageFile.Exists)
                 {
-                    if (((opUpdatPackageFile.Length == opPackageUpdaterExeinfo.FileSize)))
+                    if (((opUpdaterPackageFile.Length == opPackageUpdaterExeinfo.FileSize)))
                     {
                         DisposeWebClient();
 
-                        opPackageUpdaterExeinfo.PackageLocalURL = opUpdatPackageFile.FullName;
+                        opPackageUpdaterExeinfo.PackageLocalURL = opUpdaterPackageFile.FullName;
 
                         if (_iOPPackageUpdaterExeDownloader != null)
                         {

@@ -133,11 +133,11 @@ namespace DorreZo.Service
             {
                 await WcfClient.Instance.ReportMediaDownloadFileStatus(MachineLocalPreferenceManager.Instance.AuthToken, new MediaFileStatus()
                 {
-                    IsLocal = new bool?(mediaInfo.IsExistsLocal),
+                    IsLocal = mediaInfo.IsExistsLocal,
                     ChannelID = config.ChannelId,
-                    IsPlayIncrement = new bool?(true),
-                    LastPlayed = new DateTime?(),
-                    StartTime = new DateTime?(),
+                    IsPlayIncrement = true,
+                    LastPlayed = null,
+                    StartTime = null,
                     MachineApplicationID = config.MachineApplicationId,
                     MediaBlockID = mediaInfo.MediaBlockId,
                     MediaID = mediaInfo.MediaID,

@@ -69,7 +69,7 @@ namespace DorreZo.Service
             if (response != null && response.ContainsKey("IsError") == false && response.ContainsKey("Media_DepartmentsGetByCustomerResult") && response["Media_DepartmentsGetByCustomerResult"] != null)
             {
                 // The result is turned back into JSON text and parsed again to get a plain list.
-                string objStr = ((object)response["Media_DepartmentsGetByCustomerResult"]).ToString();
+                string objStr = response["Media_DepartmentsGetByCustomerResult"].ToString();
                 List<Object> returnObjStr = JsonConvert.DeserializeObject<List<Object>>(objStr);
                 
                 return returnObjStr;
