@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Threading;
 using Microsoft.CSharp.RuntimeBinder;
 using DorreZo.Manager;
+using DorreZo.Models;
 using DorreZo.Models.ResponseData;
 using DorreZo.Utils;
 
@@ -102,7 +103,7 @@ namespace DorreZo.Service
                     
                     if ((PlayerApp.Instance.IsSleepStatusReported && DateUtils.IsWithinServiceHours(locationServiceHours)))
                     {
-                        Utility.SaveMachineAttribute(10013, "0");
+                        Utility.SaveMachineAttribute((int)MachineAttribute.MachineOfflineContentStatus, "0");
 
                         PlayerApp.Instance.IsSleepStatusReported = false;
                     }
