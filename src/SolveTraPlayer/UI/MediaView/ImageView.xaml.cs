@@ -16,7 +16,7 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
     /// </summary>
     public sealed partial class ImageView : UserControl, IMediaPlayer, IDisposable
     {
-        private static ImageView _intance;
+        private static ImageView _instance;
         private MediaInfo _mediaInfo;
         private Image _imageView;
         private IMediaPlayState _iMediaPlayState;
@@ -29,11 +29,11 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
         {
             get
             {
-                if (_intance == null)
+                if (_instance == null)
                 {
-                    _intance = new ImageView();
+                    _instance = new ImageView();
                 }
-                return _intance;
+                return _instance;
             }
         }
 

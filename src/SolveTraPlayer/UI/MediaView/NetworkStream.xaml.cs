@@ -28,16 +28,16 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
         private DispatcherTimer _playNextMediaDispatcherTimer = new DispatcherTimer();
         private EventHandler _playNextMediaEventHandler;
         private DateTime _mediaPlayStartTime;
-        private static NetworkStream _intance;
+        private static NetworkStream _instance;
         public static NetworkStream Instance
         {
             get
             {
-                if (_intance == null)
+                if (_instance == null)
                 {
-                    _intance = new NetworkStream();
+                    _instance = new NetworkStream();
                 }
-                return _intance;
+                return _instance;
             }
         }
 

@@ -29,7 +29,7 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
         private DispatcherTimer _playNextMediaDispatcherTimer = new DispatcherTimer();
         private EventHandler _playNextMediaEventHandler;
         private DateTime _mediaPlayStartTime;
-        private static VLCVideo _intance;
+        private static VLCVideo _instance;
         /// <summary>
         /// Lazily created on first access with no locking, so it is meant to be touched only from
         /// the UI thread.
@@ -38,11 +38,11 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
         {
             get
             {
-                if (_intance == null)
+                if (_instance == null)
                 {
-                    _intance = new VLCVideo();
+                    _instance = new VLCVideo();
                 }
-                return _intance;
+                return _instance;
             }
         }
 

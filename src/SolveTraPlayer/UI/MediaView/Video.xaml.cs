@@ -35,17 +35,17 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
         /// Created lazily on first access, with no locking, so Instance must only be read on the UI
         /// thread.
         /// </summary>
-        private static Video _intance = null;
+        private static Video _instance = null;
 
         public static Video Instance
         {
             get
             {
-                if (_intance == null)
+                if (_instance == null)
                 {
-                    _intance = new Video();
+                    _instance = new Video();
                 }
-                return _intance;
+                return _instance;
             }
         }
 

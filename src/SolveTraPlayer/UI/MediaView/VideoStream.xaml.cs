@@ -32,17 +32,17 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
         /// <summary>
         /// Lazy singleton with no locking; Instance must only be read on the UI thread.
         /// </summary>
-        private static VideoStream _intance = null;
+        private static VideoStream _instance = null;
 
         public static VideoStream Instance
         {
             get
             {
-                if (_intance == null)
+                if (_instance == null)
                 {
-                    _intance = new VideoStream();
+                    _instance = new VideoStream();
                 }
-                return _intance;
+                return _instance;
             }
         }
 

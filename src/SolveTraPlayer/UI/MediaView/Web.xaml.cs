@@ -15,7 +15,7 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
     /// </summary>
     public partial class Web : UserControl, IMediaPlayer
     {
-        private static Web _intance = null;
+        private static Web _instance = null;
         private MediaInfo _mediaInfo;
         private CefSharp.Wpf.ChromiumWebBrowser _webPage;
         private IMediaPlayState _iMediaPlayState;
@@ -32,11 +32,11 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
         {
             get
             {
-                if (_intance == null)
+                if (_instance == null)
                 {
-                    _intance = new Web();
+                    _instance = new Web();
                 }
-                return _intance;
+                return _instance;
             }
         }
 

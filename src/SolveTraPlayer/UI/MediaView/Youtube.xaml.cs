@@ -42,17 +42,17 @@ namespace DorreZo.SolveTraPlayer.UI.MediaView
         /// Lazily created on first access and never cleared, so every caller shares the same
         /// control and its current media state.
         /// </summary>
-        private static Youtube _intance;
+        private static Youtube _instance;
 
         public static Youtube Instance
         {
             get
             {
-                if (_intance == null)
+                if (_instance == null)
                 {
-                    _intance = new Youtube();
+                    _instance = new Youtube();
                 }
-                return _intance;
+                return _instance;
             }
         }
 
