@@ -128,7 +128,7 @@ namespace DorreZo.SolveTraPlayer.UI
                 if (mediaPlanSize > 0)
                 {
                     FillMediaQueue(isClearMediaQueue);
-                // Nothing is started if no plan item is on disk or flagged as local, even if
+                // Nothing is started if no queued item is on disk or flagged as local, even if
                 // streams or links could play.
                 if (!HasAtLeastOneFileInLocal())
                 {
@@ -151,12 +151,12 @@ namespace DorreZo.SolveTraPlayer.UI
         private bool HasAtLeastOneFileInLocal()
         {
             bool hasLocal = false;
-            List<MediaInfo> mediaPlan = GetMediaPlan();
+            List<MediaInfo> mediaQueue = GetMediaQueue();
 
-            if (mediaPlan == null || mediaPlan.Count == 0)
+            if (mediaQueue == null || mediaQueue.Count == 0)
                 return false;
 
-            foreach (MediaInfo mediaInfo in mediaPlan)
+            foreach (MediaInfo mediaInfo in mediaQueue)
             {
                 if (mediaInfo.IsExistsLocal || System.IO.File.Exists(mediaInfo.GetLocalPath()))
                 {
@@ -179,7 +179,7 @@ namespace DorreZo.SolveTraPlayer.UI
 
         }
 
-        private List<MediaInfo> GetMediaPlan()
+        private List<MediaInfo> GetMediaQueue()
         {
             List<MediaInfo> mediaQueue = _solveTraPlayerSettings.MediaQueue;
 
