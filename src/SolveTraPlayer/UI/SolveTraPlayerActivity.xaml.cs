@@ -284,16 +284,16 @@ namespace DorreZo.SolveTraPlayer.UI
         /// Schedules one PlayNextMedia after the delay, first dropping any retry already pending so
         /// ticks do not stack.
         /// </summary>
-        private void playNextMediaR(TimeSpan delay)
+        private void PlayNextMediaAfter(TimeSpan delay)
         {
             this.ClosePlayNextMediaHandler();
             this._playNextMediaDispatcherTimer.Interval = delay;
-            this._playNextMediaEventHandler = new EventHandler(playNextMediaHandler);
+            this._playNextMediaEventHandler = new EventHandler(PlayNextMediaHandler);
             this._playNextMediaDispatcherTimer.Tick += this._playNextMediaEventHandler;
             this._playNextMediaDispatcherTimer.Start();
         }
 
-        private void playNextMediaHandler(object sender, EventArgs e)
+        private void PlayNextMediaHandler(object sender, EventArgs e)
         {
             // The handler is removed before playing so the repeating DispatcherTimer fires only
             // once per schedule.
@@ -384,7 +384,7 @@ namespace DorreZo.SolveTraPlayer.UI
                 {
                     FillMediaQueue(false);
                     _solveTraPlayerSettings.CurrentPlayIndex = 0;
-                    playNextMediaR(TimeSpan.FromMilliseconds(100));
+                    PlayNextMediaAfter(TimeSpan.FromMilliseconds(100));
                     return;
                 }
 
@@ -394,7 +394,7 @@ namespace DorreZo.SolveTraPlayer.UI
                 {
                     Trace.WriteLine("SolveTra :: Media info is null");
                     LogManager.Instance.Log("SolveTra :: Media info is null", Log.INFO);
-                    playNextMediaR(TimeSpan.FromMilliseconds(100));
+                    PlayNextMediaAfter(TimeSpan.FromMilliseconds(100));
                     return;
                 }
 
@@ -404,7 +404,7 @@ namespace DorreZo.SolveTraPlayer.UI
                 {
                     Trace.WriteLine("SolveTra :: Media info is null");
                     LogManager.Instance.Log("SolveTra :: Media info is null", Log.INFO);
-                    playNextMediaR(TimeSpan.FromMilliseconds(100));
+                    PlayNextMediaAfter(TimeSpan.FromMilliseconds(100));
                     return;
                 }
 
@@ -472,14 +472,14 @@ namespace DorreZo.SolveTraPlayer.UI
                     break;
                 default:
                     {
-                        playNextMediaR(TimeSpan.FromMilliseconds(100));
+                        PlayNextMediaAfter(TimeSpan.FromMilliseconds(100));
                     }
                     return;
             }
             // The DRM and PDF views cannot play an item, so it is skipped like an unknown type.
             if (this._iMediaPlayer == null)
             {
-                playNextMediaR(TimeSpan.FromMilliseconds(100));
+                PlayNextMediaAfter(TimeSpan.FromMilliseconds(100));
                 return;
             }
             _solveTraPlayerSettings.CurrentMediaInfo = _mediaInfo;
