@@ -233,7 +233,7 @@ namespace DorreZo.SolveTraPlayer.UI
                                 while (_solveTraPlayerSettings.CurrentPlayIndex > 0)
                                 {
                                     _solveTraPlayerSettings.MediaQueue.RemoveAt(0); // Already played, remove first item
-                                    _ = _solveTraPlayerSettings.DecrementAndGetPlayIndex; // this._mediaQueue.size() changed, so index need to be changed for next play
+                                    _ = _solveTraPlayerSettings.DecrementAndGetPlayIndex; // MediaQueue.Count changed, so index need to be changed for next play
                                 }
                             }
                         }
