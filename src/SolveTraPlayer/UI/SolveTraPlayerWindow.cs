@@ -24,22 +24,22 @@ namespace DorreZo.SolveTraPlayer.UI
         /// Adds the view on the UI thread at the configured size and position. The SolveTra layer is
         /// raised above the view's own z-index so it draws over the main content.
         /// </summary>
-        public void CreateSolveTraPlayerWindow(UserControl uIElement)
+        public void CreateSolveTraPlayerWindow(UserControl view)
         {
-            Application.Current.Dispatcher.Invoke((Action)(() =>
+            Application.Current.Dispatcher.Invoke(() =>
             {
-                solvetraPlayerView = uIElement;
-                uIElement.Width = _solveTraPlayerSettings.Width;
-                uIElement.Height = _solveTraPlayerSettings.Height;
+                solvetraPlayerView = view;
+                view.Width = _solveTraPlayerSettings.Width;
+                view.Height = _solveTraPlayerSettings.Height;
 
 
-                Canvas.SetLeft(uIElement, this._solveTraPlayerSettings.PositionX);
-                Canvas.SetTop(uIElement, this._solveTraPlayerSettings.PositionY);
+                Canvas.SetLeft(view, this._solveTraPlayerSettings.PositionX);
+                Canvas.SetTop(view, this._solveTraPlayerSettings.PositionY);
 
-                Panel.SetZIndex(uIElement, 100);
+                Panel.SetZIndex(view, 100);
                 Panel.SetZIndex(PlayerActivity.Instance.SolveTraPlayer, 101);
-                PlayerActivity.Instance.SolveTraPlayer.Children.Add(uIElement);
-            }));
+                PlayerActivity.Instance.SolveTraPlayer.Children.Add(view);
+            });
         }
 
 
