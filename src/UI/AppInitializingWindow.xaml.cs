@@ -25,7 +25,7 @@ namespace DorreZo.UI
         /// </summary>
         private DispatcherTimer _screenSaverCounterTimer = new DispatcherTimer();
         private EventHandler _screenSaverCounterHandler;
-        private int _screemSaverCounter = 10;
+        private int _screenSaverCounter = 10;
         /// <summary>
         /// With isScreenSaverLoadText set, the control shows the countdown. Otherwise it shows the
         /// app version followed by the machine name, or just the version when the name is empty.
@@ -128,10 +128,10 @@ namespace DorreZo.UI
             CloseScreenSaverCounterTimer();
             _screenSaverCounterHandler = new EventHandler((sender, e) =>
             {
-                _screemSaverCounter--;
+                _screenSaverCounter--;
                 // At zero, the player is disposed before the screensaver starts; popups are then
                 // dismissed and the player is minimized.
-                if (_screemSaverCounter <= 0)
+                if (_screenSaverCounter <= 0)
                 {
                     CloseScreenSaverCounterTimer();
                     if (PlayerActivity.Instance != null)
@@ -144,7 +144,7 @@ namespace DorreZo.UI
                 }
                 else
                 {
-                    ScreenSaverLoadingText.Text = string.Format("Configured for Screensaver mode. Will stop in {0}", _screemSaverCounter);
+                    ScreenSaverLoadingText.Text = string.Format("Configured for Screensaver mode. Will stop in {0}", _screenSaverCounter);
                 }
             });
 
@@ -178,7 +178,7 @@ namespace DorreZo.UI
 
         public void ResetScreenSaverCounter()
         {
-            _screemSaverCounter = 10;
+            _screenSaverCounter = 10;
         }
 
         
