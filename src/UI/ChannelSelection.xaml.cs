@@ -444,10 +444,9 @@ namespace DorreZo.UI
         }
 
         /// <summary>
-        /// Wired to MouseMove, so the selected row's icon is shown again whenever the pointer moves
-        /// over the list.
+        /// Shows the selected row's icon again whenever the pointer moves over the list.
         /// </summary>
-        private void ChannelListUI_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
+        private void ChannelListUI_MouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
             if (_selectedChannelInfo != null)
                 _selectedChannelInfo.EnterIconVisibility = Visibility.Visible;
