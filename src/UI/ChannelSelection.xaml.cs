@@ -218,9 +218,9 @@ namespace DorreZo.UI
                                 _currentPlayingChannel = channelListInfo;
                             }
 
-                            // AddShow inserts at the front, but the order does not matter here
+                            // AddChannel inserts at the front, but the order does not matter here
                             // because the list is sorted by name below.
-                            _channelListInfosModel.AddShow(channelListInfo);
+                            _channelListInfosModel.AddChannel(channelListInfo);
                         }
                     }
                 }
@@ -490,9 +490,9 @@ namespace DorreZo.UI
                 ChannelListInfos = new ObservableCollection<ChannelListInfo>();
             }
 
-            public void AddShow(ChannelListInfo show)
+            public void AddChannel(ChannelListInfo channel)
             {
-                ChannelListInfos.Insert(0, show);
+                ChannelListInfos.Insert(0, channel);
             }
 
             public ObservableCollection<ChannelListInfo> GetAll()
