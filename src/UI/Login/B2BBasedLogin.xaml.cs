@@ -39,7 +39,7 @@ namespace DorreZo.UI.Login
             InitializeComponent();
             _iLogin = login;
 
-            Office360Login.MouseUp += OnOffice365Login;
+            Office365Login.MouseUp += OnOffice365Login;
         }
           
         private void LicenseBasedLogin_Tapped(object sender, MouseButtonEventArgs e) 
@@ -239,15 +239,15 @@ namespace DorreZo.UI.Login
 
         public void StopLoader()
         {
-            Office360Login.IsEnabled = true;
-            Office360Login.Opacity = 1.0;
+            Office365Login.IsEnabled = true;
+            Office365Login.Opacity = 1.0;
             loader.Visibility = Visibility.Hidden;
         }
 
         public void StartLoader()
         {
-            Office360Login.IsEnabled = false;
-            Office360Login.Opacity = 0.5;
+            Office365Login.IsEnabled = false;
+            Office365Login.Opacity = 0.5;
             loader.Visibility = Visibility.Visible;
         }
     }
