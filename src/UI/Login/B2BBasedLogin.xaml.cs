@@ -108,7 +108,7 @@ namespace DorreZo.UI.Login
         /// token for ".default" is tried. Then the token is validated, and the licence is requested
         /// with it.
         /// </summary>
-        private async void OnOffice365Login(object sender, MouseButtonEventArgs MouseButtonEventArgs)
+        private async void OnOffice365Login(object sender, MouseButtonEventArgs mouseEventArgs)
         {
             if (_iLogin == null) return;
 
