@@ -83,7 +83,7 @@ namespace DorreZo.PopUpWindow
                     MaxWidth = width,
                     MaxHeight = height,
                     VerticalAlignment = VerticalAlignment.Center,
-                    Child = (UIElement)uIElement
+                    Child = uIElement
                 };
 
                 _popup.IsOpen = true;

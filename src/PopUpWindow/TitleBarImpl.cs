@@ -100,7 +100,7 @@ namespace DorreZo.PopUpWindow
                         VerticalAlignment = VerticalAlignment.Center,
                         VerticalOffset = PlayerApp.Instance.AppWindowLocationY,
                         HorizontalOffset = PlayerApp.Instance.AppWindowLocationX,
-                        Child = (UIElement)uIElement,
+                        Child = uIElement,
                         AllowsTransparency = true,
                         IsTopmost = true
                     };

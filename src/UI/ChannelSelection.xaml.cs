@@ -264,7 +264,7 @@ namespace DorreZo.UI
             // The container is saved so ApplyStyleOnSelectedItem can reset its border on the next
             // selection change.
             _lastSelectedListItem = ChannelListUI.ItemContainerGenerator.ContainerFromItem(ChannelListUI.SelectedItem) as ListBoxItem;
-            ChannelListUI.ScrollIntoView((ChannelListInfo)ChannelListUI.SelectedItem);
+            ChannelListUI.ScrollIntoView(ChannelListUI.SelectedItem);
             _lastSelectedItem = _selectedChannelInfo;
             if (_selectedChannelInfo != null)
                 _selectedChannelInfo.EnterIconVisibility = Visibility.Visible;
