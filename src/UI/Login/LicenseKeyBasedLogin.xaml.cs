@@ -118,7 +118,7 @@ namespace DorreZo.UI.Login
         {
             if (_iLogin != null)
             {
-                // Despite the handler name, this opens the Google login view.
+                // Goes back to the sign-in form of the selected tab.
                 _iLogin.OnShowLoginUIByType("B2B_GOOGLE_LOGIN", null);
             }
         }
