@@ -45,14 +45,13 @@ namespace DorreZo.UI
             // This assigns the control's own Visibility, so the loader is shown while the control
             // is visible.
             Loader.Visibility = Visibility;
-            var dContext = new CommonUI.UIHeader
+            DataContext = new CommonUI.UIHeader
             {
                 ScreenName = "Channel List",
                 IsESCIconShow = Visibility.Visible,
                 IsHelpIconShow = Visibility.Visible,
                 ScreenIconURI = Utility.GetImageFromName("ic_c_selected.png")
             };
-            DataContext = dContext;
 
             // The handler is kept in a field so the exact delegate can be removed from Tick later.
             _eventHandler = new EventHandler(GetChannelAsyncHandler);
