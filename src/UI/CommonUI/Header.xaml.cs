@@ -18,7 +18,6 @@ namespace DorreZo.UI.CommonUI
         public Header()
         {
             InitializeComponent();
-            InitializeComponent();
 
             Date.Text = string.Format("{0:dd.MM.yyyy}", DateTime.Now);
             HHMM.Text = string.Format("{0:HH.mm}", DateTime.Now);
