@@ -72,19 +72,16 @@ namespace DorreZo.UI.CommonUI
 			}
 		}
 
-		private Visibility _isESCpIconShow = Visibility.Visible;
-		/// <summary>
-		/// Notifies as "IsESCIconShow", the public name, not the backing field spelling.
-		/// </summary>
+		private Visibility _isESCIconShow = Visibility.Visible;
 		public Visibility IsESCIconShow
 		{
 			get
 			{
-				return _isESCpIconShow;
+				return _isESCIconShow;
 			}
 			set
 			{
-				this._isESCpIconShow = value;
+				this._isESCIconShow = value;
 				OnPropertyChanged("IsESCIconShow");
 			}
 		}
