@@ -86,17 +86,17 @@ namespace DorreZo.UI.CommonUI
 			}
 		}
 
-		private Visibility _isLogoutpIconShow = Visibility.Visible;
-		public Visibility IsLogoutpIconShow
+		private Visibility _isLogoutIconShow = Visibility.Visible;
+		public Visibility IsLogoutIconShow
 		{
 			get
 			{
-				return _isLogoutpIconShow;
+				return _isLogoutIconShow;
 			}
 			set
 			{
-				this._isLogoutpIconShow = value;
-				OnPropertyChanged("IsLogoutpIconShow");
+				this._isLogoutIconShow = value;
+				OnPropertyChanged("IsLogoutIconShow");
 			}
 		}
 

@@ -59,7 +59,7 @@ namespace DorreZo.UI.Login
                 {
                     IsESCIconShow = Visibility.Collapsed,
                     IsHelpIconShow = Visibility.Collapsed,
-                    IsLogoutpIconShow = Visibility.Visible,
+                    IsLogoutIconShow = Visibility.Visible,
                     ScreenName = "License #",
                     ScreenIconURI = Utility.GetImageFromName("ic_0_selected.png")
                 };
