@@ -53,7 +53,7 @@ namespace DorreZo.UI.CommonUI
                         if (DateUtils.IsWithinServiceHours(locationServiceHour))
                         {
                             PlayerActivity.Instance.ClearWidgets();
-                            DisplayNetwrokStatus("Network Recovery Reboot", "#00a8f3", NetworkUtils.ISOnWifi ? "ic_wifi_blue.png" : "ic_lan_blue.png", false, 10);
+                            DisplayNetworkStatus("Network Recovery Reboot", "#00a8f3", NetworkUtils.ISOnWifi ? "ic_wifi_blue.png" : "ic_lan_blue.png", false, 10);
                         }
                         else
                         {
@@ -65,19 +65,19 @@ namespace DorreZo.UI.CommonUI
                         // dropped silently.
                         if (DateUtils.IsWithinServiceHours(locationServiceHour))
                         {
-                            DisplayNetwrokStatus("Network Connected!", "#34D33B", NetworkUtils.ISOnWifi ? "ic_wifi_green.png" : "ic_lan_green.png");
+                            DisplayNetworkStatus("Network Connected!", "#34D33B", NetworkUtils.ISOnWifi ? "ic_wifi_green.png" : "ic_lan_green.png");
                         }
                         break;
                     case "Network re-connected!":
                         if (DateUtils.IsWithinServiceHours(locationServiceHour))
                         {
-                            DisplayNetwrokStatus("Network re-connected!", "#34D33B", NetworkUtils.ISOnWifi ? "ic_wifi_green.png" : "ic_lan_green.png");
+                            DisplayNetworkStatus("Network re-connected!", "#34D33B", NetworkUtils.ISOnWifi ? "ic_wifi_green.png" : "ic_lan_green.png");
                         }
                         break;
                     case "No Network!":
                         // Stays up with no countdown and no auto dismiss, until a later status
                         // replaces it.
-                        DisplayNetwrokStatus("No Network!", "#ec1c24", NetworkUtils.ISOnWifi ? "ic_wifi_red.png" : "ic_lan_red.png", false);
+                        DisplayNetworkStatus("No Network!", "#ec1c24", NetworkUtils.ISOnWifi ? "ic_wifi_red.png" : "ic_lan_red.png", false);
                         break;
                     default:
                         Trace.WriteLine("Network status is not recoginized");
@@ -93,15 +93,15 @@ namespace DorreZo.UI.CommonUI
         /// <summary>
         /// Marshals onto the UI thread, because callers may run on background threads.
         /// </summary>
-        private void DisplayNetwrokStatus(string networkStatuaText, string networkStatuaTextColor, string networkStatusIconName, bool isNetworkStatusAutoDismiss = true, int rebootCountDown = 0)
+        private void DisplayNetworkStatus(string networkStatusText, string networkStatusTextColor, string networkStatusIconName, bool isNetworkStatusAutoDismiss = true, int rebootCountDown = 0)
         {
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
                 try
                 {
                     AppRootContainer.Instance.ShowNetworkStatusToast();
-                    NetowrkStatusText.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(networkStatuaTextColor));
-                    NetowrkStatusText.Text = networkStatuaText;
+                    NetworkStatusText.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(networkStatusTextColor));
+                    NetworkStatusText.Text = networkStatusText;
                     NetworkStatusIcon.Source = Utility.GetImageFromName(networkStatusIconName);
                     if (isNetworkStatusAutoDismiss)
                     {
@@ -114,7 +114,7 @@ namespace DorreZo.UI.CommonUI
                         CloseCurrentDispatcherIfAny();
                         if (rebootCountDown > 0)
                         {
-                            RunNetworkRecoveryRebootCountDown(rebootCountDown, networkStatuaText);
+                            RunNetworkRecoveryRebootCountDown(rebootCountDown, networkStatusText);
                         }
                     }
                 }
@@ -129,7 +129,7 @@ namespace DorreZo.UI.CommonUI
         /// Replaces any running timer. It ticks once a second: with 10 it shows "... 10 sec" down
         /// to "... 1 sec", then restarts on the 11th tick.
         /// </summary>
-        private void RunNetworkRecoveryRebootCountDown(int rebootCountDown, string networkStatuaText)
+        private void RunNetworkRecoveryRebootCountDown(int rebootCountDown, string networkStatusText)
         {
             CloseCurrentDispatcherIfAny();
             _EventHandler = (e, f) =>
@@ -142,7 +142,7 @@ namespace DorreZo.UI.CommonUI
                         {
                             // The lambda captures rebootCountDown, so the post-decrement persists
                             // between ticks.
-                            NetowrkStatusText.Text = string.Format(networkStatuaText + " {0} sec", rebootCountDown--);
+                            NetworkStatusText.Text = string.Format(networkStatusText + " {0} sec", rebootCountDown--);
                         }
                         else
                         {
