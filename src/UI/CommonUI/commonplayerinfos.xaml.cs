@@ -28,10 +28,8 @@ namespace DorreZo.UI.CommonUI
                 CustomerName.Text = machineLocation.CustomerName;
             }
 
-            string eten = "debug";
-           
             // A fixed debug label is added after the version.
-            ModelAppVersion.Text = MachineUtils.MachineModel + " - " + PlayerApp.Instance.AppVersion + "v." + eten;
+            ModelAppVersion.Text = MachineUtils.MachineModel + " - " + PlayerApp.Instance.AppVersion + "v.debug";
             // Written once here because the first tick comes only after a full minute.
             Clock.Text = string.Format("{0:HH:mm dd:MM:yy}", DateTime.Now);
 
