@@ -37,7 +37,7 @@ namespace DorreZo.UI.Feature
             // A single screen gets only the message and no choices.
             if (WinForm.Screen.AllScreens.Length == 1)
             {
-                monitorSeletionText.Text = "No monitor available for selection.";
+                monitorSelectionText.Text = "No monitor available for selection.";
             }
             else
             {

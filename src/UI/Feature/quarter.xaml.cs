@@ -24,12 +24,12 @@ namespace DorreZo.UI.Feature
         public Quarter()
         {
             InitializeComponent();
-            UIHeader uiHederForQuarterScreen = new UIHeader();
-            uiHederForQuarterScreen.ScreenName = "Quarter Screen";
-            uiHederForQuarterScreen.IsESCIconShow = Visibility.Visible;
-            uiHederForQuarterScreen.IsHelpIconShow = Visibility.Visible;
-            uiHederForQuarterScreen.ScreenIconURI = Utility.GetImageFromName("ic_q_selected.png");
-            this.DataContext = uiHederForQuarterScreen;
+            UIHeader uiHeaderForQuarterScreen = new UIHeader();
+            uiHeaderForQuarterScreen.ScreenName = "Quarter Screen";
+            uiHeaderForQuarterScreen.IsESCIconShow = Visibility.Visible;
+            uiHeaderForQuarterScreen.IsHelpIconShow = Visibility.Visible;
+            uiHeaderForQuarterScreen.ScreenIconURI = Utility.GetImageFromName("ic_q_selected.png");
+            this.DataContext = uiHeaderForQuarterScreen;
             DisplayQuarterScreens();
         }
 

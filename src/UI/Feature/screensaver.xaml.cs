@@ -37,12 +37,12 @@ namespace DorreZo.UI.Feature
         public ScreenSaver()
         {
             InitializeComponent();
-            UIHeader uiHedderForScreenSaver = new UIHeader();
-            uiHedderForScreenSaver.ScreenName = "ScreenSaver";
-            uiHedderForScreenSaver.IsESCIconShow = Visibility.Visible;
-            uiHedderForScreenSaver.IsHelpIconShow = Visibility.Visible;
-            uiHedderForScreenSaver.ScreenIconURI = Utility.GetImageFromName("ic_s_selected.png");
-            this.DataContext = uiHedderForScreenSaver;
+            UIHeader uiHeaderForScreenSaver = new UIHeader();
+            uiHeaderForScreenSaver.ScreenName = "ScreenSaver";
+            uiHeaderForScreenSaver.IsESCIconShow = Visibility.Visible;
+            uiHeaderForScreenSaver.IsHelpIconShow = Visibility.Visible;
+            uiHeaderForScreenSaver.ScreenIconURI = Utility.GetImageFromName("ic_s_selected.png");
+            this.DataContext = uiHeaderForScreenSaver;
 
             // update setting
             _pc = FileUtils.Instance.GetPlayerConfig();
@@ -67,7 +67,7 @@ namespace DorreZo.UI.Feature
             UpdateScreenSaverTimeoutTime(-1);
         }
 
-        private void OnTunOff(object sender, MouseButtonEventArgs e)
+        private void OnTurnOff(object sender, MouseButtonEventArgs e)
         {
             UpdateScreenSaverTimeoutTime(0); //Turn OFF Screensaver
         }
