@@ -1423,7 +1423,7 @@ namespace DorreZo
                     }
                     else if (PopupControl != null && PopupControl is DorreZo.UI.Feature.Quarter)
                     {
-                        ((DorreZo.UI.Feature.Quarter)PopupControl).SetQuater(1);
+                        ((DorreZo.UI.Feature.Quarter)PopupControl).SetQuarter(1);
                     }
                     else
                     {
@@ -1444,7 +1444,7 @@ namespace DorreZo
                     }
                     else if (PopupControl != null && PopupControl is DorreZo.UI.Feature.Quarter)
                     {
-                        ((DorreZo.UI.Feature.Quarter)PopupControl).SetQuater(2);
+                        ((DorreZo.UI.Feature.Quarter)PopupControl).SetQuarter(2);
                     }
                     break;
                 case Key.D3:
@@ -1460,7 +1460,7 @@ namespace DorreZo
                     }
                     else if (PopupControl != null && PopupControl is DorreZo.UI.Feature.Quarter)
                     {
-                        ((DorreZo.UI.Feature.Quarter)PopupControl).SetQuater(3);
+                        ((DorreZo.UI.Feature.Quarter)PopupControl).SetQuarter(3);
                     }
                     else
                     {
@@ -1482,7 +1482,7 @@ namespace DorreZo
                     }
                     else if (PopupControl != null && PopupControl is DorreZo.UI.Feature.Quarter)
                     {
-                        ((DorreZo.UI.Feature.Quarter)PopupControl).SetQuater(4);
+                        ((DorreZo.UI.Feature.Quarter)PopupControl).SetQuarter(4);
                     }
                     break;
                 case Key.D5:
@@ -1498,7 +1498,7 @@ namespace DorreZo
                     }
                     else if (PopupControl != null && PopupControl is DorreZo.UI.Feature.Quarter)
                     {
-                        ((DorreZo.UI.Feature.Quarter)PopupControl).SetQuater(5);
+                        ((DorreZo.UI.Feature.Quarter)PopupControl).SetQuarter(5);
                     }
                     break;
                 // Quarter accepts only 1 to 5; digits 6 to 9 do nothing there.

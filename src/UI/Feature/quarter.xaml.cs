@@ -61,21 +61,21 @@ namespace DorreZo.UI.Feature
             // convert to an int throws here.
             int selectedQuarterScreen = Convert.ToInt32((sender as Border).Tag);
 
-            SetQuater(selectedQuarterScreen);
+            SetQuarter(selectedQuarterScreen);
 
         }
 
 
         private void OnESC(object sender, MouseButtonEventArgs e)
         {
-            SetQuater(-1);
+            SetQuarter(-1);
         }
 
         /// <summary>
         /// -1 means cancel, 0 or less closes without change, and a positive value resizes the
         /// window to that quarter of the screen.
         /// </summary>
-        public void SetQuater(int selectedQuarterScreen)
+        public void SetQuarter(int selectedQuarterScreen)
         {
             // Choosing the quarter already in use only closes the screen and leaves the window as
             // it is.
