@@ -104,7 +104,7 @@ namespace DorreZo.UI.Feature
                                     // The server call only runs when the mode really changes, and
                                     // it is not awaited, so the local config is saved before the
                                     // server answers.
-                                    WcfClient.Instance.SaveMachineAttribute(Manager.MachineLocalPreferenceManager.Instance.AuthToken, MachineUtils.MachineName, 10014, "0").ContinueWith(task =>
+                                    WcfClient.Instance.SaveMachineAttribute(Manager.MachineLocalPreferenceManager.Instance.AuthToken, MachineUtils.MachineName, (int)Models.MachineAttribute.MachineAttributeID.SCREEN_SAVER, "0").ContinueWith(task =>
                                     {
                                         Trace.WriteLine("UpdateScreenSaverTimeoutTime: Screensaver mode change to Normal mode");
                                         LogManager.Instance.Log("UpdateScreenSaverTimeoutTime: Screensaver mode change to Normal mode");
@@ -117,18 +117,18 @@ namespace DorreZo.UI.Feature
                                 // turn on screensaver            
                                 if (!_pc.IsScreenSaverModeOn)
                                 {
-                                    WcfClient.Instance.SaveMachineAttribute(Manager.MachineLocalPreferenceManager.Instance.AuthToken, MachineUtils.MachineName, 10014, "1").ContinueWith(task =>
+                                    WcfClient.Instance.SaveMachineAttribute(Manager.MachineLocalPreferenceManager.Instance.AuthToken, MachineUtils.MachineName, (int)Models.MachineAttribute.MachineAttributeID.SCREEN_SAVER, "1").ContinueWith(task =>
                                     {
                                         Trace.WriteLine("UpdateScreenSaverTimeoutTime: Normal mode change to Screensaver mode");
                                         LogManager.Instance.Log("UpdateScreenSaverTimeoutTime: Normal mode change to Screensaver mode");
                                     });
                                 }
                                 _pc.IsScreenSaverModeOn = true;
-                                // Attribute 10039 holds the timeout and is sent only when it
-                                // differs; attribute 10014 holds the on or off flag.
+                                // The timeout attribute is sent only when it differs; the
+                                // screensaver attribute holds the on or off flag.
                                 if (_pc.ScreensaverTimeout != screenTimeout)
                                 {
-                                    WcfClient.Instance.SaveMachineAttribute(Manager.MachineLocalPreferenceManager.Instance.AuthToken, MachineUtils.MachineName, 10039, screenTimeout.ToString()).ContinueWith(task =>
+                                    WcfClient.Instance.SaveMachineAttribute(Manager.MachineLocalPreferenceManager.Instance.AuthToken, MachineUtils.MachineName, (int)Models.MachineAttribute.MachineAttributeID.SCREEN_SAVER_TIMEOUT, screenTimeout.ToString()).ContinueWith(task =>
                                     {
                                         Trace.WriteLine($"UpdateScreenSaverTimeoutTime: Screensaver mode timeout changed to {screenTimeout} sec");
                                         LogManager.Instance.Log($"UpdateScreenSaverTimeoutTime: Screensaver mode timeout changed to {screenTimeout} sec");
