@@ -48,7 +48,7 @@ namespace DorreZo.UI.MessageScreens
 
         private PlayerConfig _pc;
         private readonly MediaPlanInfoModel _mediaPlanInfoModel;
-        private int _selectedChannelListItemIndex;
+        private int _selectedMediaPlanItemIndex;
 
 
         // Public constructor used when creating an instance from code behind
@@ -61,8 +61,7 @@ namespace DorreZo.UI.MessageScreens
 
             this._mediaPlanInfoModel = new MediaPlanInfoModel();
 
-            // Loads the plan once at construction; the list is not refreshed later from code shown
-            // here.
+            // Loads the plan once at construction; nothing here refreshes the list later.
             OnContentRendered();
         }
             
@@ -189,38 +188,35 @@ namespace DorreZo.UI.MessageScreens
                 Trace.WriteLine("Error in OnMediaPlanRetrieved, Msg:{0}", e.Message);
                 DorreZo.Manager.LogManager.Instance.Log("Error in OnMediaPlanRetrieved, Msg:{0}", e.Message);
             }
-            finally
-            {
-            }
         }
 
         
         private void ListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            Trace.WriteLine("ListBox_SelectionChanged: Current: " + _selectedChannelListItemIndex);
+            Trace.WriteLine("ListBox_SelectionChanged: Current: " + _selectedMediaPlanItemIndex);
             BasePopUp.Instance.UpdateDismissPopTimer();
             // The trace above shows the previous index, because the field is updated only
             // afterwards.
-            _selectedChannelListItemIndex = MediaPlanList.SelectedIndex;
+            _selectedMediaPlanItemIndex = MediaPlanList.SelectedIndex;
         }
 
         public void KeyChannelUp()
         {
-            Trace.WriteLine("KeyChannelUp: Next " + (_selectedChannelListItemIndex - 1) + " Current: " + _selectedChannelListItemIndex);
+            Trace.WriteLine("KeyChannelUp: Next " + (_selectedMediaPlanItemIndex - 1) + " Current: " + _selectedMediaPlanItemIndex);
 
             // Stops at the first item; no wrap-around to the end.
-            if ((_selectedChannelListItemIndex - 1) >= 0)
-                MediaPlanList.SelectedIndex = _selectedChannelListItemIndex - 1;
+            if ((_selectedMediaPlanItemIndex - 1) >= 0)
+                MediaPlanList.SelectedIndex = _selectedMediaPlanItemIndex - 1;
         }
 
         public void KeyChannelDown()
         {
-            Trace.WriteLine("KeyChannelDown: Next " + (_selectedChannelListItemIndex + 1) + " Current: " + _selectedChannelListItemIndex);
+            Trace.WriteLine("KeyChannelDown: Next " + (_selectedMediaPlanItemIndex + 1) + " Current: " + _selectedMediaPlanItemIndex);
 
             // Stops at the last item; the bound is the collection count, which matches the ListBox
             // items.
-            if ((_selectedChannelListItemIndex + 1) < _mediaPlanInfoModel.MediaInfoUIs.Count)
-                MediaPlanList.SelectedIndex = _selectedChannelListItemIndex + 1;
+            if ((_selectedMediaPlanItemIndex + 1) < _mediaPlanInfoModel.MediaInfoUIs.Count)
+                MediaPlanList.SelectedIndex = _selectedMediaPlanItemIndex + 1;
         }
     }
 
