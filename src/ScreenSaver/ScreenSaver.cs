@@ -24,14 +24,14 @@ namespace DorreZo.ScreenSaver
 
         public int GetLastInputTime(bool isJustStarted)
         {
-            LASTINPUTINFO lastInPut = new LASTINPUTINFO();
-            lastInPut.cbSize = (uint)Marshal.SizeOf(lastInPut);
-            lastInPut.dwTime = 0;
+            LASTINPUTINFO lastInput = new LASTINPUTINFO();
+            lastInput.cbSize = (uint)Marshal.SizeOf(lastInput);
+            lastInput.dwTime = 0;
             int elapsedTime = 0;
 
             // On failure the idle time reads as 0, which callers treat the same as fresh user
             // input.
-            if (GetLastInputInfo(ref lastInPut))
+            if (GetLastInputInfo(ref lastInput))
             {
                 // The first call records the current tick count and input time as the baseline and
                 // reports 0.
@@ -40,15 +40,15 @@ namespace DorreZo.ScreenSaver
                     //first interval
                     //initialize start initial value
                     _tickCount = Environment.TickCount;
-                    _lastInputDownTime = (int)lastInPut.dwTime;
+                    _lastInputDownTime = (int)lastInput.dwTime;
                     return 0;
                 }                
 
                 // If no input has arrived since the baseline, idle time is counted from the
                 // baseline tick instead of the older input time.
-                if(_lastInputDownTime == (int)lastInPut.dwTime)
+                if(_lastInputDownTime == (int)lastInput.dwTime)
                 {
-                    lastInPut.dwTime = (uint)_tickCount;
+                    lastInput.dwTime = (uint)_tickCount;
                 }
                 else
                 {
@@ -60,7 +60,7 @@ namespace DorreZo.ScreenSaver
 
                 // Both values are cast to int, so the difference stays correct when TickCount
                 // wraps about every 49.7 days.
-                elapsedTime = Environment.TickCount - (int)lastInPut.dwTime;
+                elapsedTime = Environment.TickCount - (int)lastInput.dwTime;
 
                 return elapsedTime;
             }
@@ -89,7 +89,7 @@ namespace DorreZo.ScreenSaver
         public  bool IsPlayerDisposingStarted = false;
         public  bool IsPlayerInBackground = false;
         private bool _isTimerFirstTick;
-        private bool _playerStartedForceFully = false;
+        private bool _playerStartedForcefully = false;
         public bool IsStarted = false;
 
         private PlayerConfig _pc;
@@ -116,23 +116,23 @@ namespace DorreZo.ScreenSaver
         }
 
         private AllInputSources _lastInputTime;
-        private DispatcherTimer _sc_timer;
+        private DispatcherTimer _screenSaverTimer;
 
         public ScreenSaverManager()
         {
             _lastInputTime = new AllInputSources();            
-            _sc_timer = new DispatcherTimer();
+            _screenSaverTimer = new DispatcherTimer();
             // Replaced by StartScreenSaver, which builds its own timer, so this timer is never
             // started.
-            _sc_timer.Interval = new TimeSpan(0, 0, 0, 0, 500);
+            _screenSaverTimer.Interval = new TimeSpan(0, 0, 0, 0, 500);
         }
 
         public void Dispose()
         {            
-            if (_sc_timer != null)
+            if (_screenSaverTimer != null)
             {
-                _sc_timer.Stop();
-                _sc_timer = null;
+                _screenSaverTimer.Stop();
+                _screenSaverTimer = null;
             }
 
             IsStarted = false;
@@ -161,11 +161,11 @@ namespace DorreZo.ScreenSaver
 
                 // Once any idle time is seen after a forced start, the next return of input is
                 // allowed to stop the player.
-                if (_playerStartedForceFully)
+                if (_playerStartedForcefully)
                 {
                     if(elapsed > 0)
                     {
-                        _playerStartedForceFully = false;
+                        _playerStartedForcefully = false;
                     }
                 }
                 Trace.WriteLine("timer_Tick::ScreenSaver, Setp 1 " + elapsed.ToString());
@@ -213,7 +213,7 @@ namespace DorreZo.ScreenSaver
                 else if (elapsed == 0 && IsPlayerRunning && !IsPlayerDisposingStarted)
                 {
                     IsPlayerAutoStartedOnIdleMode = false;
-                    if (_playerStartedForceFully)
+                    if (_playerStartedForcefully)
                     {
                         Trace.WriteLine("Player is started forcefully");
                         return;
@@ -253,7 +253,7 @@ namespace DorreZo.ScreenSaver
             // the stop on input until idle time has been seen.
             IsPlayerDisposingStarted = false;
             IsPlayerRunning = true;
-            _playerStartedForceFully = true;
+            _playerStartedForcefully = true;
         }
 
         /// <summary>
@@ -297,10 +297,10 @@ namespace DorreZo.ScreenSaver
                 // player.
                 _pc = FileUtils.Instance.GetPlayerConfig();
 
-                _sc_timer = new DispatcherTimer();
-                _sc_timer.Interval = new TimeSpan(0, 0, 0, 0, 500);
-                _sc_timer.Tick += new EventHandler(timer_Tick);
-                _sc_timer.Start();
+                _screenSaverTimer = new DispatcherTimer();
+                _screenSaverTimer.Interval = new TimeSpan(0, 0, 0, 0, 500);
+                _screenSaverTimer.Tick += new EventHandler(timer_Tick);
+                _screenSaverTimer.Start();
                 IsStarted = true;
             }
             catch (Exception ex)
