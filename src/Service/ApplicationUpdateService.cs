@@ -238,7 +238,7 @@ namespace DorreZo.Service
                     return;
                 }
                 if (!string.IsNullOrEmpty(Assembly.GetExecutingAssembly().GetName().Version.ToString()) &&
-                    Utility.isVersionGreater(opApplicationUpdatePackageInfo.Version, Assembly.GetExecutingAssembly().GetName().Version.ToString()))
+                    Utility.IsVersionGreater(opApplicationUpdatePackageInfo.Version, Assembly.GetExecutingAssembly().GetName().Version.ToString()))
                 {
                     UpdateAppUpdateAttemptCounter();
                     Process opUpdaterProcess = null;

@@ -528,7 +528,7 @@ namespace DorreZo.Utils
         /// True only when version1 is strictly greater. Equal versions return false, and malformed
         /// strings such as "1" or null are logged and return false.
         /// </summary>
-        public static bool isVersionGreater(string version1, string version2)
+        public static bool IsVersionGreater(string version1, string version2)
         {
             try
             {
