@@ -256,7 +256,7 @@ namespace DorreZo.Manager
 
                     networkRecoveryStatusLog.LocationID = machineLocation.LocationID;
 
-                networkRecoveryStatusLog.NetworkType = NetworkUtils.ISOnWifi ? "WLAN" : "LAN";
+                networkRecoveryStatusLog.NetworkType = NetworkUtils.IsOnWifi ? "WLAN" : "LAN";
 
                 networkRecoveryStatusLog.NwStatus =(int) networkStatus;
 

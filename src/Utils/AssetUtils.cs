@@ -258,7 +258,7 @@ namespace DorreZo.Utils
         /// </summary>
         private static void FillNetworkInfo(Asset machineAssetDTO)
         {
-            var isOnWiFi = NetworkUtils.ISOnWifi;
+            var isOnWiFi = NetworkUtils.IsOnWifi;
 
             machineAssetDTO.Dhcp = "";
             machineAssetDTO.Dns = "";

@@ -52,7 +52,7 @@ namespace DorreZo.Utils
             }
         }
 
-        public static bool ISOnWifi
+        public static bool IsOnWifi
         {
             get
             {

@@ -53,7 +53,7 @@ namespace DorreZo.UI.CommonUI
                         if (DateUtils.IsWithinServiceHours(locationServiceHour))
                         {
                             PlayerActivity.Instance.ClearWidgets();
-                            DisplayNetworkStatus("Network Recovery Reboot", "#00a8f3", NetworkUtils.ISOnWifi ? "ic_wifi_blue.png" : "ic_lan_blue.png", false, 10);
+                            DisplayNetworkStatus("Network Recovery Reboot", "#00a8f3", NetworkUtils.IsOnWifi ? "ic_wifi_blue.png" : "ic_lan_blue.png", false, 10);
                         }
                         else
                         {
@@ -65,19 +65,19 @@ namespace DorreZo.UI.CommonUI
                         // dropped silently.
                         if (DateUtils.IsWithinServiceHours(locationServiceHour))
                         {
-                            DisplayNetworkStatus("Network Connected!", "#34D33B", NetworkUtils.ISOnWifi ? "ic_wifi_green.png" : "ic_lan_green.png");
+                            DisplayNetworkStatus("Network Connected!", "#34D33B", NetworkUtils.IsOnWifi ? "ic_wifi_green.png" : "ic_lan_green.png");
                         }
                         break;
                     case "Network re-connected!":
                         if (DateUtils.IsWithinServiceHours(locationServiceHour))
                         {
-                            DisplayNetworkStatus("Network re-connected!", "#34D33B", NetworkUtils.ISOnWifi ? "ic_wifi_green.png" : "ic_lan_green.png");
+                            DisplayNetworkStatus("Network re-connected!", "#34D33B", NetworkUtils.IsOnWifi ? "ic_wifi_green.png" : "ic_lan_green.png");
                         }
                         break;
                     case "No Network!":
                         // Stays up with no countdown and no auto dismiss, until a later status
                         // replaces it.
-                        DisplayNetworkStatus("No Network!", "#ec1c24", NetworkUtils.ISOnWifi ? "ic_wifi_red.png" : "ic_lan_red.png", false);
+                        DisplayNetworkStatus("No Network!", "#ec1c24", NetworkUtils.IsOnWifi ? "ic_wifi_red.png" : "ic_lan_red.png", false);
                         break;
                     default:
                         Trace.WriteLine("Network status is not recoginized");

@@ -42,7 +42,7 @@ namespace DorreZo.UI.CommonUI
 
             string ip = NetworkUtils.MachineIP;
             // With no IP the field stays empty and no WLAN or LAN suffix is added.
-            MachineIP.Text = string.IsNullOrEmpty(ip) ?  "" : ip + ( NetworkUtils.ISOnWifi ? " (WLAN)" : " (LAN)");
+            MachineIP.Text = string.IsNullOrEmpty(ip) ?  "" : ip + ( NetworkUtils.IsOnWifi ? " (WLAN)" : " (LAN)");
 
             Models.ResponseData.PlayerConfig playerConfig = FileUtils.Instance.GetPlayerConfig();
 

@@ -39,7 +39,7 @@ namespace DorreZo.UI.CommonUI
             Timer.Start();
 
             string ip = NetworkUtils.MachineIP;
-            MachineIP.Text = string.IsNullOrEmpty(ip) ?  "" : ip + ( NetworkUtils.ISOnWifi ? " (WLAN)" : " (LAN)");
+            MachineIP.Text = string.IsNullOrEmpty(ip) ?  "" : ip + ( NetworkUtils.IsOnWifi ? " (WLAN)" : " (LAN)");
 
             Models.ResponseData.PlayerConfig playerConfig = FileUtils.Instance.GetPlayerConfig();
 
