@@ -282,7 +282,7 @@ namespace DorreZo.Manager
                 {
                     return;
                 }
-                _machineLocalPreference = FileUtils.Instance.ReadFile<MachineLocalPreference>(FileUtils.FILENAME_LOCAL_PREFERNCE);
+                _machineLocalPreference = FileUtils.Instance.ReadFile<MachineLocalPreference>(FileUtils.FILENAME_LOCAL_PREFERENCE);
                 if (_machineLocalPreference != null)
                 {
                     _authToken = _machineLocalPreference.AuthToken;
@@ -323,7 +323,7 @@ namespace DorreZo.Manager
                 _machineLocalPreference.AppUpdateFailedAttemptCount = _appUpdateFailedAttemptCount;
                 _machineLocalPreference.LastAppUpdateAttemptTime = _lastAppUpdateAttemptTime;
                 _machineLocalPreference.NwStatus = _nwStatus;
-                FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_LOCAL_PREFERNCE, _machineLocalPreference);
+                FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_LOCAL_PREFERENCE, _machineLocalPreference);
             }
         }
     }

@@ -62,7 +62,7 @@ namespace DorreZo.Utils
 		public static readonly string FILENAME_PLAYER_CONFIG = "player_config.txt";
 		public static readonly string FILENAME_MACHINE_LOCATION = "machine_location.txt";
 		public static readonly string FILENAME_MEDIA_FILES_PLAYED_STATUS = "media_files_play_status.txt";
-		public static readonly string FILENAME_LOCAL_PREFERNCE = "local_pref.txt";
+		public static readonly string FILENAME_LOCAL_PREFERENCE = "local_pref.txt";
 		public static readonly string FILENAME_PLAYER_LOGS = "player_log.txt";
 
 		private DirectoryInfo _appStorageDirectory;

@@ -107,7 +107,7 @@ namespace DorreZo.Tests
 
         private static MachineLocalPreference SavedPreference()
         {
-            return FileUtils.Instance.ReadFile<MachineLocalPreference>(FileUtils.FILENAME_LOCAL_PREFERNCE);
+            return FileUtils.Instance.ReadFile<MachineLocalPreference>(FileUtils.FILENAME_LOCAL_PREFERENCE);
         }
     }
 }
