@@ -661,7 +661,7 @@ namespace DorreZo
                                 {
                                     // Only the first config returned is saved and used; any others
                                     // are ignored.
-                                    FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, returnedConfigs.ElementAt(0), false);
+                                    FileUtils.Instance.WriteFile(FileUtils.FILENAME_PLAYER_CONFIG, returnedConfigs.ElementAt(0), false);
                                     GetMachineLocation(returnedConfigs.ElementAt(0));
                                 }
                                 else
@@ -904,7 +904,7 @@ namespace DorreZo
                      MachineLocation returnedData = Utility.DeserializeObject<MachineLocation>(task.Result);
                      if (returnedData != null)
                      {
-                         FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_MACHINE_LOCATION, returnedData, false);
+                         FileUtils.Instance.WriteFile(FileUtils.FILENAME_MACHINE_LOCATION, returnedData, false);
                          GetLocationServiceHours(returnedData.LocationID, playerConfig, isChannelChange);
                      }
                      else
@@ -925,7 +925,7 @@ namespace DorreZo
                      LocationServiceHours returnedData = Utility.DeserializeObject<LocationServiceHours>(task.Result);
                      if (returnedData != null)
                      {
-                         FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_LOCATION_SERVICE_HOUR, returnedData, false);
+                         FileUtils.Instance.WriteFile(FileUtils.FILENAME_LOCATION_SERVICE_HOUR, returnedData, false);
                      }
                      // The media plan is requested whether or not service hours came back; null
                      // hours skip the service-hour filter.
@@ -1083,7 +1083,7 @@ namespace DorreZo
                                     }
                                 }
 
-                                FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_MEDIA_PLAN, mediaInfos, false);
+                                FileUtils.Instance.WriteFile(FileUtils.FILENAME_MEDIA_PLAN, mediaInfos, false);
                                 // The download service is started only when something is queued;
                                 // an empty queue leaves it alone.
                                 if (PlayerApp.Instance.MediaToBeDownloaded.Count > 0)

@@ -142,7 +142,7 @@ namespace DorreZo.Manager
 
                         // Only the first config is used. It is saved before the media plan is
                         // loaded.
-                        FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, playerConfigs.ElementAt(0), false); //Writing player config to local
+                        FileUtils.Instance.WriteFile(FileUtils.FILENAME_PLAYER_CONFIG, playerConfigs.ElementAt(0), false); //Writing player config to local
                         // The continuation runs outside the UI thread, so the window work is
                         // posted back to the dispatcher.
                         Application.Current.Dispatcher.BeginInvoke(new Action(() =>

@@ -116,7 +116,7 @@ namespace DorreZo.Manager
                     // Trimming runs before the write, so a file already over 1 MB gives up its
                     // oldest entries in this same save.
                     RemoveOldestLogsIfFileSizeExceedsLimit();
-                    FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_LOGS, playerLogs, false);
+                    FileUtils.Instance.WriteFile(FileUtils.FILENAME_PLAYER_LOGS, playerLogs, false);
                 }
                 catch (Exception e)
                 {

@@ -323,7 +323,7 @@ namespace DorreZo.Manager
                 _machineLocalPreference.AppUpdateFailedAttemptCount = _appUpdateFailedAttemptCount;
                 _machineLocalPreference.LastAppUpdateAttemptTime = _lastAppUpdateAttemptTime;
                 _machineLocalPreference.NwStatus = _nwStatus;
-                FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_LOCAL_PREFERENCE, _machineLocalPreference);
+                FileUtils.Instance.WriteFile(FileUtils.FILENAME_LOCAL_PREFERENCE, _machineLocalPreference);
             }
         }
     }

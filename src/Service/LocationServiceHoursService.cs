@@ -108,7 +108,7 @@ namespace DorreZo.Service
                         PlayerApp.Instance.IsSleepStatusReported = false;
                     }
 
-                    FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_LOCATION_SERVICE_HOUR, locationServiceHours, false);
+                    FileUtils.Instance.WriteFile(FileUtils.FILENAME_LOCATION_SERVICE_HOUR, locationServiceHours, false);
                 }
             });
         }

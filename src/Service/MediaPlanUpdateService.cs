@@ -144,7 +144,7 @@ namespace DorreZo.Service
                                 PlayerApp.Instance.SolveTraMediaToBeDownloaded.Clear();
                                 MediaDownloadService.CancelAllCurrentRunningDownloads();
                             }
-                            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, playerConfigList[0]);
+                            FileUtils.Instance.WriteFile(FileUtils.FILENAME_PLAYER_CONFIG, playerConfigList[0]);
                             if (newPlayerConfig.ContentType != null)
                             {
                                 if (newPlayerConfig.ContentType == "A")
@@ -313,7 +313,7 @@ namespace DorreZo.Service
                     }
                 }
 
-                FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_MEDIA_PLAN, newMediaPlan);
+                FileUtils.Instance.WriteFile(FileUtils.FILENAME_MEDIA_PLAN, newMediaPlan);
 
                 if (PlayerApp.Instance.MediaToBeDownloaded.Count > 0)
                 {
@@ -356,7 +356,7 @@ namespace DorreZo.Service
 
                 if (machineLocation != null)
                 {
-                    FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_MACHINE_LOCATION, machineLocation);
+                    FileUtils.Instance.WriteFile(FileUtils.FILENAME_MACHINE_LOCATION, machineLocation);
 
                     GetWeatherInfo(machineLocation.Country, machineLocation.Zip);
                     GetWeatherUrl(machineLocation.LocationID);

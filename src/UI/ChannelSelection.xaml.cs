@@ -415,7 +415,7 @@ namespace DorreZo.UI
                                             // Only the first returned config is persisted and used
                                             // to restart playback; any further entries are
                                             // ignored.
-                                            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG,
+                                            FileUtils.Instance.WriteFile(FileUtils.FILENAME_PLAYER_CONFIG,
                                                                             playerConfigs.ElementAt(0));
                                             // This continuation has no scheduler given, so it may
                                             // run off the UI thread; disposing the player and

@@ -228,7 +228,7 @@ namespace DorreZo.Utils
         /// Serializes any object as JSON to the archive folder, replacing an existing file; errors
         /// are traced and never thrown, and isSync is not read.
         /// </summary>
-        public void WriteFileAsync(string fileName, Object obj , bool isSync=false)
+        public void WriteFile(string fileName, Object obj , bool isSync=false)
         {
             try
             {

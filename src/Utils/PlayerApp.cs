@@ -142,7 +142,7 @@ namespace DorreZo.Utils
         public List<MediaFileStatus> LastMediaPlayedStatusList
         {
             get { return FileUtils.Instance.GetLastMediaPlayedStatusList() ?? new List<MediaFileStatus>(); }
-            set { FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_MEDIA_FILES_PLAYED_STATUS, value); }
+            set { FileUtils.Instance.WriteFile(FileUtils.FILENAME_MEDIA_FILES_PLAYED_STATUS, value); }
         }
 
         public bool IsLiveOverride => MachineLocalPreferenceManager.Instance.IsLiveOverride;

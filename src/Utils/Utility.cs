@@ -380,7 +380,7 @@ namespace DorreZo.Utils
             MediaDownloadService.Instance.IsMediaDownloadInProgress = false;
 
             // Writing an empty list persists an empty media plan, so no stale plan is reloaded.
-            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_MEDIA_PLAN, new List<MediaInfo>(), false);
+            FileUtils.Instance.WriteFile(FileUtils.FILENAME_MEDIA_PLAN, new List<MediaInfo>(), false);
 
             RoutineServicesManager.Instance.StopRoutineServices();
             SolveTraWidgetManager.Instance.DismissAllSolveTraWidgetPlaying(true);

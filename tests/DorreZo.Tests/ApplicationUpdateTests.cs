@@ -24,7 +24,7 @@ namespace DorreZo.Tests
 
         public ApplicationUpdateTests()
         {
-            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { IsAutoAppUpdate = true });
+            FileUtils.Instance.WriteFile(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { IsAutoAppUpdate = true });
             File.WriteAllText(Path.Combine(DataFolder, "updates", "op_updater_version.txt"),
                 "{\"Name\":\"" + UpdaterName + "\",\"PackageDownloadURL\":\"http://127.0.0.1:" + Port + "/opwin/" + UpdaterName + "\",\"FileSize\":" + UpdaterBytes.Length + ",\"Version\":\"2.0\"}");
             File.WriteAllBytes(Path.Combine(DataFolder, "updates", UpdaterName), UpdaterBytes);

@@ -22,7 +22,7 @@ namespace DorreZo.Tests
         public CommandsTests()
         {
             MachineLocalPreferenceManager.Instance.MachineName = "PLAYER-1";
-            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { ChannelId = 9, MachineApplicationId = 42 });
+            FileUtils.Instance.WriteFile(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { ChannelId = 9, MachineApplicationId = 42 });
             Reply("UpdatePlayerStatus", "{\"Status\": true}");
         }
 
@@ -90,7 +90,7 @@ namespace DorreZo.Tests
         {
             // Without a channel the service's fetch returns before its WPF continuation: that
             // runs on the service's own thread, where nothing can catch its failure under Mono.
-            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig());
+            FileUtils.Instance.WriteFile(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig());
             try
             {
                 CommandOperationManager.Instance.ExecuteCommands("widgetchange");

@@ -14,8 +14,8 @@ namespace DorreZo.Tests
         public LocationServiceHoursTests()
         {
             MachineLocalPreferenceManager.Instance.MachineName = "PLAYER-1";
-            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_MACHINE_LOCATION, new MachineLocation { LocationID = 5 });
-            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { ScreenControl = false });
+            FileUtils.Instance.WriteFile(FileUtils.FILENAME_MACHINE_LOCATION, new MachineLocation { LocationID = 5 });
+            FileUtils.Instance.WriteFile(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { ScreenControl = false });
             PlayerApp.Instance.IsSleepStatusReported = true;
         }
 

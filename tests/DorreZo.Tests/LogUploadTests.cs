@@ -15,7 +15,7 @@ namespace DorreZo.Tests
     {
         public LogUploadTests()
         {
-            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { MachineID = 7, Logging = "1" });
+            FileUtils.Instance.WriteFile(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { MachineID = 7, Logging = "1" });
         }
 
         /// <summary>Reads the kept log file without touching LogManager's list; a file being rewritten counts as kept.</summary>
@@ -67,7 +67,7 @@ namespace DorreZo.Tests
         public void SavingOverAMegabyteTrimsTheOldestAndKeepsTheNewEntry()
         {
             string text = new string('x', 500);
-            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_LOGS, Enumerable.Range(0, 2500).Select(i => new PlayerLog { LogMessage = "old " + i + text }).ToList());
+            FileUtils.Instance.WriteFile(FileUtils.FILENAME_PLAYER_LOGS, Enumerable.Range(0, 2500).Select(i => new PlayerLog { LogMessage = "old " + i + text }).ToList());
 
             LogManager.Instance.Log("entry new", 1);
 

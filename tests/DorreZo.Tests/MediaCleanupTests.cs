@@ -21,8 +21,8 @@ namespace DorreZo.Tests
         [Fact]
         public void CleanupOfAnAudioChannelKeepsPlannedAndDownloadingFilesAndDeletesOldOnes()
         {
-            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { ContentType = "A" });
-            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_MEDIA_PLAN, new List<MediaInfo> { new MediaInfo { FileName = "song.mp3" } });
+            FileUtils.Instance.WriteFile(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { ContentType = "A" });
+            FileUtils.Instance.WriteFile(FileUtils.FILENAME_MEDIA_PLAN, new List<MediaInfo> { new MediaInfo { FileName = "song.mp3" } });
             string planned = OldMediaFile("song.mp3");
             string downloading = OldMediaFile("next.mp3");
             string expired = OldMediaFile("gone.mp3");

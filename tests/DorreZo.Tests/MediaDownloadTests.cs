@@ -27,7 +27,7 @@ namespace DorreZo.Tests
 
         public MediaDownloadTests()
         {
-            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { MachineApplicationId = 31, ChannelId = 7 });
+            FileUtils.Instance.WriteFile(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { MachineApplicationId = 31, ChannelId = 7 });
         }
 
         [Fact]

@@ -65,7 +65,7 @@ namespace DorreZo.Tests
         [Fact]
         public void AFailedConfigRequestKeepsThePlayerConfig()
         {
-            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { ChannelId = 7 });
+            FileUtils.Instance.WriteFile(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { ChannelId = 7 });
 
             RunLoopStep("GetPlayerConfig");
 
@@ -83,7 +83,7 @@ namespace DorreZo.Tests
         [Fact]
         public void EmptyConfigListDeletesThePlayerConfig()
         {
-            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { ChannelId = 7 });
+            FileUtils.Instance.WriteFile(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { ChannelId = 7 });
             Reply(ConfigsTemplate, "{\"DB_GetPlayerConfigsByMachineResult\": []}");
 
             RunLoopStep("GetPlayerConfig");

@@ -24,8 +24,8 @@ namespace DorreZo.Tests
         {
             File.Delete(FileUtils.Instance.ArchiveDirectory.FullName + "\\" + FileUtils.FILENAME_PLAYER_LOGS);
             MachineLocalPreferenceManager.Instance.MachineName = "PLAYER-1";
-            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { IsNetworkRecovery = true, Logging = "0" });
-            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_MACHINE_LOCATION, new MachineLocation { LocationID = 42 });
+            FileUtils.Instance.WriteFile(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { IsNetworkRecovery = true, Logging = "0" });
+            FileUtils.Instance.WriteFile(FileUtils.FILENAME_MACHINE_LOCATION, new MachineLocation { LocationID = 42 });
 
             LogManager.Instance.Log(NetworkStatus.NetworkStatusID.NO_NETWORK_DETECTED);
 

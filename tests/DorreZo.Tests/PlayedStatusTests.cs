@@ -16,8 +16,8 @@ namespace DorreZo.Tests
     {
         public PlayedStatusTests()
         {
-            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { MachineApplicationId = 42 });
-            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_MEDIA_PLAN, new List<MediaInfo>
+            FileUtils.Instance.WriteFile(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { MachineApplicationId = 42 });
+            FileUtils.Instance.WriteFile(FileUtils.FILENAME_MEDIA_PLAN, new List<MediaInfo>
             {
                 new MediaInfo { MediaID = 1, FileName = "a.mp4", IsExistsOnServer = true, IsExistsLocal = true },
                 new MediaInfo { MediaID = 2, FileName = "b.mp4", IsExistsOnServer = true },

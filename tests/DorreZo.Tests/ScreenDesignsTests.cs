@@ -36,7 +36,7 @@ namespace DorreZo.Tests
         [Fact]
         public void DesignsAreRequestedForTheConfigsChannel()
         {
-            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { MachineApplicationId = 31, ChannelId = 7 });
+            FileUtils.Instance.WriteFile(FileUtils.FILENAME_PLAYER_CONFIG, new PlayerConfig { MachineApplicationId = 31, ChannelId = 7 });
             MachineLocalPreferenceManager.Instance.AuthToken = 4711;
             Reply(DesignsTemplate, "{\"Media_GetScreenDesignsByChannelResult\": [{\"ID\": \"w_1\", \"WidgetTypeID\": \"clock\"}, {\"ID\": \"w_2\", \"WidgetTypeID\": \"nrktv\"}]}");
 

@@ -1019,7 +1019,7 @@ namespace DorreZo.Models.ResponseData
                         }
                     }
 
-                    FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_MEDIA_PLAN, mediaPlan);
+                    FileUtils.Instance.WriteFile(FileUtils.FILENAME_MEDIA_PLAN, mediaPlan);
                 }
             }
             catch(Exception e)

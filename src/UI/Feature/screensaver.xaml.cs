@@ -138,7 +138,7 @@ namespace DorreZo.UI.Feature
                             }
                             // The file write is not awaited; the listener gets the updated config
                             // right away.
-                            FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, _pc, false);
+                            FileUtils.Instance.WriteFile(FileUtils.FILENAME_PLAYER_CONFIG, _pc, false);
                             if (_pc.IsScreenSaverModeOn && _iScreenSaver != null)
                             {
                                 _iScreenSaver.ExecuteScreenSaverProcess(SCREENSAVER_SETTING_CHANGED, _pc);

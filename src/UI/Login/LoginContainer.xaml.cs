@@ -248,7 +248,7 @@ namespace DorreZo.UI.Login
                                 MachineUtils.MachineName = licenseKey;
                                 // The file write is not awaited. The server check and the loader
                                 // stop go ahead without waiting for it.
-                                FileUtils.Instance.WriteFileAsync(FileUtils.FILENAME_PLAYER_CONFIG, pc.ElementAt(0), false);
+                                FileUtils.Instance.WriteFile(FileUtils.FILENAME_PLAYER_CONFIG, pc.ElementAt(0), false);
                                 AppRootContainer.Instance.CheckServerConnection(pc.ElementAt(0), true);
                                 StopLoader();
                             }
