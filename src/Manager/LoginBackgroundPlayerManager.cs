@@ -188,7 +188,7 @@ namespace DorreZo.Manager
                 {
                     FillMediaQueue();
                     _currentPlayingIndex = 0;
-                    PlayNextMediaR(TimeSpan.FromMilliseconds(100));
+                    PlayNextMediaAfter(TimeSpan.FromMilliseconds(100));
                     return;
                 }
 
@@ -197,7 +197,7 @@ namespace DorreZo.Manager
                 {
                     Trace.WriteLine("Media info is null");
                     LogManager.Instance.Log("Media info is null", 1);
-                    PlayNextMediaR(TimeSpan.FromMilliseconds(100));
+                    PlayNextMediaAfter(TimeSpan.FromMilliseconds(100));
                     return;
                 }
 
@@ -207,7 +207,7 @@ namespace DorreZo.Manager
                 {
                     Trace.WriteLine("Media info is null");
                     LogManager.Instance.Log("Media info is null", 1);
-                    PlayNextMediaR(TimeSpan.FromMilliseconds(100));
+                    PlayNextMediaAfter(TimeSpan.FromMilliseconds(100));
                     return;
                 }
 
@@ -230,7 +230,7 @@ namespace DorreZo.Manager
                     case MediaInfo.MediaType.DB_DRM:
                         break;
                     default:
-                        PlayNextMediaR(TimeSpan.FromMilliseconds(100));
+                        PlayNextMediaAfter(TimeSpan.FromMilliseconds(100));
                         return;
                 }
 
@@ -282,7 +282,7 @@ namespace DorreZo.Manager
                 // cancels any pending duration timer.
                 if (mediaUrl == null)
                 {
-                    PlayNextMediaR(TimeSpan.FromMilliseconds(1000));
+                    PlayNextMediaAfter(TimeSpan.FromMilliseconds(1000));
                     return;
                 }
 
@@ -306,7 +306,7 @@ namespace DorreZo.Manager
             {
                 Trace.WriteLine("Error in playing video file in login backgrond player: " + ex.Message);
                 LogManager.Instance.Log("Error in playing video file in login backgrond player: " + ex.Message, 1);
-                PlayNextMediaR(TimeSpan.FromMilliseconds(1000));
+                PlayNextMediaAfter(TimeSpan.FromMilliseconds(1000));
                 return;
             }
         }
@@ -436,7 +436,7 @@ namespace DorreZo.Manager
         /// Uses the same timer and handler field as the duration fallback, so scheduling a retry
         /// replaces any pending fallback.
         /// </summary>
-        private void PlayNextMediaR(TimeSpan delay)
+        private void PlayNextMediaAfter(TimeSpan delay)
         {
             ClosePlayNextMediaHandler();
             _playNextMediaDispatcherTimer.Interval = delay;
