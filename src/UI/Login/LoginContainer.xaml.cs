@@ -87,7 +87,7 @@ namespace DorreZo.UI.Login
         /// <summary>
         /// fetches the key pressed on keyboard
         /// </summary>
-        private void KeyboradKeyReceived(object sender, KeyEventArgs args)
+        private void KeyboardKeyReceived(object sender, KeyEventArgs args)
         {
             try
             {
