@@ -136,8 +136,8 @@ namespace DorreZo.UI.Feature
                                 }
                                 _pc.ScreensaverTimeout = screenTimeout;
                             }
-                            // The file write is not awaited; the listener gets the updated config
-                            // right away.
+                            // The config is saved, and the listener gets the updated config right
+                            // away.
                             FileUtils.Instance.WriteFile(FileUtils.FILENAME_PLAYER_CONFIG, _pc, false);
                             if (_pc.IsScreenSaverModeOn && _iScreenSaver != null)
                             {

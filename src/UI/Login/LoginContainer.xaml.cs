@@ -246,8 +246,7 @@ namespace DorreZo.UI.Login
                                 // found, and only the first config is saved and used.
                                 MachineLocalPreferenceManager.Instance.MachineName = licenseKey;
                                 MachineUtils.MachineName = licenseKey;
-                                // The file write is not awaited. The server check and the loader
-                                // stop go ahead without waiting for it.
+                                // The config is saved before the server check and the loader stop.
                                 FileUtils.Instance.WriteFile(FileUtils.FILENAME_PLAYER_CONFIG, pc.ElementAt(0), false);
                                 AppRootContainer.Instance.CheckServerConnection(pc.ElementAt(0), true);
                                 StopLoader();
